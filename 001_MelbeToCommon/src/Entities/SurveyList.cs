@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace MelbeTo.Common.Entities
+{
+    /// <summary>
+    /// JSON wrapper whose property name matches the array key in the payload.
+    /// </summary>
+    public class SurveyList
+    {
+        public IList<Survey> Survey { get; set; }
+    }
+}

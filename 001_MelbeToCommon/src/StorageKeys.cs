@@ -1,0 +1,9 @@
+namespace MelbeTo.Common
+{
+    public enum StorageKeys
+   {
+       UserId,
+       UserToken,
+       StoreId
+   };
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using SQLite.Net.Attributes;
+using MelbeTo.Common.Entities;
+
+namespace MelbeTo.Common
+{
+    /// <summary>
+    /// Stores the feature names a user is subscribed to, with one row per user id.
+    /// </summary>
+    public class Subsription : BaseEntity
+    {
+        [PrimaryKey]
+        [AutoIncrement]
+        public int ID { get; set; }
+
+        public string UserId { get; set; }
+
+        public IList<string> Features { get; set; } 
+    }
+}

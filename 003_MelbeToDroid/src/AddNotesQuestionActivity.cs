@@ -1,0 +1,27 @@
+using Android.App;
+using Android.Widget;
+using Android.OS;
+using MelbeTo.Common;
+using MelbeTo.Core.ViewModels;
+
+using MvvmCross.Droid.Support.V7.AppCompat;
+
+namespace MelbeTo.Droid
+{
+	/// <summary>
+	/// Screen for entering notes. All content and commands come from the add_notes layout bindings.
+	/// </summary>
+	[Activity (Label = "Melbeto",
+		Theme="@style/AppTheme",
+		LaunchMode = Android.Content.PM.LaunchMode.Standard,
+		Name = "com.melbeto.droid.activities.AddNotesQuestionActivity")]
+    public class AddNotesQuestionActivity : MvxCachingFragmentCompatActivity<AddNotesQuestionViewModel>
+    {
+		protected override void OnCreate (Bundle bundle)
+		{
+			base.OnCreate (bundle);
+
+			SetContentView (Resource.Layout.add_notes);
+		}
+    }
+}

@@ -1,0 +1,130 @@
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using MelbeTo.Common;
+using MelbeTo.Core.ViewModels;
+
+namespace MelbeTo.Droid
+{
+    /// <summary>
+    /// Wraps an AlertDialog so that a bound Visible flag shows or hides it. Message and Level are
+    /// read only at the moment the dialog is shown.
+    /// </summary>
+    public class BindableAlertDialog
+    {
+        private AlertDialog _alertDialog;
+        private Context _context;
+
+        public string Message
+        {
+            get;
+            set;
+        }
+
+        public AlertLevel Level
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Visibility is derived from whether a dialog instance exists. Setting the current value
+        /// again does nothing, so repeated bindings do not stack dialogs.
+        /// </summary>
+        public bool Visible
+        {
+            get { return (_alertDialog != null); }
+            set
+            {
+                if (value == Visible)
+                    return;
+
+                if (value)
+                {
+                    // OK writes AlertVisible = false back to the hosting screen's view model so
+                    // the binding and the dialog stay in step. Hosts of other types get no
+                    // write-back.
+                    _alertDialog = new AlertDialog.Builder(_context)
+                             .SetPositiveButton("OK", (o, args) =>
+                             {
+                                 if (_context is MvvmCross.Droid.Support.V7.AppCompat.MvxCachingFragmentCompatActivity)
+                                     ((_context as MvvmCross.Droid.Support.V7.AppCompat.MvxCachingFragmentCompatActivity).ViewModel as BaseViewModel).AlertVisible = false;
+                                 else if (_context is MvvmCross.Droid.Views.MvxActivity)
+                                     ((_context as MvvmCross.Droid.Views.MvxActivity).ViewModel as BaseViewModel).AlertVisible = false;
+                             }).Create();
+
+                    _alertDialog.SetMessage(Message);
+
+                    // Level picks the title and icon. Every defined level except None uses the
+                    // info title; None uses the error title, and unlisted values use the success
+                    // title.
+                    switch (Level)
+                    {
+                        case AlertLevel.Info:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Help);
+                            break;
+                        case AlertLevel.Warning:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Info);
+                            break;
+                        case AlertLevel.Error:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Info);
+                            break;
+                        case AlertLevel.Server:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Info);
+                            break;
+                        case AlertLevel.Client:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Help);
+                            break;
+                        case AlertLevel.Alert:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_info);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Help);
+                            break;
+                        case AlertLevel.None:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_error);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Help);
+                            break;
+                        default:
+                            _alertDialog.SetTitle(Resource.String.alert_message_label_success);
+                            _alertDialog.SetIcon(Resource.Drawable.Light_Help);
+                            break;
+                    }
+
+
+
+                    _alertDialog.Show();
+                }
+                else
+                {
+                    // Hide only takes the dialog off screen; dropping the reference makes the next
+                    // show build a fresh dialog.
+                    _alertDialog.Hide();
+                    _alertDialog = null;
+                }
+            }
+        }
+
+        public BindableAlertDialog(Context context)
+        {
+            _context = context;
+        }
+
+        /// <summary>
+        /// Call this when the host is torn down; Dismiss releases the window, where Hide only hides
+        /// it.
+        /// </summary>
+        public void Destroy()
+        {
+            if (_alertDialog != null)
+            {
+                _alertDialog.Dismiss();
+                _alertDialog = null;
+            }
+        }
+    }
+}

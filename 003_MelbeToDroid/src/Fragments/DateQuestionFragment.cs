@@ -1,0 +1,98 @@
+using Android.OS;
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using Android.Support.V4.App;
+using Android.Widget;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Droid.Support.V4;
+using System;
+using MelbeTo.Core.ViewModels;
+
+namespace MelbeTo.Droid.Fragments
+{
+    [Register("melbeto.droid.fragments.DateQuestionFragment")]
+    public class DateQuestionFragment : BaseQuestionFragment<DateQuestionViewModel>, Android.App.DatePickerDialog.IOnDateSetListener
+    {
+        private EditText datePickerText;
+
+        protected override int FragmentId
+        {
+            get { return Resource.Layout.fragment_date_question; }
+        }
+
+        public override void OnViewCreated(Android.Views.View view, Android.OS.Bundle savedInstanceState)
+        {
+            base.OnViewCreated(view, savedInstanceState);
+        }
+
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle bundle)
+        {
+            var view = base.OnCreateView(inflater, container, bundle);
+
+            datePickerText = view.FindViewById<EditText>(Resource.Id.editCommentText);
+            // Not focusable, so the keyboard never opens; tapping opens the date picker instead.
+            datePickerText.Focusable = false;
+            datePickerText.Click += delegate (object e, EventArgs o) {
+                string defaultText = datePickerText.Text;
+                if (String.IsNullOrEmpty(defaultText))
+                {
+                    // When empty, the picker starts at today, written as month/day/year so the
+                    // parse below accepts it.
+                    defaultText = String.Format("{0:MM/dd/yyyy}", DateTime.Now);
+                }
+                // Convert.ToDateTime reads the text with the current culture and throws on text it
+                // cannot parse.
+                var newFragment = new DatePickerDialogFragment(Activity, Convert.ToDateTime(defaultText), this);
+                newFragment.Show(FragmentManager, "date");
+            };
+
+            var set = this.CreateBindingSet<DateQuestionFragment, DateQuestionViewModel>();
+            set.Bind(datePickerText).To(vm => vm.DateAnswerString);
+            set.Apply();
+
+            return view;
+        }
+
+        public new DateQuestionViewModel ViewModel
+        {
+            get { return (DateQuestionViewModel)base.ViewModel; }
+            set { base.ViewModel = value; }
+        }
+
+        /// <summary>
+        /// Receives the date chosen in the picker and stores it on the view model.
+        /// </summary>
+        public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)
+        {
+            // in java monthOfYear is a 0-11 int so January = 0
+            var date = new DateTime(year, monthOfYear + 1, dayOfMonth);
+
+            ViewModel.DateAnswer = date;
+        }
+
+        /// <summary>
+        /// Opens a platform date picker at the given date and reports the result to the listener.
+        /// </summary>
+        public class DatePickerDialogFragment : Android.Support.V4.App.DialogFragment
+        {
+            private readonly Context _context;
+            private DateTime _date;
+            private readonly Android.App.DatePickerDialog.IOnDateSetListener _listener;
+
+            public DatePickerDialogFragment(Context context, DateTime date, Android.App.DatePickerDialog.IOnDateSetListener listener)
+            {
+                _context = context;
+                _date = date;
+                _listener = listener;
+            }
+
+            public override Dialog OnCreateDialog(Bundle savedState)
+            {
+                // Android months run from 0 to 11, so one is subtracted here and added back in
+                // OnDateSet.
+                return new DatePickerDialog(_context, _listener, _date.Year, _date.Month - 1, _date.Day);
+            }
+        }
+    }
+}

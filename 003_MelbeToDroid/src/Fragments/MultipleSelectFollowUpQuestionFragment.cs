@@ -1,0 +1,93 @@
+using Android.Runtime;
+using Android.Support.V7.Widget;
+using Android.Support.V7.Widget.Helper;
+using MvvmCross.Droid.Support.V7.RecyclerView;
+using MvvmCross.Droid.Support.V4;
+using MelbeTo.Core.ViewModels;
+
+namespace MelbeTo.Droid.Fragments
+{
+    [Register("melbeto.droid.fragments.MultipleSelectFollowUpQuestionFragment")]
+    public class MultipleSelectFollowUpQuestionFragment : BaseQuestionFragment<MultipleSelectFollowUpQuestionViewModel>
+    {
+        protected override int FragmentId
+        {
+            get { return Resource.Layout.fragment_multiple_select_follow_up_question; }
+        }
+
+        public override void OnViewCreated(Android.Views.View view, Android.OS.Bundle savedInstanceState)
+        {
+            base.OnViewCreated(view, savedInstanceState);
+        }
+
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle bundle)
+         {
+            var view = base.OnCreateView(inflater, container, bundle);
+            MvxRecyclerView recyclerView = view.FindViewById<MvxRecyclerView>(Resource.Id.followUpList);
+
+            // When the list is missing from the layout, the page still shows, just without drag or
+            // swipe.
+            if (recyclerView != null)
+            {
+                var layoutManager = new LinearLayoutManager(Activity);
+                recyclerView.SetLayoutManager(layoutManager);
+
+                // The adapter is read here, before any item events, and the callback holds onto
+                // this one instance.
+                var adapter = recyclerView.GetAdapter();
+                var swipeHandler = new SimpleItemTouchHelperCallback(adapter, ViewModel);
+                
+                var itemTouchHelper = new ItemTouchHelper(swipeHandler);
+                itemTouchHelper.AttachToRecyclerView(recyclerView);
+                recyclerView.SetItemAnimator(new DefaultItemAnimator());
+            }
+
+			return view;
+        }
+
+
+        /// <summary>
+        /// Drag up or down reorders rows; a swipe either way removes the row through the view
+        /// model.
+        /// </summary>
+        private class SimpleItemTouchHelperCallback : ItemTouchHelper.Callback
+        {
+            private readonly RecyclerView.Adapter _adapter;
+            private MultipleSelectFollowUpQuestionViewModel _vm;
+
+            public SimpleItemTouchHelperCallback(RecyclerView.Adapter adapter, MultipleSelectFollowUpQuestionViewModel vm)
+            {
+                _adapter = adapter;
+                _vm = vm;
+            }
+
+            public override int GetMovementFlags(RecyclerView p0, RecyclerView.ViewHolder p1)
+            {
+                int swipeDirection = ItemTouchHelper.Start | ItemTouchHelper.End;
+                int dragDirection = ItemTouchHelper.Up | ItemTouchHelper.Down;
+
+                return MakeMovementFlags(dragDirection, swipeDirection);
+            }
+
+            public override bool OnMove(RecyclerView p0, RecyclerView.ViewHolder p1, RecyclerView.ViewHolder p2)
+            {
+                // Only the adapter is told about the move; the view model's list order stays as it
+                // was.
+                _adapter.NotifyItemMoved(p1.AdapterPosition, p2.AdapterPosition);
+                return true;
+            }
+
+            public override void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction)
+            {
+                // Pass the position at swipe time; the view model's command does the removal.
+                _vm.RemoveCommand.Execute(viewHolder.AdapterPosition);
+            }
+        }
+
+        public new MultipleSelectFollowUpQuestionViewModel ViewModel
+        {
+            get { return (MultipleSelectFollowUpQuestionViewModel)base.ViewModel; }
+            set { base.ViewModel = value; }
+        }
+    }
+}
