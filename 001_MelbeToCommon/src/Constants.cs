@@ -14,9 +14,9 @@ namespace MelbeTo.Common
         public const string DEV_SERVER = "dev01.surveyportal.example";
         public const string PROD_SERVER = "www.surveyportal.example";
 
-        public const string MELBETO_USER_URL = "https://SERVER_URL/mobileapi/user/";
-        public const string MELBETO_BASE_URL = "https://SERVER_URL/";
-        public const string MELBETO_LOGIN_URL = "https://SERVER_URL/mobileapi/user/token";
+        public const string MELBETO_USER_URL = "http://SERVER_URL/mobileapi/user/";
+        public const string MELBETO_BASE_URL = "http://SERVER_URL/";
+        public const string MELBETO_LOGIN_URL = "http://SERVER_URL/mobileapi/user/token";
         /// <summary>
         /// Built from MELBETO_USER_URL at compile time, so editing the user URL also moves this
         /// endpoint.
@@ -25,25 +25,25 @@ namespace MelbeTo.Common
         /* used to retreive any type of question general, product etc*/
 
         public const string MELBETO_GENERAL_URL =
-            "https://SERVER_URL/mobileapi/questions/general/";
+            "http://SERVER_URL/mobileapi/questions/general/";
 
         public const string MELBETO_PRODUCTS_URL =
-            "https://SERVER_URL/mobileapi/questions/product/";
+            "http://SERVER_URL/mobileapi/questions/product/";
 
         /// <summary>
         /// These paths use "MobileApi" while the others use "mobileapi"; keep the casing as it is,
         /// since a case-sensitive server could treat them as different routes.
         /// </summary>
         public const string MELBETO_SURVEY_QUESTIONS_URL =
-            "https://SERVER_URL/MobileApi/questions/getSurveyQuestions/";
+            "http://SERVER_URL/MobileApi/questions/getSurveyQuestions/";
 
         public const string MELBETO_PRODUCTS_LIST_URL =
-            "https://SERVER_URL/MobileApi/questions/getProducts/";
+            "http://SERVER_URL/MobileApi/questions/getProducts/";
 
-        public const string BOARDROOM_URL = "https://SERVER_URL/applander.aspx";
+        public const string BOARDROOM_URL = "http://SERVER_URL/applander.aspx";
 
-        public const string MELBETO_PACKET_CREATE = "https://SERVER_URL/mobileapi/packet/CreateV2";
-        public const string MELBETO_UPLOAD_MEDIA = "https://SERVER_URL/mobileapi/packet/uploadMedia/";
+        public const string MELBETO_PACKET_CREATE = "http://SERVER_URL/mobileapi/packet/CreateV2";
+        public const string MELBETO_UPLOAD_MEDIA = "http://SERVER_URL/mobileapi/packet/uploadMedia/";
 
         /// <summary>
         /// Digits only with no formatting, so it can be handed straight to a dialer.
@@ -51,17 +51,17 @@ namespace MelbeTo.Common
         public const string MELBETO_SUPPORT_PHONE = "15555550100";
         public const string MELBETO_SUPPORT_EMAIL = "support@surveyportal.example";
 
-        public const string MELBETO_VERSION_INFO_URL = "https://SERVER_URL/mobileapi/user/versionInfo";
+        public const string MELBETO_VERSION_INFO_URL = "http://SERVER_URL/mobileapi/user/versionInfo";
 
-        public const string MELBETO_UPLOAD_PACKET_URL = "https://SERVER_URL/mobileapi/Packet/UploadPacket/";
+        public const string MELBETO_UPLOAD_PACKET_URL = "http://SERVER_URL/mobileapi/Packet/UploadPacket/";
 
-        public const string MELBETO_HEART_BEAT_URL = "https://SERVER_URL/mobileapi/user/TestApiServerV2";
+        public const string MELBETO_HEART_BEAT_URL = "http://SERVER_URL/mobileapi/user/TestApiServerV2";
 
-        public const string MELBETO_UPLOAD_LOG_FILE_URL = "https://SERVER_URL/mobileapi/Packet/UploadFile/";
+        public const string MELBETO_UPLOAD_LOG_FILE_URL = "http://SERVER_URL/mobileapi/Packet/UploadFile/";
 
-        public const string MELBETO_PACKET_URL = "https://SERVER_URL/mobileapi/Packet/";
+        public const string MELBETO_PACKET_URL = "http://SERVER_URL/mobileapi/Packet/";
 
-        public const string MELBETO_LOCATION_URL = "https://SERVER_URL/mobileapi/Location/";
+        public const string MELBETO_LOCATION_URL = "http://SERVER_URL/mobileapi/Location/";
 
         public const string SQLITE_DB_FILE = "melbeto.sql";
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SQLite.Net.Attributes;
+using SQLite;
 using MelbeTo.Common.Entities;
 
 namespace MelbeTo.Common

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using MelbeTo.Common.Entities;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace MelbeTo.Common
 {
@@ -269,7 +269,7 @@ namespace MelbeTo.Common
             if (CurrentAnswerList != null)
             {
                 surveyPacketList = CurrentAnswerList.Values
-                    .Where(s => s.SurveyId == surveyId && s.SurveyUploadStatus == UploadState.None &&
+                    .Where(s => s.SurveyId == surveyId && s.SurveyUploadStatus == UploadState.Draft &&
                     s.LocationId == locationId).FirstOrDefault();
             }
             return surveyPacketList;

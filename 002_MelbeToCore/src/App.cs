@@ -78,7 +78,7 @@ namespace MelbeTo.Core
 				if (AppContext.GetAppContext ().UserSessionState.LastRefresh.Date != System.DateTime.Today && _reachabilityService.IsHostReachable ($"http://{Settings.ServerSettings}/")) {
 					// This path returns early, so the background upload and location choice below
 					// are skipped on refresh days.
-					ShowViewModel<InitialSetupViewModel> (new { firstLogin = false, refreshSurveys = true, refreshLocations = true });
+					ShowViewModel<InitialSetupViewModel> (new { login = false, background = false, initialLaunch = true });
 					return;
 				}
 				// The catch only covers scheduling the task; exceptions thrown inside

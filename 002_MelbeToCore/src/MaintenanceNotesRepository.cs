@@ -33,7 +33,7 @@ namespace MelbeTo.Core
         {
             // Removes every row tagged MaintenanceNote, whatever its Id, so a row saved under
             // another key with this type goes too.
-            var datas = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.MaintenanceNote);
+            var datas = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.MaintenanceNotes);
             foreach (var data in datas)
             {
                 _connection.Delete(data);
@@ -45,7 +45,7 @@ namespace MelbeTo.Core
         {
             // Only the first matching row is read; returns null when nothing is cached, and an
             // empty list when an empty list was saved.
-            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNote);
+            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNotes);
             foreach (var response in responses)
             {
                 return JsonConvert.DeserializeObject<IList<MaintenanceNote>>(response.ObjectData);
@@ -60,7 +60,7 @@ namespace MelbeTo.Core
         /// </summary>
         public IList<MaintenanceNote> GetMaintenanceNotes(long LocationID, long QuestionId, long ProductId)
         {
-            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNote);
+            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNotes);
             foreach (var response in responses)
             {
                 var _data = JsonConvert.DeserializeObject<IList<MaintenanceNote>>(response.ObjectData);
@@ -83,7 +83,7 @@ namespace MelbeTo.Core
         /// </summary>
         public MaintenanceNote GetMaintenanceNote(long LocationID, long QuestionId, long ProductId)
         {
-            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNote);
+            var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.MaintenanceNotes);
             foreach (var response in responses)
             {
                 var _data = JsonConvert.DeserializeObject<IList<MaintenanceNote>>(response.ObjectData);

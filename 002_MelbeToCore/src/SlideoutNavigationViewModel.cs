@@ -46,7 +46,7 @@ namespace MelbeTo.Core
             _typeName = typeName;
             // On Android the top view model is built and started here by hand rather than shown
             // through navigation.
-            if (DeviceInfo.Hardware.OS == OperatingSystemType.Android)
+            if (Acr.DeviceInfo.DeviceInfo.Hardware.OS == OperatingSystemType.Android)
             {
                 MvxViewModel topViewModel = (MvxViewModel)Activator.CreateInstance(Type.GetType(typeName));
                 topViewModel.Init(parameters);

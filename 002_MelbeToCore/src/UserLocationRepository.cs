@@ -25,7 +25,7 @@ namespace MelbeTo.Core
 
         public void DeleteUserLocationListData(string userId)
         {
-            var results = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.locationList && data.Id == userId);
+            var results = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.UserLocationList && data.Id == userId);
             foreach (var r in results)
             {
                 _connection.Delete(r);
@@ -34,7 +34,7 @@ namespace MelbeTo.Core
 
         public IList<UserLocation> GetUserLocations(string userId)
         {
-            var results = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.locationList && response.Id == userId);
+            var results = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.UserLocationList && response.Id == userId);
             foreach (var r in results)
             {
                 try
@@ -88,7 +88,7 @@ namespace MelbeTo.Core
         {
             // Lookup is by locationList type, yet the row's type is overwritten with the given
             // one, so saving with another type makes the row invisible to later reads here.
-            var result = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.locationList && t.Id == userId).FirstOrDefault();
+            var result = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserLocationList && t.Id == userId).FirstOrDefault();
             if (result != null)
             {
                 result.ObjectData = JsonConvert.SerializeObject(response);

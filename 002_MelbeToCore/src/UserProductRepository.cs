@@ -30,7 +30,7 @@ namespace MelbeTo.Core
 
         public void DeleteProductListData(string userId)
         {
-            var data = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProducts && t.Id == userId);
+            var data = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProductList && t.Id == userId);
 
             foreach (var d in data)
             {
@@ -43,7 +43,7 @@ namespace MelbeTo.Core
         {
             // Only the first matching row is read; null comes back when the user has no saved
             // list.
-            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProducts && t.Id == userId);
+            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProductList && t.Id == userId);
 
             foreach (var r in response)
             {
@@ -60,7 +60,7 @@ namespace MelbeTo.Core
             IList<UserProductDetails> products = new List<UserProductDetails>();
             // If several rows match, the last one read wins; an empty list stays if none match, so
             // the result is never null.
-            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProducts && t.Id == userId);
+            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProductList && t.Id == userId);
 
             foreach (var r in response)
             {
@@ -89,7 +89,7 @@ namespace MelbeTo.Core
         public UserProductDetails GetProduct(string userId, long productId)
         {
             // A row that deserializes to null is skipped and the next matching row is tried.
-            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProducts && t.Id == userId);
+            var response = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserProductList && t.Id == userId);
 
             foreach (var r in response)
             {
@@ -109,7 +109,7 @@ namespace MelbeTo.Core
         {
             // The lookup matches only the UserProducts type, but the row is written with the given
             // type, so saving another type makes the next lookup miss it and insert a second row.
-            var userData = _connection.Table<JsonEntity>().Where(t =>t.ObjectType == JsonObjectType.UserProducts && t.Id == userId).FirstOrDefault();
+            var userData = _connection.Table<JsonEntity>().Where(t =>t.ObjectType == JsonObjectType.UserProductList && t.Id == userId).FirstOrDefault();
 
             //Already have data for the user
             if (userData != null)

@@ -70,7 +70,7 @@ namespace MelbeTo.Core
 
             // Pending means any answer whose status is neither Posted nor 0; an empty answer list
             // gives false. Throws if the context or its session state is null.
-            var surveyList = AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Values.Where(x => x.SurveyUploadStatus != UploadState.Posted && (int)x.SurveyUploadStatus != 0).ToList();
+            var surveyList = AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Values.Where(x => x.SurveyUploadStatus != UploadState.Uploaded && (int)x.SurveyUploadStatus != 0).ToList();
             if (surveyList.Count > 0)
             {
                 return true;

@@ -26,7 +26,7 @@ namespace MelbeTo.Core
 
         public void DeleteUserSessionState(UserSessionState userSessionState)
         {
-            var results = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.userSessionState && data.Id == userSessionState.UserId);
+            var results = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.UserSessionState && data.Id == userSessionState.UserId);
             foreach (var r in results)
             {
                 _connection.Delete(r);
@@ -37,7 +37,7 @@ namespace MelbeTo.Core
         {
             try
             {
-                var result = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.userSessionState && response.Id == userId);
+                var result = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.UserSessionState && response.Id == userId);
                 foreach (var r in result)
                 {
                     using (var stringReader = new System.IO.StringReader(r.ObjectData))
@@ -84,7 +84,7 @@ namespace MelbeTo.Core
         {
             // Only rows of type userSessionState are matched, but new rows are inserted with the
             // given type, so a different type would not be found by later calls.
-            var results = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.userSessionState && t.Id == response.UserId);
+            var results = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserSessionState && t.Id == response.UserId);
             // Count() runs the query once and the foreach runs it again.
             if (results != null && results.Count() > 0)
             {

@@ -5,10 +5,10 @@ using System;
 using MelbeTo.Common.Entities;
 using MelbeTo.Common;
 using System.Linq;
-using MelbeTo.Common.Message;
 using MvvmCross.Plugins.Sqlite;
 using Newtonsoft.Json;
 using SQLite;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core
 {
@@ -37,7 +37,7 @@ namespace MelbeTo.Core
         /// </summary>
         public void DeleteSurveyListData(string userId)
         {
-            var entries = _connection.Table<JsonEntity>().Where(data => data.ObjectType == (int)JsonObjectType.SurveysList && data.Id == userId);
+            var entries = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.UserSurveyList && data.Id == userId);
 
             foreach (var subData in entries)
             {
@@ -50,7 +50,7 @@ namespace MelbeTo.Core
         /// </summary>
         public IList<UserSurveyDetails> GetSurveys(string userId)
         {
-            var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == (int)JsonObjectType.SurveysList && response.Id == userId);
+            var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.UserSurveyList && response.Id == userId);
 
             foreach(var obj in entries)
             {
@@ -73,7 +73,7 @@ namespace MelbeTo.Core
 
             if (allSurveys == null)
             {
-                var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == (int)JsonObjectType.SurveysList && response.Id == userId);
+                var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.UserSurveyList && response.Id == userId);
 
                 // If several rows match, the last one read wins.
                 foreach (var obj in entries)
@@ -111,7 +111,7 @@ namespace MelbeTo.Core
         /// </summary>
         public UserSurveyDetails GetSurvey(string userId, long surveyId)
         {
-            var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == (int)JsonObjectType.SurveysList && response.Id == userId);
+            var entries = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.UserSurveyList && response.Id == userId);
 
             foreach (var obj in entries)
             {
@@ -134,7 +134,7 @@ namespace MelbeTo.Core
             // Looks up only SurveysList rows, but the update writes the caller's type; saving with
             // another type leaves a row this lookup will not find next time, so a second row is
             // inserted.
-            var data = _connection.Table<JsonEntity>().Where(t => t.ObjectType == (int)JsonObjectType.SurveysList && t.Id == userId).FirstOrDefault();
+            var data = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserSurveyList && t.Id == userId).FirstOrDefault();
 
             if (data != null)
             {

@@ -61,7 +61,7 @@ namespace MelbeTo.Droid
                     // title.
                     switch (Level)
                     {
-                        case AlertLevel.Info:
+                        case AlertLevel.Information:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Help);
                             break;
@@ -69,23 +69,23 @@ namespace MelbeTo.Droid
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Info);
                             break;
-                        case AlertLevel.Error:
+                        case AlertLevel.Critical:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Info);
                             break;
-                        case AlertLevel.Server:
+                        case AlertLevel.Network:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Info);
                             break;
-                        case AlertLevel.Client:
+                        case AlertLevel.Validation:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Help);
                             break;
-                        case AlertLevel.Alert:
+                        case AlertLevel.Debug:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_info);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Help);
                             break;
-                        case AlertLevel.None:
+                        case AlertLevel.Diagnostic:
                             _alertDialog.SetTitle(Resource.String.alert_message_label_error);
                             _alertDialog.SetIcon(Resource.Drawable.Light_Help);
                             break;

@@ -6,8 +6,6 @@ using Android.Widget;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MelbeTo.Core.ViewModels;
-using MelbeTo.Droid.Extensions;
-using MelbeTo.Droid.Target;
 
 namespace MelbeTo.Droid
 {

@@ -82,7 +82,7 @@ namespace MelbeTo.Droid
                 {
                     if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                     {
-                        ViewModel.AlertLevel = AlertLevel.FollowupError;
+                        ViewModel.AlertLevel = AlertLevel.Critical;
                         ViewModel.AlertTitle = "melbeTo";
                         ViewModel.AlertMessage = "This device is not able to capture photos. Please confirm the device camera is available and functional.";
                         ViewModel.AlertVisible = true;
@@ -137,7 +137,7 @@ namespace MelbeTo.Droid
             {
                 if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakeVideoSupported)
                 {
-                    ViewModel.AlertLevel = AlertLevel.FollowupError;
+                    ViewModel.AlertLevel = AlertLevel.Critical;
                     ViewModel.AlertTitle = "melbeTo";
                     ViewModel.AlertMessage = "This device is not able to capture videos. Please confirm the device camera is available and functional.";
                     ViewModel.AlertVisible = true;

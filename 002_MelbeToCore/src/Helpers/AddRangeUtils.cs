@@ -22,5 +22,19 @@ namespace MelbeTo.Core.Helpers
                 initial.Add(item);
             }
         }
+
+        /// <summary>
+        /// Appends only the items the collection does not already contain.
+        /// </summary>
+        public static void AddRange<T>(this System.Collections.Generic.ICollection<T> collection, IEnumerable<T> enumerable)
+        {
+            foreach (var item in enumerable)
+            {
+                if (!collection.Contains(item))
+                {
+                    collection.Add(item);
+                }
+            }
+        }
     }
 }

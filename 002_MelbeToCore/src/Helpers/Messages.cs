@@ -1,5 +1,6 @@
 using MvvmCross.Plugins.Messenger;
 using MelbeTo.Common.Entities;
+using MelbeTo.Common;
 using System;
 using System.Collections.Generic;
 

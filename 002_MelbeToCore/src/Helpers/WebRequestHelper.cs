@@ -6,7 +6,6 @@ using System.Text;
 using System.Collections.Generic;
 using MelbeTo.Common;
 using Newtonsoft.Json;
-using MelbeTo.Common.JsonResponses;
 using MelbeTo.Common.Entities;
 using Xamarin;
 using Microsoft.AppCenter.Crashes;
@@ -108,7 +107,7 @@ namespace MelbeTo.Core.Helpers
 
 			var webReq = WebRequest.Create(uri);
 			webReq.Method = "POST";
-			webReq.ContentType = String.Format("multipart/form-data; boundary=%@{0}", boundary);
+			webReq.ContentType = String.Format("multipart/form-data; boundary={0}", boundary);
 
 			if (!String.IsNullOrEmpty(userToken)) {
 				webReq.Headers["Authorization"] = userToken;

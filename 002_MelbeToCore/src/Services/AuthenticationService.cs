@@ -12,7 +12,7 @@ namespace MelbeTo.Core.Services
 	{
 		public async Task<User> Login(string userName, string password, IReachabilityService reachabilityService)
 		{
-			var host = Settings.ServerSettings;
+			var host = Helpers.Settings.ServerSettings;
 			if (!reachabilityService.IsHostReachable(host))
 			{
 				throw new Exception("No network available.  Please try again with a better connection");

@@ -8,6 +8,7 @@ using MelbeTo.Core.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.Services
 {
@@ -28,7 +29,7 @@ namespace MelbeTo.Core.Services
 		///			UploadState.PendingUpload - Ready to be uploaded
 		///			UploadState.Error - Acknowledged from the server that the result was uploaded but there were errors while the result was uploaded.
 		///		
-		///			UploadState.Done - Should never reach here because this is described as "Acknowledged from server that the result was uploaded successfully".
+		///			UploadState.Uploaded - Should never reach here because this is described as "Acknowledged from server that the result was uploaded successfully".
 		///			Hence there would be no need to upload again.
 		///		
 		/// </summary>
@@ -38,7 +39,7 @@ namespace MelbeTo.Core.Services
 		{
 			UserSessionState usessssion = AppContext.GetAppContext().UserSessionState;
 
-			if (!(usessssion.CurrentAnswerList.ContainsKey(id)) || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.Done || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.Uploading)
+			if (!(usessssion.CurrentAnswerList.ContainsKey(id)) || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.Uploaded || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.ProcessingUpload)
 			{
 				bool surveyKnown = usessssion.CurrentAnswerList.ContainsKey(id);
 				string currentState = surveyKnown ? usessssion.CurrentAnswerList[id].SurveyUploadStatus.ToString() : "unknown";
@@ -58,7 +59,7 @@ namespace MelbeTo.Core.Services
 			}
 
 			// Survey becomes in progress with Upload
-			usessssion.CurrentAnswerList[id].SurveyUploadStatus = UploadState.InProgress;
+			usessssion.CurrentAnswerList[id].SurveyUploadStatus = UploadState.ProcessingUpload;
 
 			var filesystem = Mvx.Resolve<IMvxFileStore>();
 

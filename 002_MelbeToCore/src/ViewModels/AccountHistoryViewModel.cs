@@ -166,7 +166,7 @@ namespace MelbeTo.Core.ViewModels
         public bool IsError(int index)
         {
             LocationAccountQueueItem item = HistoryViewItems[index];
-            if(item != null && item.UploadState != UploadState.SUCCESS)
+            if(item != null && item.UploadState != UploadState.Uploaded)
             {
                 return true;
             }
@@ -188,13 +188,13 @@ namespace MelbeTo.Core.ViewModels
             {
                 // AccountItem holds the entity as JSON. It is deserialized to the matching type
                 // and published together with the queue entry. Other item types publish nothing.
-                if (item.ItemType == LocationAccountItemType.NOTE)
+                if (item.ItemType == LocationAccountItemType.Note)
                 {
                     var messenger = Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();                    
                     var message = new NoteUpdatedMessage(this, JsonConvert.DeserializeObject<UserLocationNote>(item.AccountItem), item);
                     messenger.Publish(message);
                 }
-                else if (item.ItemType == LocationAccountItemType.CONTACT)
+                else if (item.ItemType == LocationAccountItemType.Contact)
                 {
                     var messenger = Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
                     var message = new ContactUpdatedMessage(this, JsonConvert.DeserializeObject<UserLocationContact>(item.AccountItem), item);

@@ -6,7 +6,6 @@ using MelbeTo.Core.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using MelbeTo.Core.AddIns;
 using System.Linq;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
@@ -14,7 +13,7 @@ using MvvmCross.Platform.UI;
 using MvvmCross.Platform.Platform;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using MelbeTo.Common.Enums;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -319,7 +318,7 @@ namespace MelbeTo.Core.ViewModels
                     {
                         if (stringArray.Length == 2)
                         {
-                            ShowViewModel<AndroidVideoViewModel>(new { filePath = stringArray[0], directoryPath = stringArray[1] });
+                            ShowViewModel<AndroidVideoViewModel>(new { filename = stringArray[0], directory = stringArray[1] });
                         }
                     }
                 });
@@ -838,13 +837,13 @@ namespace MelbeTo.Core.ViewModels
 
             ShowViewModel<DetailImagesViewModel>(new
             {
-                surveyId = SurveyId,
-                parentQuestionId = Question.ParentQuestionId,
-                showingReferenceImages = ShowingReferenceImages,
-                stringSelectedArray = string.Join(",", stringArray),
-                key = questionId,
-                currentIndexInt = currentIndex,
-                selectedName = selectedItem.URL
+                stringSurveyId = SurveyId,
+                parentquestionId = Question.ParentQuestionId,
+                displayReferenceImages = ShowingReferenceImages,
+                imageURL = string.Join(",", stringArray),
+                guid = questionId,
+                questionIndex = currentIndex,
+                selectedImageURI = selectedItem.URL
             });
 
             // The popup is closed after navigation has been requested.
@@ -1044,7 +1043,7 @@ namespace MelbeTo.Core.ViewModels
             bool isLast = sessionState.IsLastQuestionInSurvey(_surveyId, LocationId, currentIndex);
             if (!isLast)
             {
-                ShowViewModel<AddNotesQuestionViewModel>(new { surveyId = this.SurveyId, id = this.Id, index = currentIndex, feedback = feedback });
+                ShowViewModel<AddNotesQuestionViewModel>(new { stringSurveyId = this.SurveyId, id = this.Id, questionIndex = currentIndex, feedback = feedback });
             }
         }
 
@@ -1075,7 +1074,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 ((BaseChildQuestionViewModel)ViewModels[currentIndex]).SaveData();
             }
-            ShowViewModel<NavigationQuestionListViewModel>(new { surveyId = this.SurveyId, id = this.Id, index = currentIndex });
+            ShowViewModel<NavigationQuestionListViewModel>(new { stringSurveyId = this.SurveyId, id = this.Id, questionIndex = currentIndex });
         }
 
         //Note added from notes survey page to the NoteAddedMessage should be received

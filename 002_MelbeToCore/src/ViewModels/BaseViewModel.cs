@@ -13,6 +13,7 @@ using MvvmCross.Core.Navigation;
 using MvvmCross.Plugins.Messenger;
 using Plugin.Settings;
 using System.Collections.Generic;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 namespace MelbeTo.Core.ViewModels
 {
     public abstract class BaseViewModel : MvxViewModel
@@ -25,7 +26,7 @@ namespace MelbeTo.Core.ViewModels
 
         public IUserSurveyRepository UserSurveyRepo { get; set; }
 
-        public Settings UserSettings { get; set; }
+        public MelbeTo.Common.Entities.Settings UserSettings { get; set; }
 
         public bool IsAuthenticated { get; set; }
 

@@ -17,10 +17,10 @@ using System.Windows.Input;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Core.Services;
 using MelbeTo.Common;
-using MelbeTo.Common.Alerts;
 using MelbeTo.Common.Entities;
 
 using MvvmCross.Plugins.Location;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -83,7 +83,7 @@ namespace MelbeTo.Core.ViewModels
                     Mvx.Trace("Exception getting locations: " + ex.Message);
                     // After a failed load IsBusy stays true, so the location watcher below is not
                     // started.
-                    ShowViewModel<InitialSetupViewModel>(new { mustLoadData = false, isReload = false });
+                    ShowViewModel<InitialSetupViewModel>(new { login = false, background = false });
                 }
             }
 
@@ -273,7 +273,7 @@ namespace MelbeTo.Core.ViewModels
             { 
                 if (userLocation.TagList.Count > 1)
                 {
-                    ShowViewModel<ChooseTagsViewModel>(new { parentTag = "DIVISION" });
+                    ShowViewModel<ChooseTagsViewModel>(new { tagType = "DIVISION" });
                     return;
                 } else
                 { 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Common;
 using MelbeTo.Common.Entities;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -71,7 +72,7 @@ namespace MelbeTo.Core.ViewModels
             SurveyPacketList spaList = us.CurrentAnswerList[Id];
             // Status and completion time are set before SaveUserSession, so the saved session
             // already holds the packet as Ready.
-            spaList.SurveyUploadStatus = UploadState.Ready;
+            spaList.SurveyUploadStatus = UploadState.PendingUpload;
             spaList.SurveyCompleteDateTime = DateTime.Now;
 
             // The in-progress index and questions are dropped before saving, so the stored session

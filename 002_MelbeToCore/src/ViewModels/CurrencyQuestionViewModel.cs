@@ -149,7 +149,7 @@ namespace MelbeTo.Core.ViewModels
                 PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
-                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.TextBox;
+                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.Price;
                 userEntryAnswer.Answer = DecimalAnswer;
                 PacketAnswer.UserEntryAnswers.Add(userEntryAnswer);
             }
@@ -192,7 +192,7 @@ namespace MelbeTo.Core.ViewModels
             if (!hasDecimalValue && (!string.IsNullOrEmpty(decimalVal)))
             {
                 AlertMessage = "Not a valid number";
-                AlertLevel = AlertLevel.ERROR;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
                 return false;
             }

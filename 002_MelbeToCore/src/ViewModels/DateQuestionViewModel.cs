@@ -6,7 +6,6 @@ using MelbeTo.Common;
 using System.Collections.Generic;
 using MelbeTo.Core.Services;
 using MelbeTo.Common.Entities;
-using MelbeTo.Common.Helpers;
 using System.Linq;
 
 namespace MelbeTo.Core.ViewModels
@@ -145,7 +144,7 @@ namespace MelbeTo.Core.ViewModels
                 PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
-                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.TextBox;
+                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;
                 userEntryAnswer.Answer = DateAnswerString;
                 PacketAnswer.UserEntryAnswers.Add(userEntryAnswer);
             }

@@ -10,6 +10,7 @@ using MelbeTo.Core.Helpers;
 using System.Windows.Input;
 using MvvmCross.Plugins.File;
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {

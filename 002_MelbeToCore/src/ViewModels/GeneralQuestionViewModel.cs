@@ -5,6 +5,7 @@ using MvvmCross.Platform.Platform;
 using MelbeTo.Core.Repositories;
 using MelbeTo.Core.Services;
 using MelbeTo.Common.Entities;
+using MelbeTo.Common;
 using MelbeTo.Core.Helpers;
 
 
@@ -136,7 +137,7 @@ namespace MelbeTo.Core.ViewModels
                 PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer entry = new PacketUserEntryAnswer();
                 entry.QuestionId = Question.QuestionId;
-                entry.UserEntryAnswerType = PacketUserEntryAnswerType.Text;
+                entry.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;
                 entry.Answer = Answer;
                 PacketAnswer.UserEntryAnswers.Add(entry);
             }

@@ -11,6 +11,7 @@ using MvvmCross.Plugins.Email;
 using MvvmCross.Platform;
 using MelbeTo.Common.Entities;
 using Newtonsoft.Json;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -164,7 +165,7 @@ namespace MelbeTo.Core.ViewModels
                         if (message.IsError) {
                             this.SetUploadStatus(UploadState.Error, item);
                         } else {
-                            this.SetUploadStatus(UploadState.Ready, item);
+                            this.SetUploadStatus(UploadState.PendingUpload, item);
                         }
                     }
                     this.HistoryViewItems.Insert(index, item);
@@ -191,7 +192,7 @@ namespace MelbeTo.Core.ViewModels
                         this.HistoryViewItems.RemoveAt(index);
                     }
 
-                    this.SetUploadStatus(UploadState.Done, item);
+                    this.SetUploadStatus(UploadState.Uploaded, item);
                     this.HistoryViewItems.Insert(index, item);
                 }
 
@@ -359,7 +360,7 @@ namespace MelbeTo.Core.ViewModels
 
 			this.HistoryViewItems.RemoveAt(index);
 
-			this.SetUploadStatus(UploadState.Snatching, item);
+			this.SetUploadStatus(UploadState.ProcessingUpload, item);
 
 			if (item != null) {
     			var messenger = Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>();
@@ -452,13 +453,13 @@ namespace MelbeTo.Core.ViewModels
         {
             item.ErrorImage = string.Empty;
 
-            if (sus == UploadState.Incomplete) {
+            if (sus == UploadState.Draft) {
                 item.Status = "INCOMPLETE";
-            } else if (sus == UploadState.Ready) {
+            } else if (sus == UploadState.PendingUpload) {
                 item.Status = "WAITING TO SYNC";
-            } else if (sus == UploadState.Snatching) {
+            } else if (sus == UploadState.ProcessingUpload) {
                 item.Status = "SYNCING";
-            } else if (sus == UploadState.Done) {
+            } else if (sus == UploadState.Uploaded) {
                 item.Status = "COMPLETE";
             } else {
                 item.ErrorImage = "res:history_error";

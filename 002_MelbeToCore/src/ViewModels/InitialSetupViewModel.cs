@@ -10,6 +10,7 @@ using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Common;
 using MelbeTo.Core.Services;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -118,7 +119,7 @@ namespace MelbeTo.Core.ViewModels
 		#endregion
 
 
-		async void RefreshUserData(Settings userSettings)
+		async void RefreshUserData(MelbeTo.Common.Entities.Settings userSettings)
 		{
 			InvokeOnMainThread(() => ProgressTitle = "Loading Surveys...");
 			IsBusy = true;
@@ -134,7 +135,7 @@ namespace MelbeTo.Core.ViewModels
 				MvxTrace.Trace (ex.Message);
 
 				AlertMessage = "Unable to load surveys. Error has been reported. Contact Support.";
-				AlertLevel = AlertLevel.Error;
+				AlertLevel = AlertLevel.Critical;
 				AlertVisible = true;
 
                 Crashes.TrackError(ex, new Dictionary<string, string> { { "Sevirity", "Error" } });
@@ -178,7 +179,7 @@ namespace MelbeTo.Core.ViewModels
                     MvxTrace.Trace(ex.Message);
 
                     AlertMessage = "Unable to start background process for updating submitted packets.";
-                    AlertLevel = AlertLevel.Error;
+                    AlertLevel = AlertLevel.Critical;
                     AlertVisible = true;
 
                     Crashes.TrackError(ex, new Dictionary<string, string> { { "Sevirity", "Error" } });
@@ -203,7 +204,7 @@ namespace MelbeTo.Core.ViewModels
 				AlertMessage = message.ErrorReason;
 			}				
 
-			AlertLevel = AlertLevel.Error;
+			AlertLevel = AlertLevel.Critical;
 			AlertVisible = true;
 
 			var messenger = Mvx.Resolve<IMvxMessenger>();
@@ -271,7 +272,7 @@ namespace MelbeTo.Core.ViewModels
                 MvxTrace.Trace(ex.Message);
 
                 AlertMessage = "Unable to load data. Error has been reported. Contact Support.";
-                AlertLevel = AlertLevel.Error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
 
                 Crashes.TrackError(ex, new Dictionary<string, string> { { "Sevirity", "Error" } });

@@ -2,7 +2,6 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Platform;
 using Acr.DeviceInfo;
-using MelbeTo.Common.Entities.Dtos;
 using MvvmCross.Plugins.Messenger;
 using Plugin.Settings;
 using Xamarin;

@@ -8,6 +8,7 @@ using MvvmCross.Platform.Platform;
 using MvvmCross.Plugins.Messenger;
 using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {

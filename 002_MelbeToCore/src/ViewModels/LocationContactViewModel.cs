@@ -11,6 +11,7 @@ using MelbeTo.Core.Helpers;
 using MvvmCross.Plugins.PhoneCall;
 using MvvmCross.Plugins.Email;
 using MelbeTo.Common;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -292,7 +293,7 @@ namespace MelbeTo.Core.ViewModels
 			}
 
 			var m = Mvx.Resolve<IMvxMessenger>();
-            var msg = new ContactUpdatedMessage(this, Contact);
+            var msg = new ContactUpdatedMessage(this, Contact, null);
             // Listeners get the saved contact before the screen closes.
             m.Publish<ContactUpdatedMessage>(msg);
 
@@ -315,7 +316,7 @@ namespace MelbeTo.Core.ViewModels
 			if ( IsTablet )
 			{
 				AlertMessage = "Unable to call from this device";
-				AlertLevel = AlertLevel.Error;
+				AlertLevel = AlertLevel.Critical;
 				AlertVisible = true;
 			}
 			else
@@ -341,7 +342,7 @@ namespace MelbeTo.Core.ViewModels
 			     ContactType == null || ContactType.ContactTypeId == -1 )
 			{
 				AlertMessage = "Please enter First Name and Contact Type";
-				AlertLevel = AlertLevel.Error;
+				AlertLevel = AlertLevel.Critical;
 				AlertVisible = true;
 				return false;
 			}

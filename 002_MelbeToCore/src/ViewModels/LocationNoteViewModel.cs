@@ -9,6 +9,7 @@ using MvvmCross.Platform;
 using MvvmCross.Platform.Platform;
 using System.Windows.Input;
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -239,7 +240,7 @@ namespace MelbeTo.Core.ViewModels
             if (string.IsNullOrEmpty(Note.Title) || string.IsNullOrEmpty(Note.Description) || EventType == null || EventType.EventTypeId == -1)
             {
                 AlertMessage = "Please enter Title, Event and Note";
-                AlertLevel = AlertLevel.DANGER;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
                 return false;
             }

@@ -39,7 +39,7 @@ namespace MelbeTo.Core.ViewModels
             if (String.IsNullOrWhiteSpace(UserName) || String.IsNullOrWhiteSpace(Password))
             {
                 AlertMessage = "Please enter username and password.";
-                AlertLevel = AlertLevel.warning;
+                AlertLevel = AlertLevel.Warning;
                 AlertVisible = true;
                 return;
             }
@@ -54,7 +54,7 @@ namespace MelbeTo.Core.ViewModels
 
                 if (user != null)
                 {
-                    var settings = new Settings();
+                    var settings = new MelbeTo.Common.Entities.Settings();
                     UserName = UserName;
                     UserToken = WebRequestHelper.GetAuthenticationToken(UserName, Password);
                     IsAuthenticated = true;
@@ -69,12 +69,12 @@ namespace MelbeTo.Core.ViewModels
                     SettingsRepo.Insert(settings);
                     IsBusy = false;
 
-                    ShowViewModel<InitialSetupViewModel>(new { AreCallBacksRequired = true, ClearCachedData = false });
+                    ShowViewModel<InitialSetupViewModel>(new { login = true, background = false });
                     return;
                 }
 
                 AlertMessage = "Login Unsuccessful...";
-                AlertLevel = AlertLevel.warning;
+                AlertLevel = AlertLevel.Warning;
                 AlertVisible = true;
                 IsBusy = false;
                 Mvx.Resolve<IMvxMessenger>().Publish(new LoginCompleteMessage(this));
@@ -83,7 +83,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 MvxTrace.Trace(we.Message);
                 AlertMessage = "Invalid username or password";
-                AlertLevel = AlertLevel.error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
                 Crashes.TrackError(we, new Dictionary<string, string> {{"Sevirity","Error"}});
                 IsBusy = false;
@@ -94,7 +94,7 @@ namespace MelbeTo.Core.ViewModels
                 // Handle authentication exceptions here
                 MvxTrace.Trace(e.Message);
                 AlertMessage = e.Message;
-                AlertLevel = AlertLevel.error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
                 Crashes.TrackError(e, new Dictionary<string, string> { { "Sevirity", "Error" } });
                 IsBusy = false;

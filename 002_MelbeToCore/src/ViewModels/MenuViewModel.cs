@@ -12,6 +12,7 @@ using Microsoft.AppCenter.Crashes;
 using MvvmCross.Plugins.Email;
 using MvvmCross.Plugins.PhoneCall;
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -50,7 +51,7 @@ namespace MelbeTo.Core.ViewModels
 
                 // Hidden when there is no value collection or no answer has failed to submit; only
                 // SubmitFailed counts, not pending uploads.
-                if (list == null || list.Where(x => x.SurveyUploadStatus == UploadState.SubmitFailed).Count() == 0)
+                if (list == null || list.Where(x => x.SurveyUploadStatus == UploadState.Error).Count() == 0)
                 {
                     return true;
                 }
@@ -80,7 +81,7 @@ namespace MelbeTo.Core.ViewModels
 
                 // Counts the same SubmitFailed filter used by IsHistoryViewBadgeViewHidden, so the
                 // badge is shown exactly when this is above zero.
-                return list.Where(x => x.SurveyUploadStatus == UploadState.SubmitFailed).Count();
+                return list.Where(x => x.SurveyUploadStatus == UploadState.Error).Count();
             }
         }
         #endregion
@@ -236,7 +237,7 @@ namespace MelbeTo.Core.ViewModels
             if (pending)
             {
                 AlertMessage = "Some of the surveys have not been uploaded yet. Please try again when all surveys are uploaded.";
-                AlertLevel = AlertLevel.Error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
             }
             else
@@ -282,7 +283,7 @@ namespace MelbeTo.Core.ViewModels
             if (this.IsTablet)
             {
                 AlertMessage = "Support\nPlease call\n1-555-010-0100";
-                AlertLevel = AlertLevel.Error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
             }
             else
@@ -334,19 +335,19 @@ namespace MelbeTo.Core.ViewModels
 
         private void RefreshData()
         {
-            bool canConnect = _reachabilityService.IsHostReachable(Settings.ServerSettings);
+            bool canConnect = _reachabilityService.IsHostReachable(Helpers.Settings.ServerSettings);
 
             // Setup is opened with both flags false, so it runs as a full initial load rather than
             // an account refresh.
             if (canConnect)
             {
                 //connected, reset session to initial data.
-                ShowViewModel<InitialSetupViewModel>(new { isAccountRefresh = false, isForExisting = false });
+                ShowViewModel<InitialSetupViewModel>(new { login = false, background = false });
             }
             else
             {
                 AlertMessage = "Unable to connect to the service.  Please verify you are connected to the internet.";
-                AlertLevel = AlertLevel.Error;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
             }
         }

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Core.Services;
 
-using MelbeTo.Common.Alerts;
 using MelbeTo.Common.Entities;
 
 namespace MelbeTo.Core.ViewModels

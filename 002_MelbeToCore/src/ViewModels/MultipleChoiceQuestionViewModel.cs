@@ -10,7 +10,6 @@ using MvvmCross.Platform.Platform;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Core.Services;
 using MelbeTo.Common;
-using MelbeTo.Common.Helpers;
 using MelbeTo.Common.Entities;
 using MvvmCross.Plugins.Messenger;
 
@@ -150,7 +149,7 @@ namespace MelbeTo.Core.ViewModels
         {
             var session = Core.Helpers.AppContext.GetAppContext().UserSessionState;
             // selectedTagMasterId is null while the placeholder is shown.
-            ShowViewModel<MultipleChoiceListViewModel>(new { surveyId = SurveyId, id = Id, questionIndex = QuestionIndex, selectedTagMasterId = SelectedItem[0].AnswerId, parentQuestionId = Question.ParentQuestionId });
+            ShowViewModel<MultipleChoiceListViewModel>(new { stringSurveyId = SurveyId, id = Id, questionIndex = QuestionIndex, selectedItem = SelectedItem[0].AnswerId, questionId = Question.ParentQuestionId });
         }
 
         public override void SaveData()
@@ -196,7 +195,7 @@ namespace MelbeTo.Core.ViewModels
                     answer.AnswerId = SelectedItem[0].AnswerId;
                     answer.AnswerText = SelectedItem[0].Name;
                 }
-                answer.AnswerType = PacketAnswerType.Static;
+                answer.AnswerType = PacketAnswerType.General;
                 PacketAnswer.Answers.Add(answer);
             }
             else
@@ -209,7 +208,7 @@ namespace MelbeTo.Core.ViewModels
                     answer.AnswerId = SelectedItem[0].AnswerId;
                     answer.AnswerText = SelectedItem[0].Name;
                 }
-                answer.AnswerType = PacketAnswerType.Static;
+                answer.AnswerType = PacketAnswerType.General;
             }
         }
     }

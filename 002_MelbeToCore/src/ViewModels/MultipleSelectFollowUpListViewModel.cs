@@ -7,14 +7,13 @@ using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using MelbeTo.Common;
 using MelbeTo.Common.Entities;
-using MelbeTo.Core.Clients;
 using MelbeTo.Core.Helpers;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
-using Language = MelbeTo.Common.Helpers.Language;
 using MvvmCross.Platform.UI;
 using MvvmCross.Platform.Platform;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -549,7 +548,7 @@ namespace MelbeTo.Core.ViewModels
 
             if (!isLast)
             {
-				this.ShowViewModel<AddNotesQuestionViewModel>(new { SurveyId = this.SurveyId, Id = this.Id, QuestionIndex = currentIndex, FeedBackText = text, validationNeeded = true, productName = this.SelectedProduct.Name, productIndex = this.Index, productId = this.SelectedProduct.ProductId });
+				this.ShowViewModel<AddNotesQuestionViewModel>(new { stringSurveyId = this.SurveyId, id = this.Id, questionIndex = currentIndex, feedback = text, multiSelectWithFollowUp = true, productName = this.SelectedProduct.Name, index = this.Index, productid = this.SelectedProduct.ProductId });
             }
         }
 
@@ -596,7 +595,7 @@ namespace MelbeTo.Core.ViewModels
                     // The array must hold exactly the file name and then the survey id.
                     if (stringArray != null && stringArray.Length == 2)
                     {
-                        this.ShowViewModel<AndroidVideoViewModel>(new { FileName = stringArray[0], SurveyId = stringArray[1] });
+                        this.ShowViewModel<AndroidVideoViewModel>(new { filename = stringArray[0], directory = stringArray[1] });
                     }
                 });
             }
@@ -997,7 +996,7 @@ namespace MelbeTo.Core.ViewModels
 				}
 
 
-                this.ShowViewModel<ProductListViewModel>(new { SurveyId = this.SurveyId, selectedItems = this.AllSelectedProducts, Id = this.Id, QuestionIndex = this.QuestionIndex, selectedProductId = productId, selectedProductName = name });
+                this.ShowViewModel<ProductListViewModel>(new { stringSurveyId = this.SurveyId, selectedItems = this.AllSelectedProducts, id = this.Id, questionIndex = this.QuestionIndex, productId = productId, productName = name });
             }
         }
 
@@ -1025,7 +1024,7 @@ namespace MelbeTo.Core.ViewModels
             var guid = this.Id.ToString();
 
 
-            this.ShowViewModel<DetailImagesViewModel>(new { SurveyId = this.SurveyId, QuestionId = this.Question.QuestionId, IsReferenceQuestion = this.ShowingReferenceImages, ImagesList = String.Join(",", imagesList), GuId = guid, ItemNumber = selectedIndex, ImagePath = selectedItem.URL });
+            this.ShowViewModel<DetailImagesViewModel>(new { stringSurveyId = this.SurveyId, parentquestionId = this.Question.QuestionId, displayReferenceImages = this.ShowingReferenceImages, imageURL = String.Join(",", imagesList), guid = guid, questionIndex = selectedIndex, selectedImageURI = selectedItem.URL });
 
 
             this.CloseImagePopup();
@@ -1151,7 +1150,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.QuestionId = tempViewModel.Question.QuestionId;
                                 viewModelPacket.QuestionText = tempViewModel.Question.QuestionText;
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
-								viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.Text;
+								viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;
                                 viewModelPacket.Answer = tempViewModel.Answer;
 
 
@@ -1180,7 +1179,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.QuestionId = tempViewModel.Question.QuestionId;
                                 viewModelPacket.QuestionText = tempViewModel.Question.QuestionText;
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
-                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.TempText;
+                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.Price;
                                 viewModelPacket.Answer = tempViewModel.DecimalAnswer;
 
 
@@ -1208,7 +1207,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.QuestionId = tempViewModel.Question.QuestionId;
                                 viewModelPacket.QuestionText = tempViewModel.Question.QuestionText;
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
-                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.TempText;
+                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.Quantity;
                                 viewModelPacket.Answer = tempViewModel.NumberAnswer;
 
 
@@ -1237,7 +1236,7 @@ namespace MelbeTo.Core.ViewModels
                                 // this branch is an if/else with the range check, an override
                                 // skips the max test, but the min test below still runs.
                                 this.AlertMessage = "The temperature was overriden and no note was entered explaining why";
-                                this.AlertLevel = AlertLevel.Error;
+                                this.AlertLevel = AlertLevel.Critical;
 
                                 if (!isBack)
                                 {
@@ -1277,7 +1276,7 @@ namespace MelbeTo.Core.ViewModels
                                         this.Warning = true;
                                     }
 
-                                    this.AlertLevel = AlertLevel.Error;
+                                    this.AlertLevel = AlertLevel.Critical;
 
                                     if (!isBack)
                                     {
@@ -1305,7 +1304,7 @@ namespace MelbeTo.Core.ViewModels
                                         this.AlertMessage = this.SelectedProduct.Name + " is below the recommended temp of " + this.SelectedProduct.MinTemp;
                                         this.Warning = true;
                                     }
-                                    this.AlertLevel = AlertLevel.Error;
+                                    this.AlertLevel = AlertLevel.Critical;
                                     // AlertVisible is set here even when isBack is true. Unlike
                                     // the other temperature branches, a below-minimum reading
                                     // raises the alert on the way back as well.
@@ -1325,7 +1324,7 @@ namespace MelbeTo.Core.ViewModels
                                 if (String.IsNullOrEmpty(Feedback))
                                 {
                                     this.AlertMessage = "The temperature was marked not applicable and no note was entered explaining why";
-                                    this.AlertLevel = AlertLevel.Error;
+                                    this.AlertLevel = AlertLevel.Critical;
                                     this.TempValid = false;
 
                                     if (!isBack)
@@ -1347,7 +1346,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.QuestionId = tempViewModel.Question.QuestionId;
                                 viewModelPacket.QuestionText = tempViewModel.Question.QuestionText;
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
-                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.TempText;
+                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.Quantity;
                                 viewModelPacket.Answer = tempViewModel.TempAnswer;
 
                                 this.PacketAnswer.TempOverride = tempViewModel.Override;
@@ -1373,7 +1372,7 @@ namespace MelbeTo.Core.ViewModels
                                 this.AlertMessage = "No Temperature reading found. Please record temperature.";
                                 this.AlertVisible = true;
                                 this.Warning = false;
-                                this.AlertLevel = AlertLevel.Error;
+                                this.AlertLevel = AlertLevel.Critical;
                             }
                         }
                     }
@@ -1393,7 +1392,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.QuestionId = tempViewModel.Question.QuestionId;
                                 viewModelPacket.QuestionText = tempViewModel.Question.QuestionText;
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
-                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.TempText;
+                                viewModelPacket.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;
                                 viewModelPacket.Answer = tempViewModel.DateAnswerString;
 
 
@@ -1426,7 +1425,7 @@ namespace MelbeTo.Core.ViewModels
                                 viewModelPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
                                 viewModelPacket.AnswerId = tempViewModel.SelectedItem[0].AnswerId;
                                 viewModelPacket.AnswerText = tempViewModel.SelectedItem[0].Name;
-                                viewModelPacket.AnswerType = PacketAnswerType.MultipleChoice;
+                                viewModelPacket.AnswerType = PacketAnswerType.General;
 
 
                                 this.PacketAnswer.Answers.Add(viewModelPacket);
@@ -1439,7 +1438,7 @@ namespace MelbeTo.Core.ViewModels
                                 tmpPacket.AnswerTypeId = tempViewModel.Question.AnswerTypeId.ToString();
                                 tmpPacket.AnswerId = tempViewModel.SelectedItem[0].AnswerId;
                                 tmpPacket.AnswerText = tempViewModel.SelectedItem[0].Name;
-                                tmpPacket.AnswerType = PacketAnswerType.MultipleChoice;
+                                tmpPacket.AnswerType = PacketAnswerType.General;
                             }
                         }
                     }
@@ -1469,7 +1468,7 @@ namespace MelbeTo.Core.ViewModels
             if (this.SelectedProduct == null || this.SelectedProduct.ProductId == null && !back)
             {
                 this.AlertMessage = "Please choose a product";
-                this.AlertLevel = AlertLevel.Error;
+                this.AlertLevel = AlertLevel.Critical;
                 this.AlertVisible = true;
                 return;
             }
@@ -1491,7 +1490,7 @@ namespace MelbeTo.Core.ViewModels
 					if (LocalMediaList == null || LocalMediaList.Count == 0)
 					{
 						this.AlertMessage = "This question requires a picture.  If you are unable to take a picture please add a note stating a reason.";
-						this.AlertLevel = AlertLevel.Error;
+						this.AlertLevel = AlertLevel.Critical;
 
 						this.AlertVisible = true;
 						return;

@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Debug = System.Diagnostics.Debug;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -611,15 +612,15 @@ namespace MelbeTo.Core.ViewModels
 
             ShowViewModel<MultipleSelectFollowUpListViewModel>(new
                 {
-                    surveyId = SurveyId,
+                    stringSurveyId = SurveyId,
                     id = Id,
                     questionIndex,
                     productId = pfvo.ProductId,
                     productName = pfvo.Name,
-                    selectedCount = SelectedProducts.Count + 1,
-                    sortOrder = pfvo.SortOrder,
-                    currentRecordedProducts = currentRecordedProducts,
-                    equipmentTempFlag = EquipmentTempFlag
+                    productsAddedCount = SelectedProducts.Count + 1,
+                    productIndex = pfvo.SortOrder,
+                    selectedItems = currentRecordedProducts,
+                    equipmentTemp = EquipmentTempFlag
                 });
         }
 
@@ -634,12 +635,12 @@ namespace MelbeTo.Core.ViewModels
             {
                 ShowViewModel<MultipleSelectFollowUpListViewModel>(new
                 {
-                    surveyId = SurveyId,
+                    stringSurveyId = SurveyId,
                     id = Id,
                     questionIndex = index,
-                    sortOrder = SelectedProducts.Count + 1,
-                    selectedCount = SelectedProducts.Count + 1,
-                    currentRecordedProducts = currentRecordedProducts,
+                    productIndex = SelectedProducts.Count + 1,
+                    productsAddedCount = SelectedProducts.Count + 1,
+                    selectedItems = currentRecordedProducts,
 
 					
 				});
@@ -653,14 +654,14 @@ namespace MelbeTo.Core.ViewModels
                     var product = Question.ProductList.OrderBy(x => x.SortOrder).FirstOrDefault();
                     ShowViewModel<MultipleSelectFollowUpListViewModel>(new
                     {
-                        surveyId = SurveyId,
+                        stringSurveyId = SurveyId,
                         id = Id,
                         questionIndex = index,
                         productId = product.ProductId,
                         productName = product.Name,
-                        sortOrder = SelectedProducts.Count + 1,
-                        selectedCount = 1,
-                        currentRecordedProducts = currentRecordedProducts,
+                        productIndex = SelectedProducts.Count + 1,
+                        productsAddedCount = 1,
+                        selectedItems = currentRecordedProducts,
 
                         
                     });

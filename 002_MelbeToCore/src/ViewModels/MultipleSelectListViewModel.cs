@@ -11,6 +11,7 @@ using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
 
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {

@@ -13,6 +13,7 @@ using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
 
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -179,7 +180,7 @@ namespace MelbeTo.Core.ViewModels
                         QuestionId = Question.QuestionId,
                         ProductId = answer.ProductId,
                         ProductText = answer.Name,
-                        AnswerType = PacketAnswerType.RSX
+                        AnswerType = PacketAnswerType.Product
                     };
                     PacketAnswer.Answers.Add(packetAnswer);
 

@@ -10,6 +10,7 @@ using MelbeTo.Core.Helpers;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Platform;
 using MelbeTo.Common.Entities;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {

@@ -6,7 +6,6 @@ using MelbeTo.Common;
 using System.Collections.Generic;
 using MelbeTo.Core.Services;
 using MelbeTo.Common.Entities;
-using MelbeTo.Common.Helpers;
 using System.Linq;
 
 namespace MelbeTo.Core.ViewModels
@@ -125,7 +124,7 @@ namespace MelbeTo.Core.ViewModels
                 PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
-                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.TextBox;
+                userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.Quantity;
                 userEntryAnswer.Answer = NumberAnswer;
                 PacketAnswer.UserEntryAnswers.Add(userEntryAnswer);
             }
@@ -167,7 +166,7 @@ namespace MelbeTo.Core.ViewModels
                 // parses, is empty or is "-": "12ab" becomes "12".
                 NumberAnswer = s.Substring(0, s.Length - 1);
                 AlertMessage = "Not a valid number";
-                AlertLevel = AlertLevel.ERROR;
+                AlertLevel = AlertLevel.Critical;
                 AlertVisible = true;
                 return;
             }

@@ -9,6 +9,7 @@ using MelbeTo.Common.Entities;
 using System.Windows.Input;
 using MvvmCross.Platform.Platform;
 using MvvmCross.Plugins.Messenger;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 
 namespace MelbeTo.Core.ViewModels

@@ -6,6 +6,7 @@ using MvvmCross.Platform.Platform;
 using MvvmCross.Plugins.Location;
 using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
+using Settings = MelbeTo.Core.Helpers.Settings;
 
 namespace MelbeTo.Core.ViewModels
 {

@@ -1,5 +1,6 @@
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform.Platform;
+using MvvmCross.Platform;
 using MelbeTo.Common.Entities;
 using System;
 using System.Collections.Generic;
@@ -11,6 +12,7 @@ using MelbeTo.Core.Repositories;
 using MelbeTo.Core.Helpers;
 using MelbeTo.Common;
 using Microsoft.AppCenter.Crashes;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -269,7 +271,7 @@ namespace MelbeTo.Core.ViewModels
                 // HH:mm:ss.fff.
                 surveyPacket.SurveyStartDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 surveyPacket.CreateDateTime = DateTime.Now;
-                surveyPacket.SurveyUploadStatus = UploadState.NotSent;
+                surveyPacket.SurveyUploadStatus = UploadState.Draft;
                 surveyPacket.Latitude = AppContext.GetAppContext().Lat.ToString();
                 surveyPacket.Longitude = AppContext.GetAppContext().Lng.ToString();
 
@@ -316,7 +318,7 @@ namespace MelbeTo.Core.ViewModels
             // The question screen receives the packet id so it can find the packet stored above.
             ShowViewModel<BaseQuestionViewModel>(new
             {
-                surveyId = surveyTobeConverted.SurveyID.ToString(),
+                stringSurveyId = surveyTobeConverted.SurveyID.ToString(),
                 id = surveyPacket.Id
             });
         }

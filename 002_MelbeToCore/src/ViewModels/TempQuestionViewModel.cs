@@ -10,6 +10,7 @@ using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 using MelbeTo.Core.Helpers;
 using MvvmCross.Platform.Platform;
+using AppContext = MelbeTo.Core.Helpers.AppContext;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -349,7 +350,7 @@ namespace MelbeTo.Core.ViewModels
 				var answer = new PacketUserEntryAnswer
 				{
 					QuestionId = Question.QuestionId,
-					UserEntryAnswerType = PacketUserEntryAnswerType.Temp,
+					UserEntryAnswerType = PacketUserEntryAnswerType.Quantity,
 					Answer = TempAnswer
 				};
 
@@ -400,7 +401,7 @@ namespace MelbeTo.Core.ViewModels
 					{
 						TempAnswer = input.Substring(0, input.Length - 1);
 						AlertMessage = "Not a valid number";
-						AlertLevel = AlertLevel.Error;
+						AlertLevel = AlertLevel.Critical;
 						AlertVisible = true;
 					}
 				}
@@ -480,7 +481,7 @@ namespace MelbeTo.Core.ViewModels
 			Timeout = true;
 
 			AlertMessage = "Temp has stabilized";
-			AlertLevel = AlertLevel.Error;
+			AlertLevel = AlertLevel.Critical;
 			AlertVisible = true;
 			Status = "COMPLETE";
 
@@ -514,7 +515,7 @@ namespace MelbeTo.Core.ViewModels
 			// carrying UniqueId.
 			if((string.IsNullOrEmpty(qID) == true) || (string.Equals(qID, "-1") == true) || (string.Equals(qID, "0") == true))
 			{
-				ShowViewModel<AddNotesQuestionViewModel>(new { SurveyId = SurveyId, Id = Id, QuestionIndex = QuestionIndex, Record = Feedback});	
+				ShowViewModel<AddNotesQuestionViewModel>(new { stringSurveyId = SurveyId, id = Id, questionIndex = QuestionIndex, feedback = Feedback});	
 			}
 			else
 			{

@@ -1,0 +1,39 @@
+// Stand-in for the MVVM framework's value converters used by bindings.
+using System;
+using System.Globalization;
+
+namespace MvvmCross.Platform.Converters
+{
+	public interface IMvxValueConverter
+	{
+		object Convert (object value, Type targetType, object parameter, CultureInfo culture);
+		object ConvertBack (object value, Type targetType, object parameter, CultureInfo culture);
+	}
+
+	public abstract class MvxValueConverter<TFrom, TTo> : IMvxValueConverter
+	{
+		public object Convert (object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return Convert (value == null ? default (TFrom) : (TFrom)value, targetType, parameter, culture);
+		}
+
+		public object ConvertBack (object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return ConvertBack (value == null ? default (TTo) : (TTo)value, targetType, parameter, culture);
+		}
+
+		protected virtual TTo Convert (TFrom value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException (GetType ().Name + " does not convert");
+		}
+
+		protected virtual TFrom ConvertBack (TTo value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException (GetType ().Name + " does not convert back");
+		}
+	}
+
+	public abstract class MvxValueConverter<TFrom> : MvxValueConverter<TFrom, object>
+	{
+	}
+}
