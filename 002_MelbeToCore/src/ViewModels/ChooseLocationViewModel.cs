@@ -242,7 +242,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         public float BaseHeight
         {
-            get { return (DeviceInfo.Hardware.IsTablet) ? 60 : 40; }
+            get { return (Acr.DeviceInfo.DeviceInfo.Hardware.IsTablet) ? 60 : 40; }
         }
 
 

@@ -50,7 +50,7 @@ namespace MelbeTo.Core.ViewModels
                 var list = AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Values;
 
                 // Hidden when there is no value collection or no answer has failed to submit; only
-                // SubmitFailed counts, not pending uploads.
+                // Error counts, not pending uploads.
                 if (list == null || list.Where(x => x.SurveyUploadStatus == UploadState.Error).Count() == 0)
                 {
                     return true;
@@ -79,7 +79,7 @@ namespace MelbeTo.Core.ViewModels
                     return 0;
                 }
 
-                // Counts the same SubmitFailed filter used by IsHistoryViewBadgeViewHidden, so the
+                // Counts the same Error filter used by IsHistoryViewBadgeViewHidden, so the
                 // badge is shown exactly when this is above zero.
                 return list.Where(x => x.SurveyUploadStatus == UploadState.Error).Count();
             }
@@ -337,8 +337,8 @@ namespace MelbeTo.Core.ViewModels
         {
             bool canConnect = _reachabilityService.IsHostReachable(Helpers.Settings.ServerSettings);
 
-            // Setup is opened with both flags false, so it runs as a full initial load rather than
-            // an account refresh.
+            // Setup is opened as neither a login nor a background load: it reloads the data and
+            // then goes on to location choice.
             if (canConnect)
             {
                 //connected, reset session to initial data.

@@ -1,0 +1,48 @@
+using System;
+using SQLite;
+using MvvmCross.Plugins.Sqlite;
+using MelbeTo.Common;
+using MelbeTo.Common.Entities;
+using Newtonsoft.Json;
+
+namespace MelbeTo.Core
+{
+    /// <summary>
+    /// Keeps each user's subscription as one JSON row in the JsonEntity table, keyed by user id.
+    /// </summary>
+    public class SubscriptionRepository : ISubscriptionRepository
+    {
+        private readonly SQLiteConnection _connection;
+
+        public SubscriptionRepository(IMvxSqliteConnectionFactory factory)
+        {
+            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection.CreateTable<JsonEntity>();
+        }
+
+        public void SaveSubscription(string userId, Subsription subsription, JsonObjectType type)
+        {
+            var entity = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.Subscription && t.Id == userId).FirstOrDefault();
+            if (entity != null)
+            {
+                entity.ObjectData = JsonConvert.SerializeObject(subsription);
+                entity.ObjectType = type;
+                _connection.Update(entity);
+            }
+            else
+            {
+                entity = new JsonEntity { Id = userId, ObjectType = type, ObjectData = JsonConvert.SerializeObject(subsription), Created = DateTime.Now };
+                _connection.Insert(entity);
+            }
+        }
+
+        /// <summary>
+        /// Null when the user has no subscription stored.
+        /// </summary>
+        public Subsription GetSubscription(string userId)
+        {
+            var entity = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.Subscription && t.Id == userId).FirstOrDefault();
+            return entity == null ? null : JsonConvert.DeserializeObject<Subsription>(entity.ObjectData);
+        }
+    }
+}
