@@ -161,7 +161,7 @@ namespace MelbeTo.Core.ViewModels
         }
 
         /// <summary>
-        /// Any state other than SUCCESS counts as an error; a null entry does not.
+        /// Any state other than Uploaded counts as an error; a null entry does not.
         /// </summary>
         public bool IsError(int index)
         {

@@ -71,7 +71,7 @@ namespace MelbeTo.Core.ViewModels
 
             SurveyPacketList spaList = us.CurrentAnswerList[Id];
             // Status and completion time are set before SaveUserSession, so the saved session
-            // already holds the packet as Ready.
+            // already holds the packet as PendingUpload.
             spaList.SurveyUploadStatus = UploadState.PendingUpload;
             spaList.SurveyCompleteDateTime = DateTime.Now;
 

@@ -420,7 +420,7 @@ namespace MelbeTo.Core.ViewModels
                         int decimalIndex = spl.SurveyStartDateTime.IndexOf ('.');
                         string cleaned = spl.SurveyStartDateTime;
                         if (decimalIndex > 0) {
-                            cleaned = spl.SurveyStartDateTime.Substring (0, decimalIndex - 1);
+                            cleaned = spl.SurveyStartDateTime.Substring (0, decimalIndex);
                         }
 
                         // Parsed with the current culture; text that is not a date throws.
