@@ -1,5 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Android;
+using Android.App;
+using MelbeTo.Droid;
+using MelbeTo.Droid.Activities;
+using MvvmCross.Core.Navigation;
+using MvvmCross.Platform;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -7,27 +16,85 @@ using Xunit;
 namespace MelbeTo.Tests
 {
     /// <summary>
-    /// Starts the app once per test run as the platform's Setup does: device storage in a fresh
-    /// temp folder, the plugins registered, then App.Initialize.
+    /// Starts the app once per test run the way Android does, on the stand-in device: device
+    /// storage in a fresh temp folder, the application (which runs Setup), then the launcher,
+    /// which shows the login screen. The other helpers are what a person does on the device.
     /// </summary>
     public static class TestApp
     {
         private static readonly object _lock = new object();
-        private static bool _started;
+        private static IMvxViewPresenter _presenter;
 
         public static void EnsureStarted()
         {
             lock (_lock)
             {
-                if (_started)
+                if (_presenter != null)
                     return;
                 var home = Path.Combine(Path.GetTempPath(), "melbeto-tests-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(home);
                 Environment.SetEnvironmentVariable("HOME", home);
-                MvvmCross.Plugins.PluginRegistration.RegisterAll();
-                new MelbeTo.Core.App().Initialize();
-                _started = true;
+                Device.Launch(typeof(Setup).Assembly);
+                Device.WaitFor(() => Device.CurrentActivity is LoginActivity);
+                _presenter = Mvx.Resolve<IMvxViewPresenter>();
             }
+        }
+
+        /// <summary>
+        /// The login screen or the location screens, whichever shows (with the device's presenter:
+        /// a test class may have registered its own).
+        /// </summary>
+        private static Activity Current()
+        {
+            EnsureStarted();
+            Mvx.RegisterSingleton(_presenter);
+            Device.WaitFor(() => Device.CurrentActivity is LoginActivity || Device.CurrentActivity is SlideoutNavigationActivity);
+            return Device.CurrentActivity;
+        }
+
+        /// <summary>Types the name and password on the login screen (signing out first) and taps sign-in.</summary>
+        public static void SignIn(string userName, string password)
+        {
+            if (Current() is SlideoutNavigationActivity)
+            {
+                Device.Tap("toolbar");
+                Device.Tap("menuSignOut");
+                Device.WaitFor(() => Device.CurrentActivity is LoginActivity);
+            }
+            while (Device.OpenDialogs.Count > 0)
+                Device.Back();
+            Device.Type("userName", userName);
+            Device.Type("password", password);
+            Device.Tap("login");
+        }
+
+        /// <summary>The location list after the first seed user signs in; returns its location names.</summary>
+        public static IList<string> AtLocationList(JObject seed)
+        {
+            var user = seed["Users"][0];
+            SignIn((string)user["UserName"], (string)user["Password"]);
+            var names = LocationNames(seed);
+            Device.WaitFor(() => Device.Rows("locationList").Count == names.Count);
+            return names;
+        }
+
+        /// <summary>The names of the first seed user's locations, sorted.</summary>
+        public static IList<string> LocationNames(JObject seed)
+        {
+            return seed["Users"][0]["Locations"].Select(id => (string)seed["Locations"].First(l => (long)l["LocationId"] == (long)id)["Name"]).OrderBy(n => n).ToList();
+        }
+
+        /// <summary>The first text of each row of a shown list.</summary>
+        public static IEnumerable<string> Names(string listId)
+        {
+            return Device.Rows(listId).Select(row => row.Split(" | ")[0]).OrderBy(n => n);
+        }
+
+        /// <summary>The message of the alert that opens on the current screen.</summary>
+        public static string Alert()
+        {
+            Device.WaitFor(() => Device.OpenDialogs.Count > 0);
+            return ((AlertDialog)Device.OpenDialogs.Last()).Message;
         }
     }
 }

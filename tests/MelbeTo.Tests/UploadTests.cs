@@ -20,12 +20,13 @@ namespace MelbeTo.Tests
     /// </summary>
     public class UploadTests : IClassFixture<ServerFixture>
     {
+        static readonly RecordingPresenter Presenter = new RecordingPresenter();
         private readonly ServerFixture _server;
 
         public UploadTests(ServerFixture server)
         {
             _server = server;
-            Mvx.RegisterSingleton<IMvxViewPresenter>(SignInTests.Presenter);
+            Mvx.RegisterSingleton<IMvxViewPresenter>(Presenter);
         }
 
         [Fact]
@@ -103,9 +104,9 @@ namespace MelbeTo.Tests
         private async Task AtLocation()
         {
             var user = _server.Seed["Users"][0];
-            SignInTests.SignIn((string)user["UserName"], (string)user["Password"]);
-            new MvxViewModelLoader().LoadViewModel(await SignInTests.Presenter.WaitFor(typeof(InitialSetupViewModel)));
-            await SignInTests.Presenter.WaitFor(typeof(SlideoutNavigationViewModel));
+            SignIn((string)user["UserName"], (string)user["Password"]);
+            new MvxViewModelLoader().LoadViewModel(await Presenter.WaitFor(typeof(InitialSetupViewModel)));
+            await Presenter.WaitFor(typeof(SlideoutNavigationViewModel));
 
             var locations = Open<ChooseLocationViewModel>();
             await Until(() => locations.Items != null);
@@ -118,7 +119,7 @@ namespace MelbeTo.Tests
             await AtLocation();
             var surveys = Open<SurveyListViewModel>();
             surveys.ChooseSurveyCommand.Execute(surveys.SurveyVOList.First(s => s.SurveyId == (string)_server.Seed["Surveys"][0]["SurveyId"]));
-            var survey = (BaseQuestionViewModel)new MvxViewModelLoader().LoadViewModel(await SignInTests.Presenter.WaitFor(typeof(BaseQuestionViewModel)));
+            var survey = (BaseQuestionViewModel)new MvxViewModelLoader().LoadViewModel(await Presenter.WaitFor(typeof(BaseQuestionViewModel)));
             var question = (GeneralQuestionViewModel)survey.ViewModels[0];
             question.Answer = answer;
             question.SaveData();
@@ -177,6 +178,59 @@ namespace MelbeTo.Tests
             for (var i = 0; i < 300 && !condition(); i++)
                 await Task.Delay(100);
             Assert.True(condition());
+        }
+
+        internal static LoginViewModel SignIn(string userName, string password)
+        {
+            Presenter.Clear();
+            var login = (LoginViewModel)new MvxViewModelLoader().LoadViewModel(new MvxViewModelRequest(typeof(LoginViewModel), null, null, null));
+            login.UserName = userName;
+            login.Password = password;
+            login.LoginCommand.Execute(null);
+            return login;
+        }
+
+        /// <summary>
+        /// Stands where the platform's presenter will be: keeps the navigation requests.
+        /// </summary>
+        internal sealed class RecordingPresenter : IMvxViewPresenter
+        {
+            public readonly List<MvxViewModelRequest> Shown = new List<MvxViewModelRequest>();
+
+            public void Show(MvxViewModelRequest request)
+            {
+                lock (Shown)
+                    Shown.Add(request);
+            }
+
+            public void Close(IMvxViewModel viewModel)
+            {
+            }
+
+            public void ChangePresentation(MvxPresentationHint hint)
+            {
+            }
+
+            public void Clear()
+            {
+                lock (Shown)
+                    Shown.Clear();
+            }
+
+            public async Task<MvxViewModelRequest> WaitFor(Type viewModelType)
+            {
+                for (var i = 0; i < 600; i++)
+                {
+                    lock (Shown)
+                    {
+                        var request = Shown.FirstOrDefault(r => r.ViewModelType == viewModelType);
+                        if (request != null)
+                            return request;
+                    }
+                    await Task.Delay(100);
+                }
+                throw new TimeoutException("No navigation to " + viewModelType.Name);
+            }
         }
     }
 }

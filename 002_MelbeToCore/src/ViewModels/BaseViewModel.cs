@@ -434,7 +434,7 @@ namespace MelbeTo.Core.ViewModels
             AppContext.GetAppContext().LocationList = null;
 
             SettingsRepo.Delete(AppContext.GetAppContext().UserSettings);
-            UserSettings = null;
+            AppContext.GetAppContext().UserSettings = null;
 
             ShowViewModel<LoginViewModel>();
         }

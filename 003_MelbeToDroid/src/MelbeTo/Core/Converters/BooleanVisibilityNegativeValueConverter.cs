@@ -3,7 +3,6 @@ using Android.Views;
 using MvvmCross.Platform.Converters;
 using System;
 using System.Globalization;
-using Java.Lang.Reflect;
 namespace MelbeTo.Core.Converters
 {
     /// <summary>

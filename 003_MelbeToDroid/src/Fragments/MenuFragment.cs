@@ -1,0 +1,39 @@
+using Android.OS;
+using Android.Runtime;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Droid.Shared.Attributes;
+using MelbeTo.Core;
+using MelbeTo.Core.ViewModels;
+
+namespace MelbeTo.Droid.Fragments
+{
+    /// <summary>
+    /// The side menu in the slideout host's drawer; its entries are bound in fragment_menu.
+    /// </summary>
+    [MvxFragment(typeof(SlideoutNavigationViewModel), Resource.Id.navigation_frame, false)]
+    [Register("melbeto.droid.fragments.MenuFragment")]
+    public class MenuFragment : BaseFragment<MenuViewModel>
+    {
+        protected BindableAlertDialog _alert;
+
+        protected override int FragmentId
+        {
+            get { return Resource.Layout.fragment_menu; }
+        }
+
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = base.OnCreateView(inflater, container, savedInstanceState);
+
+            _alert = new BindableAlertDialog(view.Context);
+
+            var set = this.CreateBindingSet<MenuFragment, MenuViewModel>();
+            set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
+            set.Bind(_alert).For(p => p.Level).To(vm => vm.AlertLevel);
+            set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);
+            set.Apply();
+
+            return view;
+        }
+    }
+}
