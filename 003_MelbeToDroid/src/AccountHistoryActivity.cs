@@ -27,8 +27,30 @@ namespace MelbeTo.Droid
         }
 
 
+        /// <summary>
+        /// Builds a fresh dialog_alert for each tap: resend, email support, delete and cancel. The
+        /// helpers only run their command, so each option also closes the dialog here.
+        /// </summary>
         void listView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
+            Dialog alert = new Dialog(this, Resource.Style.Dialog);
+            alert.SetContentView(Resource.Layout.dialog_alert);
+
+            TextView text = (TextView)alert.FindViewById(Resource.Id.alertTitle);
+            TextView option1 = (TextView)alert.FindViewById(Resource.Id.option1);
+            TextView option2 = (TextView)alert.FindViewById(Resource.Id.option2);
+            TextView option3 = (TextView)alert.FindViewById(Resource.Id.option3);
+            TextView cancel = (TextView)alert.FindViewById(Resource.Id.cancelOption);
+
+            text.Text = ViewModel.GetName(e.Position);
+            CreateResendButton(option1, e.Position);
+            CreateEmailButton(option2, e.Position);
+            CreateDeleteButton(option3, e.Position);
+            CreateCancelButton(cancel, e.Position, alert);
+            foreach (TextView option in new[] { option1, option2, option3 })
+                option.Click += (o, a) => alert.Dismiss();
+
+            alert.Show();
         }
 
         /// <summary>

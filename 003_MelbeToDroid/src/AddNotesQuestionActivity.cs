@@ -9,7 +9,8 @@ using MvvmCross.Droid.Support.V7.AppCompat;
 namespace MelbeTo.Droid
 {
 	/// <summary>
-	/// Screen for entering notes. All content and commands come from the add_notes layout bindings.
+	/// Screen for entering notes. All content and commands come from the add_notes layout bindings;
+	/// a maintenance note for the question is offered when it opens.
 	/// </summary>
 	[Activity (Label = "Melbeto",
 		Theme="@style/AppTheme",
@@ -22,6 +23,18 @@ namespace MelbeTo.Droid
 			base.OnCreate (bundle);
 
 			SetContentView (Resource.Layout.add_notes);
+
+			// A maintenance note kept for this location and question is offered as the note.
+			if (ViewModel.ShowDonloadNote ())
+			{
+				new AlertDialog.Builder (this)
+					.SetTitle ("Maintenance note")
+					.SetMessage (ViewModel.MaintenanceNote)
+					.SetPositiveButton ("USE", (sender, e) => ViewModel.GetNote ())
+					.SetNegativeButton ("NO", (sender, e) => { })
+					.Create ()
+					.Show ();
+			}
 		}
     }
 }

@@ -15,6 +15,7 @@ namespace MelbeTo.Droid
     {
         private AlertDialog _alertDialog;
         private Context _context;
+        private BaseViewModel _viewModel;
 
         public string Message
         {
@@ -42,13 +43,15 @@ namespace MelbeTo.Droid
 
                 if (value)
                 {
-                    // OK writes AlertVisible = false back to the hosting screen's view model so
-                    // the binding and the dialog stay in step. Hosts of other types get no
-                    // write-back.
+                    // OK writes AlertVisible = false back to the view model given (a fragment's),
+                    // else to the hosting screen's view model, so the binding and the dialog stay
+                    // in step. Hosts of other types get no write-back.
                     _alertDialog = new AlertDialog.Builder(_context)
                              .SetPositiveButton("OK", (o, args) =>
                              {
-                                 if (_context is MvvmCross.Droid.Support.V7.AppCompat.MvxCachingFragmentCompatActivity)
+                                 if (_viewModel != null)
+                                     _viewModel.AlertVisible = false;
+                                 else if (_context is MvvmCross.Droid.Support.V7.AppCompat.MvxCachingFragmentCompatActivity)
                                      ((_context as MvvmCross.Droid.Support.V7.AppCompat.MvxCachingFragmentCompatActivity).ViewModel as BaseViewModel).AlertVisible = false;
                                  else if (_context is MvvmCross.Droid.Views.MvxActivity)
                                      ((_context as MvvmCross.Droid.Views.MvxActivity).ViewModel as BaseViewModel).AlertVisible = false;
@@ -109,9 +112,10 @@ namespace MelbeTo.Droid
             }
         }
 
-        public BindableAlertDialog(Context context)
+        public BindableAlertDialog(Context context, BaseViewModel viewModel = null)
         {
             _context = context;
+            _viewModel = viewModel;
         }
 
         /// <summary>

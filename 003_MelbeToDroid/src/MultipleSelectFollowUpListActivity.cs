@@ -131,6 +131,14 @@ namespace MelbeTo.Droid
             var recyclerView = (MvxRecyclerView)this.FindViewById(Resource.Id.Images);
             RecyclerView.LayoutManager layout = new LinearLayoutManager(this, LinearLayoutManager.Horizontal, false);
             recyclerView.SetLayoutManager(layout);
+            // A video plays in the video screen; a picture opens in the image viewer.
+            recyclerView.ItemClick = new MvvmCross.Core.ViewModels.MvxCommand<MelbeTo.Common.Entities.MediaEntity>(item =>
+            {
+                if (item.URL.EndsWith(".mov"))
+                    ViewModel.ShowAndroidVideoActivityCommand.Execute(new[] { item.URL, Constants.SurveyFolderName(ViewModel.SurveyId, ViewModel.Id) });
+                else
+                    ViewModel.ChooseItemCommand.Execute(item);
+            });
 
             var takeVideoIcon = (LinearLayout)this.FindViewById(Resource.Id.TakeVideoIconubQuestion);
             takeVideoIcon.Click += (sender, args) =>
@@ -383,6 +391,14 @@ namespace MelbeTo.Droid
                 else if (question.GetType().Name.Contains("CurrencyQuestionViewModel"))
                 {
                     questionFragment = new CurrencyQuestionFragment { ViewModel = (CurrencyQuestionViewModel)question };
+                    this.SupportFragmentManager
+                        .BeginTransaction()
+                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Commit();
+                }
+                else if (question.GetType().Name.Contains("TempQuestionViewModel"))
+                {
+                    questionFragment = new TempQuestionFragment { ViewModel = (TempQuestionViewModel)question };
                     this.SupportFragmentManager
                         .BeginTransaction()
                         .Add(questionFrame.Id, questionFragment, "Question" + index)

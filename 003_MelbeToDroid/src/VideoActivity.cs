@@ -2,6 +2,8 @@ using Android.App;
 using Android.OS;
 
 using MvvmCross.Droid.Support.V7.AppCompat;
+using MvvmCross.Platform;
+using MvvmCross.Plugins.File;
 
 using MelbeTo.Core.ViewModels;
 using Android.Media;
@@ -17,8 +19,8 @@ namespace MelbeTo.Droid
 {
 
 	/// <summary>
-	/// Plays the media URI passed in the "mediaURI" intent extra, using the standard playback
-	/// controls.
+	/// Plays the video its view model names (the file's name in its directory of the file store),
+	/// using the standard playback controls.
 	/// </summary>
 	[Activity (Label = "Melbeto",
 		Theme="@style/AppTheme",
@@ -39,8 +41,7 @@ namespace MelbeTo.Droid
 
 			SetContentView (Resource.Layout.video);
 
-			// No null check is made here; Uri.Parse below receives whatever the extra holds.
-			string uri = Intent.GetStringExtra("mediaURI");
+			string uri = Mvx.Resolve<IMvxFileStore>().NativePath(System.IO.Path.Combine(ViewModel.Directory, System.IO.Path.GetFileName(ViewModel.FileName)));
 
 			//Get a reference to our controls
 			video = FindViewById<VideoView> (Resource.Id.video);

@@ -318,9 +318,15 @@ namespace Android
 			Post(() => {
 				if (intent.Component == null)
 				{
-					// No app on this device handles implicit intents (camera, dialler...).
+					// No app on this device handles implicit intents (camera, dialler...), except the
+					// camera's video recorder.
 					if (caller != null && requestCode >= 0)
-						caller.PerformResult(requestCode, Result.Canceled, null);
+					{
+						if (intent.Action == Provider.MediaStore.ActionVideoCapture)
+							caller.PerformResult(requestCode, Result.Ok, RecordVideo());
+						else
+							caller.PerformResult(requestCode, Result.Canceled, null);
+					}
 					return;
 				}
 				var activity = (Activity)Activator.CreateInstance(intent.Component);
@@ -338,6 +344,20 @@ namespace Android
 						previous.Finish();
 				}
 			});
+		}
+
+		/// <summary>
+		/// The camera's video recorder: the device has no codecs, so the clip is a bare MP4 header
+		/// (an "ftyp" box), written to Movies in the device's storage folder; the result's data is
+		/// its file URI.
+		/// </summary>
+		static Intent RecordVideo()
+		{
+			var storage = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.DoNotVerify);
+			var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(storage, "Movies")).FullName;
+			var path = System.IO.Path.Combine(folder, "VID_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".mp4");
+			System.IO.File.WriteAllBytes(path, new byte[] { 0, 0, 0, 16, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'i', (byte)'s', (byte)'o', (byte)'m', 0, 0, 2, 0 });
+			return new Intent(Provider.MediaStore.ActionVideoCapture) { Data = Net.Uri.Parse("file://" + path) };
 		}
 
 		internal static void Destroy(Activity activity)

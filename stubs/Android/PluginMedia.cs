@@ -1,6 +1,7 @@
 // Stand-in for the media plugin (Plugin.Media): the device's camera. Taking a photo writes a
 // small placeholder picture to Pictures/<Directory>/<Name> under the device's storage folder
-// (the Personal folder, as the File plugin uses) and returns that file.
+// (the Personal folder, as the File plugin uses) and returns that file. Video is recorded
+// through the camera app's intent (see Device).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -69,10 +70,10 @@ namespace Plugin.Media
 				get { return _initialized; }
 			}
 
-			/// <summary>The device has no app that records video.</summary>
+			/// <summary>The device's camera app records video (a placeholder clip, see Device).</summary>
 			public bool IsTakeVideoSupported
 			{
-				get { return false; }
+				get { return _initialized; }
 			}
 
 			public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)

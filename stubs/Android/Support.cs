@@ -363,6 +363,14 @@ namespace Android.Support.V4.App
 
 		public FragmentManager SupportFragmentManager { get; private set; }
 
+		/// <summary>The fragments shown resume with the activity.</summary>
+		protected override void OnResume()
+		{
+			base.OnResume();
+			foreach (var fragment in SupportFragmentManager.Added.ToList())
+				fragment.OnResume();
+		}
+
 		/// <summary>Back undoes the last fragment transaction on the back stack, or finishes the activity.</summary>
 		public override void OnBackPressed()
 		{

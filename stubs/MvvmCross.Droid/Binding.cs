@@ -230,7 +230,9 @@ namespace MvvmCross.Binding
 					notifying.PropertyChanged += handler;
 					_watched.Add(new KeyValuePair<INotifyPropertyChanged, PropertyChangedEventHandler>(notifying, handler));
 				}
-				current = GetValue(current, name);
+				// The last value is read by UpdateTarget, which reports a failing getter.
+				if (!ReferenceEquals(name, _path[_path.Length - 1]))
+					current = GetValue(current, name);
 			}
 		}
 

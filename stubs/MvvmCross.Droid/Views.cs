@@ -330,8 +330,9 @@ namespace MvvmCross.Binding.Droid.Views
 
 		public override bool PerformItemClick(View view, int position, long id)
 		{
-			base.PerformItemClick(view, position, id);
+			// The tapped row's item, read before the ItemClick handlers may change the list.
 			var item = _adapter.GetRawItem(position);
+			base.PerformItemClick(view, position, id);
 			if (ItemClick != null && ItemClick.CanExecute(item))
 				ItemClick.Execute(item);
 			return true;

@@ -42,12 +42,27 @@ namespace MelbeTo.Tests
 
         /// <summary>
         /// The login screen or the location screens, whichever shows (with the device's presenter:
-        /// a test class may have registered its own).
+        /// a test class may have registered its own). A screen an earlier test left open is left
+        /// with back (a survey is discarded).
         /// </summary>
         private static Activity Current()
         {
             EnsureStarted();
             Mvx.RegisterSingleton(_presenter);
+            Device.WaitIdle();
+            for (var i = 0; i < 10 && !(Device.CurrentActivity is LoginActivity || Device.CurrentActivity is SlideoutNavigationActivity); i++)
+            {
+                if (Device.OpenDialogs.Count > 0)
+                    Device.Back();
+                else if (Device.CurrentActivity is BaseQuestionActivity)
+                {
+                    Device.Tap("exitSurvey");
+                    Device.PressDialogButton("DISCARD");
+                }
+                else
+                    Device.Back();
+                Device.WaitIdle();
+            }
             Device.WaitFor(() => Device.CurrentActivity is LoginActivity || Device.CurrentActivity is SlideoutNavigationActivity);
             return Device.CurrentActivity;
         }
@@ -57,7 +72,9 @@ namespace MelbeTo.Tests
         {
             if (Current() is SlideoutNavigationActivity)
             {
-                Device.Tap("toolbar");
+                // The menu may still be open from an earlier test.
+                if (!Device.Screen().Contains("menuSignOut"))
+                    Device.Tap("toolbar");
                 Device.Tap("menuSignOut");
                 Device.WaitFor(() => Device.CurrentActivity is LoginActivity);
             }

@@ -818,7 +818,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     if (currentIndex < QuestionList.Count)
                     {
-                        this.Question = this.QuestionList[currentIndex];
+                        this.Question = ((BaseChildQuestionViewModel)ViewModels[currentIndex]).Question;
                     }
                 }
             }

@@ -145,8 +145,9 @@ namespace MelbeTo.Core.ViewModels
             // Keeps only the part after the last "/", so "a/b/c.jpg" gives "c.jpg"; without a "/"
             // the whole string is kept.
             tempImageName[0] = selectedImageURI.Substring(selectedImageURI.LastIndexOf("/") + 1, selectedImageURI.Length - selectedImageURI.LastIndexOf("/") - 1);
-            // The starting row is where that file name appears in the list, or -1 if it is absent.
-            SelectedRow = Array.IndexOf(_imageURLS, tempImageName[0]);
+            // The starting row is the entry that ends with that file name (reference images are
+            // URLs), or -1 if there is none.
+            SelectedRow = Array.FindIndex(_imageURLS, s => s.EndsWith(tempImageName[0]));
             if (displayReferenceImages)
             {
                 loadReferenceImages();

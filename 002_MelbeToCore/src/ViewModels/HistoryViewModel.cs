@@ -53,6 +53,7 @@ namespace MelbeTo.Core.ViewModels
 			// view binds.
 			this._historyViewList = new ObservableCollection<HistoryVO>();
             this.LoadHistoryData();
+            this.StartBackgroundUploadProcess();
         }
 
         public ObservableCollection<HistoryVO> HistoryViewItems

@@ -215,9 +215,8 @@ namespace MelbeTo.Core.ViewModels
             if (LocationList != null)
             {
                 int userIndex = LocationList.IndexOf(UserLocation);
-                // A location at index 0 is not written back here, and one not found (-1) is not
-                // added; the list is saved either way.
-                if (userIndex > 0)
+                // A location not found (-1) is not added; the list is saved either way.
+                if (userIndex >= 0)
                 {
                     LocationList[userIndex] = UserLocation;
                 }

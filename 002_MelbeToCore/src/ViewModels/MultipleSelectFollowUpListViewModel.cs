@@ -592,7 +592,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 return new MvxCommand<String[]>(stringArray =>
                 {
-                    // The array must hold exactly the file name and then the survey id.
+                    // The array must hold exactly the file's path and then its folder.
                     if (stringArray != null && stringArray.Length == 2)
                     {
                         this.ShowViewModel<AndroidVideoViewModel>(new { filename = stringArray[0], directory = stringArray[1] });

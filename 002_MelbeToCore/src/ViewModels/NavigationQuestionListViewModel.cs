@@ -98,9 +98,9 @@ namespace MelbeTo.Core.ViewModels
                             var answer = packet.Answers.FirstOrDefault(s => s.QuestionId == question.QuestionId);
                             if (answer != null)
                             {
-                                // "..." is added to show the answer text is only part of the
+                                // "..." is added to show the first product is only part of the
                                 // answer.
-                                navQuestion.Answer = answer.AnswerText + "...";
+                                navQuestion.Answer = answer.ProductText + "...";
                             }
                         }
                     }

@@ -93,12 +93,13 @@ namespace MelbeTo.Core.ViewModels
 
         private void Done()
         {
+            Server = OldServer;
             Close(this);
         }
 
         /// <summary>
         /// If the host cannot be reached, the setting is restored to the value from Init and the
-        /// screen stays open. Done closes without checking or rolling back.
+        /// screen stays open. Done closes without checking and restores the value from Init.
         /// </summary>
         private void Save()
         {
@@ -109,6 +110,7 @@ namespace MelbeTo.Core.ViewModels
             else
             {
                 Server = OldServer;
+                RaisePropertyChanged(() => Server);
             }
         }
 

@@ -27,7 +27,7 @@ namespace MelbeTo.Droid.Fragments
         {
             var view = base.OnCreateView(inflater, container, bundle);
 
-            _alert = new BindableAlertDialog(view.Context);
+            _alert = new BindableAlertDialog(view.Context, ViewModel);
 
             EditText editText = view.FindViewById<EditText>(Resource.Id.editCommentText);
             // Keeps the cursor at the end of the text after every change to the amount.

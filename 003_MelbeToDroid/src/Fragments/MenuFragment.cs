@@ -25,7 +25,7 @@ namespace MelbeTo.Droid.Fragments
         {
             var view = base.OnCreateView(inflater, container, savedInstanceState);
 
-            _alert = new BindableAlertDialog(view.Context);
+            _alert = new BindableAlertDialog(view.Context, ViewModel);
 
             var set = this.CreateBindingSet<MenuFragment, MenuViewModel>();
             set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
@@ -34,6 +34,16 @@ namespace MelbeTo.Droid.Fragments
             set.Apply();
 
             return view;
+        }
+
+        /// <summary>
+        /// The badges and the refresh date are read again when the screen comes back, e.g. from
+        /// History or Uploads.
+        /// </summary>
+        public override void OnResume()
+        {
+            base.OnResume();
+            ViewModel.RaiseAllPropertiesChanged();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace MelbeTo.Droid.Fragments
             var view = base.OnCreateView(inflater, container, bundle);
 
             // Built per view with the new view's context, so a rebuilt view gets its own dialog.
-            _alert = new BindableAlertDialog(view.Context);
+            _alert = new BindableAlertDialog(view.Context, ViewModel);
 
             var set = this.CreateBindingSet<NumericQuestionFragment, NumericQuestionViewModel>();
             set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);

@@ -45,7 +45,7 @@ namespace MvvmCross.Core.ViewModels
 		}
 
 		/// <summary>Tells bindings that every property may have changed.</summary>
-		protected void RaiseAllPropertiesChanged ()
+		public void RaiseAllPropertiesChanged ()
 		{
 			RaisePropertyChanged (string.Empty);
 		}
