@@ -8,7 +8,6 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Platform;
@@ -47,11 +46,7 @@ namespace MelbeTo.Droid
             SetContentView(Resource.Layout.activity_base_question);
 
             _alert = new BindableAlertDialog(this);
-            var set = this.CreateBindingSet<BaseQuestionActivity, BaseQuestionViewModel>();
-            set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
-            set.Bind(_alert).For(p => p.Level).To(vm => vm.AlertLevel);
-            set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);
-            set.Apply();
+            _alert.BindTo<BaseQuestionActivity, BaseQuestionViewModel>(this);
 
             FindViewById<Button>(Resource.Id.exitSurvey).Click += (sender, e) => ShowExitDialog();
             FindViewById<Button>(Resource.Id.photo).Click += (sender, e) => TakePhoto();

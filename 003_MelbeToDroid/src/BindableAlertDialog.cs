@@ -4,6 +4,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using MelbeTo.Common;
 using MelbeTo.Core.ViewModels;
+using MvvmCross.Binding.BindingContext;
 
 namespace MelbeTo.Droid
 {
@@ -129,6 +130,19 @@ namespace MelbeTo.Droid
                 _alertDialog.Dismiss();
                 _alertDialog = null;
             }
+        }
+
+        /// <summary>
+        /// Binds Message, Level and then Visible to the alert of the owner's view model, so the
+        /// message and level are set when the dialog opens.
+        /// </summary>
+        public void BindTo<TOwner, TViewModel>(TOwner owner) where TOwner : class, IMvxBindingContextOwner where TViewModel : BaseViewModel
+        {
+            var set = owner.CreateBindingSet<TOwner, TViewModel>();
+            set.Bind(this).For(p => p.Message).To(vm => vm.AlertMessage);
+            set.Bind(this).For(p => p.Level).To(vm => vm.AlertLevel);
+            set.Bind(this).For(p => p.Visible).To(vm => vm.AlertVisible);
+            set.Apply();
         }
     }
 }

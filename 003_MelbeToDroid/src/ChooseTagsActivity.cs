@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MelbeTo.Core.ViewModels;
 
@@ -24,11 +23,7 @@ namespace MelbeTo.Droid
 
             _alert = new BindableAlertDialog(this);
 
-            var set = this.CreateBindingSet<ChooseTagsActivity, ChooseTagsViewModel>();
-            set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
-            set.Bind(_alert).For(p => p.Level).To(vm => vm.AlertLevel);
-            set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);
-            set.Apply();
+            _alert.BindTo<ChooseTagsActivity, ChooseTagsViewModel>(this);
         }
 
         protected override void OnDestroy()

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Widget;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MelbeTo.Core.ViewModels;
 
@@ -28,11 +27,7 @@ namespace MelbeTo.Droid
 
             _alert = new BindableAlertDialog(this);
 
-            var set = this.CreateBindingSet<LocationNoteActivity, LocationNoteViewModel>();
-            set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
-            set.Bind(_alert).For(p => p.Level).To(vm => vm.AlertLevel);
-            set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);
-            set.Apply();
+            _alert.BindTo<LocationNoteActivity, LocationNoteViewModel>(this);
         }
 
         protected override void OnDestroy()

@@ -4,7 +4,6 @@ using MelbeTo.Common;
 using MelbeTo.Core.ViewModels;
 using MelbeTo.Droid;
 using MelbeTo.Droid.Activities;
-using MvvmCross.Droid.Views;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
 using Xunit;
@@ -177,19 +176,7 @@ namespace MelbeTo.Tests
         /// </summary>
         private BaseQuestionViewModel Open(int index)
         {
-            TestApp.AtLocationList(_server.Seed);
-            Device.Pick("locationList", Device.Rows("locationList").ToList().FindIndex(r => r.StartsWith("Market Street Grocery |")));
-            BaseQuestionViewModel pager;
-            while (true)
-            {
-                Device.WaitFor(() => Device.Rows("surveyList").Any(r => r.StartsWith("Product Checks")));
-                Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Product Checks")));
-                Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity);
-                pager = (BaseQuestionViewModel)((IMvxAndroidView)Device.CurrentActivity).ViewModel;
-                if (pager.CurrentSelectedIndex == 0 && Packets(pager, "1101").Count == 0)
-                    break;
-                Discard();
-            }
+            var pager = SurveyTests.Start(_server.Seed, "Market Street Grocery", "Product Checks");
             for (var i = 1; i <= index; i++)
             {
                 Device.Tap("next");

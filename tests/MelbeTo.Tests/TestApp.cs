@@ -6,8 +6,6 @@ using Android;
 using Android.App;
 using MelbeTo.Droid;
 using MelbeTo.Droid.Activities;
-using MvvmCross.Core.Navigation;
-using MvvmCross.Platform;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,32 +21,30 @@ namespace MelbeTo.Tests
     public static class TestApp
     {
         private static readonly object _lock = new object();
-        private static IMvxViewPresenter _presenter;
+        private static bool _started;
 
         public static void EnsureStarted()
         {
             lock (_lock)
             {
-                if (_presenter != null)
+                if (_started)
                     return;
                 var home = Path.Combine(Path.GetTempPath(), "melbeto-tests-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(home);
                 Environment.SetEnvironmentVariable("HOME", home);
                 Device.Launch(typeof(Setup).Assembly);
                 Device.WaitFor(() => Device.CurrentActivity is LoginActivity);
-                _presenter = Mvx.Resolve<IMvxViewPresenter>();
+                _started = true;
             }
         }
 
         /// <summary>
-        /// The login screen or the location screens, whichever shows (with the device's presenter:
-        /// a test class may have registered its own). A screen an earlier test left open is left
-        /// with back (a survey is discarded).
+        /// The login screen or the location screens, whichever shows. A screen an earlier test left
+        /// open is left with back (a survey is discarded).
         /// </summary>
         private static Activity Current()
         {
             EnsureStarted();
-            Mvx.RegisterSingleton(_presenter);
             Device.WaitIdle();
             for (var i = 0; i < 10 && !(Device.CurrentActivity is LoginActivity || Device.CurrentActivity is SlideoutNavigationActivity); i++)
             {

@@ -1,6 +1,5 @@
 using Android.OS;
 using Android.Runtime;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Shared.Attributes;
 using MelbeTo.Core;
 using MelbeTo.Core.ViewModels;
@@ -27,11 +26,7 @@ namespace MelbeTo.Droid.Fragments
 
             _alert = new BindableAlertDialog(view.Context, ViewModel);
 
-            var set = this.CreateBindingSet<MenuFragment, MenuViewModel>();
-            set.Bind(_alert).For(p => p.Message).To(vm => vm.AlertMessage);
-            set.Bind(_alert).For(p => p.Level).To(vm => vm.AlertLevel);
-            set.Bind(_alert).For(p => p.Visible).To(vm => vm.AlertVisible);
-            set.Apply();
+            _alert.BindTo<MenuFragment, MenuViewModel>(this);
 
             return view;
         }
