@@ -31,7 +31,7 @@ namespace MelbeTo.Core
 
         public void DeleteMaintenanceNotesListData()
         {
-            // Removes every row tagged MaintenanceNote, whatever its Id, so a row saved under
+            // Removes every row tagged MaintenanceNotes, whatever its Id, so a row saved under
             // another key with this type goes too.
             var datas = _connection.Table<JsonEntity>().Where(data => data.ObjectType == JsonObjectType.MaintenanceNotes);
             foreach (var data in datas)
@@ -101,7 +101,7 @@ namespace MelbeTo.Core
 
         /// <summary>
         /// Upsert by fixed Id: a second save overwrites the list instead of adding a row. The type
-        /// passed in is what later queries filter on, so a type other than MaintenanceNote hides
+        /// passed in is what later queries filter on, so a type other than MaintenanceNotes hides
         /// the data from this repository's reads and deletes.
         /// </summary>
         public void SaveMaintenanceNotesData(IList<MaintenanceNote> response, JsonObjectType type)

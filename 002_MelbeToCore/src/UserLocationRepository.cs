@@ -86,7 +86,7 @@ namespace MelbeTo.Core
 
         public void SaveUserLocationListData(string userId,IList<UserLocation> response, JsonObjectType type)
         {
-            // Lookup is by locationList type, yet the row's type is overwritten with the given
+            // Lookup is by UserLocationList type, yet the row's type is overwritten with the given
             // one, so saving with another type makes the row invisible to later reads here.
             var result = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserLocationList && t.Id == userId).FirstOrDefault();
             if (result != null)

@@ -14,7 +14,7 @@ namespace MelbeTo.Core
 {
     /// <summary>
     /// Stores each user's product list as one JSON blob in the JsonEntity table, matched by user id
-    /// and the UserProducts object type.
+    /// and the UserProductList object type.
     /// </summary>
     public class UserProductRepository : IUserProductRepository
     {
@@ -107,7 +107,7 @@ namespace MelbeTo.Core
 
         public void SaveProductListData(string userId, IList<UserProductDetails> response, JsonObjectType type)
         {
-            // The lookup matches only the UserProducts type, but the row is written with the given
+            // The lookup matches only the UserProductList type, but the row is written with the given
             // type, so saving another type makes the next lookup miss it and insert a second row.
             var userData = _connection.Table<JsonEntity>().Where(t =>t.ObjectType == JsonObjectType.UserProductList && t.Id == userId).FirstOrDefault();
 

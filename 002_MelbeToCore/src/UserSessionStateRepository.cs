@@ -82,7 +82,7 @@ namespace MelbeTo.Core
 
         public void SaveUserSessionState(UserSessionState response, JsonObjectType type)
         {
-            // Only rows of type userSessionState are matched, but new rows are inserted with the
+            // Only rows of type UserSessionState are matched, but new rows are inserted with the
             // given type, so a different type would not be found by later calls.
             var results = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserSessionState && t.Id == response.UserId);
             // Count() runs the query once and the foreach runs it again.

@@ -32,7 +32,7 @@ namespace MelbeTo.Core
         }
 
         /// <summary>
-        /// Removes every SurveysList row for the user; deleting inside the loop relies on the query
+        /// Removes every UserSurveyList row for the user; deleting inside the loop relies on the query
         /// materialising before the first delete.
         /// </summary>
         public void DeleteSurveyListData(string userId)
@@ -131,7 +131,7 @@ namespace MelbeTo.Core
         /// <param name="type"></param>
         public void SaveSurveyListData(string userId, IList<UserSurveyDetails> response, JsonObjectType type)
         {
-            // Looks up only SurveysList rows, but the update writes the caller's type; saving with
+            // Looks up only UserSurveyList rows, but the update writes the caller's type; saving with
             // another type leaves a row this lookup will not find next time, so a second row is
             // inserted.
             var data = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.UserSurveyList && t.Id == userId).FirstOrDefault();

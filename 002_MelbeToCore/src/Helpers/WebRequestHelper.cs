@@ -14,6 +14,12 @@ namespace MelbeTo.Core.Helpers
 {
 	public class WebRequestHelper
 	{
+		/// <summary>
+		/// The boundary the multipart overload puts in its Content-Type header; callers build the
+		/// body with it.
+		/// </summary>
+		public const string Boundary = "----------V2ymHFg03ehbqgZCaKO6jy";
+
 		public delegate void WebRequestCallback(string json);
 
 		/// <summary>
@@ -87,7 +93,6 @@ namespace MelbeTo.Core.Helpers
 		/// </summary>
 		public static async Task<string> ExecuteWebRequest (string baseUrl, string api, Dictionary<string, string> props, string userToken = null, byte[] data = null)
 		{
-			string boundary = "----------V2ymHFg03ehbqgZCaKO6jy";
 			StringBuilder strUrl = new StringBuilder ();
 			strUrl.Append (baseUrl);
 			strUrl.Append (api);
@@ -107,7 +112,7 @@ namespace MelbeTo.Core.Helpers
 
 			var webReq = WebRequest.Create(uri);
 			webReq.Method = "POST";
-			webReq.ContentType = String.Format("multipart/form-data; boundary={0}", boundary);
+			webReq.ContentType = String.Format("multipart/form-data; boundary={0}", Boundary);
 
 			if (!String.IsNullOrEmpty(userToken)) {
 				webReq.Headers["Authorization"] = userToken;

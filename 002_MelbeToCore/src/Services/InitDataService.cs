@@ -101,18 +101,22 @@ namespace MelbeTo.Core.Services
 				_maintenanceNotesRepository.SaveMaintenanceNotesData(data.MaintenanceNotes, JsonObjectType.MaintenanceNotes);
 				_equipmentSensorRepository.SaveEquipmentSensors(data.EquipmentSensors, JsonObjectType.EquipmentSensor);
 
-				foreach (var survey in data.SurveyList)
+				using (var client = new HttpClient())
 				{
-					_questionRepository.SaveQuestions(new QuestionAnswersInitData
+					client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", userToken);
+					foreach (var survey in data.SurveyList)
 					{
-						SurveyId = survey.SurveyId.ToString(),
-						SyncTopDate = survey.ToDate.ToString(),
-						QuestionList = survey.Questions
-					}, JsonObjectType.QuestionAnswersInitData);
+						_questionRepository.SaveQuestions(new QuestionAnswersInitData
+						{
+							SurveyId = survey.SurveyId.ToString(),
+							SyncTopDate = survey.ToDate.ToString(),
+							QuestionList = survey.Questions
+						}, JsonObjectType.QuestionAnswersInitData);
 
-					foreach (var question in survey.Questions)
-					{
-						await DownloadReferenceImages(question, userToken).ConfigureAwait(false);
+						foreach (var question in survey.Questions)
+						{
+							await DownloadReferenceImages(question, client).ConfigureAwait(false);
+						}
 					}
 				}
 
@@ -152,7 +156,7 @@ namespace MelbeTo.Core.Services
 		/// Stores each image under the question's reference image folder by the part of its name
 		/// after the last '/', which is where the question screens look for it.
 		/// </summary>
-		private async Task DownloadReferenceImages(Question question, string userToken)
+		private async Task DownloadReferenceImages(Question question, HttpClient client)
 		{
 			var folder = Constants.ReferenceImagesFolderName(question.SurveyId, question.QuestionId);
 			foreach (var image in question.ImageList)
@@ -163,12 +167,8 @@ namespace MelbeTo.Core.Services
 				}
 				_fileStore.EnsureFolderExists(folder);
 				var fileName = image.ImageName.Substring(image.ImageName.LastIndexOf("/") + 1);
-				using (var client = new HttpClient())
-				{
-					client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", userToken);
-					var bytes = await client.GetByteArrayAsync(image.ImageFullPath).ConfigureAwait(false);
-					System.IO.File.WriteAllBytes(_fileStore.NativePath(_fileStore.PathCombine(folder, fileName)), bytes);
-				}
+				var bytes = await client.GetByteArrayAsync(image.ImageFullPath).ConfigureAwait(false);
+				System.IO.File.WriteAllBytes(_fileStore.NativePath(_fileStore.PathCombine(folder, fileName)), bytes);
 			}
 		}
 	}

@@ -27,10 +27,6 @@ namespace MelbeTo.Core.Services
 	/// </summary>
 	public class SyncService : ISyncService
 	{
-		/// <summary>
-		/// The boundary WebRequestHelper's multipart overload puts in its Content-Type header.
-		/// </summary>
-		private const string Boundary = "----------V2ymHFg03ehbqgZCaKO6jy";
 		private const int TimerPeriod = 60000;
 
 		private readonly IMvxMessenger _messenger;
@@ -222,10 +218,10 @@ namespace MelbeTo.Core.Services
 		/// </summary>
 		private static byte[] BuildMultipartBody(string fileName, byte[] zip)
 		{
-			var head = Encoding.UTF8.GetBytes("--" + Boundary + "\r\n" +
+			var head = Encoding.UTF8.GetBytes("--" + WebRequestHelper.Boundary + "\r\n" +
 				"Content-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\n" +
 				"Content-Type: application/zip\r\n\r\n");
-			var tail = Encoding.UTF8.GetBytes("\r\n--" + Boundary + "--\r\n");
+			var tail = Encoding.UTF8.GetBytes("\r\n--" + WebRequestHelper.Boundary + "--\r\n");
 			return head.Concat(zip).Concat(tail).ToArray();
 		}
 

@@ -48,7 +48,6 @@ namespace MvvmCross.Core.ViewModels
 		{
 			ViewModelType = viewModelType;
 			ParameterValues = parameterBundle?.Data ?? new Dictionary<string, string> ();
-			PresentationValues = presentationBundle?.Data ?? new Dictionary<string, string> ();
 			RequestedBy = requestedBy;
 		}
 
@@ -56,8 +55,6 @@ namespace MvvmCross.Core.ViewModels
 
 		/// <summary>Handed to the view model's Init parameters by name.</summary>
 		public IDictionary<string, string> ParameterValues { get; private set; }
-
-		public IDictionary<string, string> PresentationValues { get; private set; }
 
 		public object RequestedBy { get; private set; }
 	}

@@ -19,21 +19,9 @@ namespace MvvmCross.Platform
 			Register (typeof (TInterface), () => instance);
 		}
 
-		/// <summary>Lazy singleton: the constructor runs on the first Resolve.</summary>
-		public static void RegisterSingleton<TInterface> (Func<TInterface> constructor) where TInterface : class
-		{
-			Register (typeof (TInterface), Lazy (() => constructor ()));
-		}
-
 		public static void LazyConstructAndRegisterSingleton<TInterface, TType> () where TInterface : class where TType : class, TInterface
 		{
 			Register (typeof (TInterface), Lazy (() => IocConstruct (typeof (TType))));
-		}
-
-		/// <summary>A new instance, built by constructor injection, on every Resolve.</summary>
-		public static void RegisterType<TInterface, TType> () where TInterface : class where TType : class, TInterface
-		{
-			Register (typeof (TInterface), () => IocConstruct (typeof (TType)));
 		}
 
 		public static T Resolve<T> () where T : class
@@ -51,11 +39,6 @@ namespace MvvmCross.Platform
 			return resolver ();
 		}
 
-		public static bool CanResolve<T> () where T : class
-		{
-			return CanResolve (typeof (T));
-		}
-
 		public static bool CanResolve (Type type)
 		{
 			lock (_lock)
@@ -66,11 +49,6 @@ namespace MvvmCross.Platform
 		{
 			resolved = CanResolve (typeof (T)) ? Resolve<T> () : null;
 			return resolved != null;
-		}
-
-		public static T IocConstruct<T> () where T : class
-		{
-			return (T)IocConstruct (typeof (T));
 		}
 
 		/// <summary>

@@ -27,7 +27,6 @@ namespace MvvmCross.Plugins.Location
 	public class MvxGeoLocation
 	{
 		public MvxCoordinates Coordinates { get; set; }
-		public DateTimeOffset Timestamp { get; set; }
 	}
 
 	public enum MvxLocationErrorCode
@@ -63,17 +62,11 @@ namespace MvvmCross.Plugins.Location
 
 		Action<MvxGeoLocation> _success;
 
-		/// <summary>The device's last GPS fix, or null before the first one.</summary>
-		public static MvxGeoLocation Position {
-			get { lock (_lock) return _position; }
-		}
-
 		/// <summary>The device's GPS reports a new fix.</summary>
 		public static void SetPosition (double latitude, double longitude)
 		{
 			var position = new MvxGeoLocation {
-				Coordinates = new MvxCoordinates { Latitude = latitude, Longitude = longitude },
-				Timestamp = DateTimeOffset.Now
+				Coordinates = new MvxCoordinates { Latitude = latitude, Longitude = longitude }
 			};
 			List<MvxLocationWatcher> watchers;
 			lock (_lock) {
