@@ -56,10 +56,6 @@ namespace Android.App
 	public class Activity : Context, IBinder
 	{
 		readonly FrameLayout _content;
-		internal Activity Caller;
-		internal int RequestCode = -1;
-		internal Result ResultCode = Result.Canceled;
-		internal Intent ResultData;
 
 		public Activity()
 		{
@@ -125,20 +121,9 @@ namespace Android.App
 			Android.Device.RunOnUiThread(action);
 		}
 
-		public override void StartActivity(Intent intent)
-		{
-			Android.Device.StartActivity(intent, this, -1);
-		}
-
 		public void StartActivityForResult(Intent intent, int requestCode)
 		{
 			Android.Device.StartActivity(intent, this, requestCode);
-		}
-
-		public void SetResult(Result resultCode, Intent data = null)
-		{
-			ResultCode = resultCode;
-			ResultData = data;
 		}
 
 		/// <summary>The activity goes away on the UI thread's next turn.</summary>

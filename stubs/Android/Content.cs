@@ -21,11 +21,6 @@ namespace Android.Content
 			get { return Android.Device.Resources; }
 		}
 
-		public Context ApplicationContext
-		{
-			get { return Android.Device.Application; }
-		}
-
 		public string GetString(int resId)
 		{
 			return Resources.GetString(resId);
@@ -36,7 +31,7 @@ namespace Android.Content
 			return Android.Device.GetSystemService(name);
 		}
 
-		public virtual void StartActivity(Intent intent)
+		public void StartActivity(Intent intent)
 		{
 			Android.Device.StartActivity(intent, null, -1);
 		}

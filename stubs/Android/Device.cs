@@ -331,8 +331,6 @@ namespace Android
 				}
 				var activity = (Activity)Activator.CreateInstance(intent.Component);
 				activity.Intent = intent;
-				activity.Caller = caller;
-				activity.RequestCode = requestCode;
 				var previous = Stack.LastOrDefault();
 				previous?.PerformPause();
 				Stack.Add(activity);
@@ -368,9 +366,6 @@ namespace Android
 			if (wasTop)
 				activity.PerformPause();
 			Stack.Remove(activity);
-			var caller = activity.Caller;
-			if (caller != null && activity.RequestCode >= 0 && Stack.Contains(caller))
-				caller.PerformResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
 			if (wasTop && Stack.Count > 0)
 				Stack.Last().PerformRestart();
 			if (wasTop)

@@ -32,17 +32,8 @@ namespace Android.Support.V4.App
 
 		public bool RetainInstance { get; set; }
 
-		public Bundle Arguments { get; set; }
-
-		public string Tag { get; internal set; }
-
 		/// <summary>The id of the container the fragment was added to.</summary>
 		public int Id { get; internal set; }
-
-		public bool IsAdded
-		{
-			get { return FragmentManager != null && FragmentManager.Added.Contains(this); }
-		}
 
 		public virtual void OnCreate(Bundle savedInstanceState)
 		{
@@ -104,7 +95,6 @@ namespace Android.Support.V4.App
 		{
 			Activity = manager.Activity;
 			FragmentManager = manager;
-			Tag = tag;
 			Android.Device.Post(() => {
 				Dialog = OnCreateDialog(null);
 				Dialog.Show();
@@ -143,16 +133,6 @@ namespace Android.Support.V4.App
 		public FragmentTransaction BeginTransaction()
 		{
 			return new FragmentTransaction(this);
-		}
-
-		public Fragment FindFragmentByTag(string tag)
-		{
-			return Added.LastOrDefault(f => f.Tag == tag);
-		}
-
-		public Fragment FindFragmentById(int id)
-		{
-			return Added.LastOrDefault(f => f.Id == id);
 		}
 
 		/// <summary>Runs the committed transactions now rather than on the UI thread's next turn.</summary>
@@ -194,7 +174,7 @@ namespace Android.Support.V4.App
 			Android.Device.Post(() => ExecutePendingTransactions());
 		}
 
-		internal void Attach(Fragment fragment, int containerId, string tag)
+		internal void Attach(Fragment fragment, int containerId)
 		{
 			var container = Activity.FindViewById(containerId) as ViewGroup;
 			if (container == null)
@@ -202,7 +182,6 @@ namespace Android.Support.V4.App
 			fragment.Activity = Activity;
 			fragment.FragmentManager = this;
 			fragment.Id = containerId;
-			fragment.Tag = tag;
 			Added.Add(fragment);
 			if (!fragment.Created)
 			{
@@ -257,7 +236,6 @@ namespace Android.Support.V4.App
 			public Kind Kind;
 			public int ContainerId;
 			public Fragment Fragment;
-			public string Tag;
 			public List<Fragment> Removed = new List<Fragment>();
 		}
 
@@ -278,20 +256,15 @@ namespace Android.Support.V4.App
 			get { return _ops.SelectMany(o => o.Kind == Kind.Remove ? new List<Fragment> { o.Fragment } : o.Removed); }
 		}
 
-		public FragmentTransaction Add(int containerViewId, Fragment fragment)
-		{
-			return Add(containerViewId, fragment, null);
-		}
-
 		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
 		{
-			_ops.Add(new Op { Kind = Kind.Add, ContainerId = containerViewId, Fragment = fragment, Tag = tag });
+			_ops.Add(new Op { Kind = Kind.Add, ContainerId = containerViewId, Fragment = fragment });
 			return this;
 		}
 
 		public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
 		{
-			_ops.Add(new Op { Kind = Kind.Replace, ContainerId = containerViewId, Fragment = fragment, Tag = tag });
+			_ops.Add(new Op { Kind = Kind.Replace, ContainerId = containerViewId, Fragment = fragment });
 			return this;
 		}
 
@@ -330,11 +303,10 @@ namespace Android.Support.V4.App
 				if (op.Kind == Kind.Remove)
 				{
 					op.ContainerId = op.Fragment.Id;
-					op.Tag = op.Fragment.Tag;
 					_manager.Detach(op.Fragment, OnBackStack);
 				}
 				else
-					_manager.Attach(op.Fragment, op.ContainerId, op.Tag);
+					_manager.Attach(op.Fragment, op.ContainerId);
 			}
 		}
 
@@ -344,12 +316,12 @@ namespace Android.Support.V4.App
 			{
 				if (op.Kind == Kind.Remove)
 				{
-					_manager.Attach(op.Fragment, op.ContainerId, op.Tag);
+					_manager.Attach(op.Fragment, op.ContainerId);
 					continue;
 				}
 				_manager.Detach(op.Fragment, false);
 				foreach (var removed in op.Removed)
-					_manager.Attach(removed, removed.Id, removed.Tag);
+					_manager.Attach(removed, removed.Id);
 			}
 		}
 	}
@@ -446,11 +418,6 @@ namespace Android.Support.V4.Widget
 		}
 
 		public void CloseDrawer(int gravity)
-		{
-			SetOpen(false);
-		}
-
-		public void CloseDrawers()
 		{
 			SetOpen(false);
 		}
@@ -648,12 +615,6 @@ namespace Android.Support.V7.Widget
 			Animator = animator;
 		}
 
-		/// <summary>The row holders in adapter order.</summary>
-		public IList<ViewHolder> Holders
-		{
-			get { return _holders.ToList(); }
-		}
-
 		internal void Populate()
 		{
 			RemoveAllViews();
@@ -662,7 +623,7 @@ namespace Android.Support.V7.Widget
 				return;
 			for (var i = 0; i < _adapter.ItemCount; i++)
 			{
-				var holder = _adapter.OnCreateViewHolder(this, _adapter.GetItemViewType(i));
+				var holder = _adapter.OnCreateViewHolder(this, 0);
 				holder.AdapterPosition = i;
 				_adapter.OnBindViewHolder(holder, i);
 				_holders.Add(holder);
@@ -692,11 +653,6 @@ namespace Android.Support.V7.Widget
 			public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
 			public abstract void OnBindViewHolder(ViewHolder holder, int position);
-
-			public virtual int GetItemViewType(int position)
-			{
-				return 0;
-			}
 
 			public void NotifyDataSetChanged()
 			{
@@ -754,13 +710,11 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.V7.Widget.Helper
 {
-	/// <summary>Drag and swipe on a recycler view's rows, decided by the callback.</summary>
+	/// <summary>Drag and swipe on a recycler view's rows: keeps the callback; the stand-in device has no drag or swipe.</summary>
 	public class ItemTouchHelper
 	{
 		public const int Up = 1;
 		public const int Down = 2;
-		public const int Left = 4;
-		public const int Right = 8;
 		public const int Start = 16;
 		public const int End = 32;
 

@@ -204,9 +204,6 @@ namespace Android.Views
 
 		public class LayoutParams
 		{
-			public const int MatchParent = -1;
-			public const int WrapContent = -2;
-
 			public LayoutParams(int width, int height)
 			{
 				Width = width;

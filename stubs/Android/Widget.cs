@@ -110,11 +110,11 @@ namespace Android.Widget
 				if (value == _checked)
 					return;
 				_checked = value;
-				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+				CheckedChange?.Invoke(this, EventArgs.Empty);
 			}
 		}
 
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+		public event EventHandler CheckedChange;
 
 		/// <summary>A tap toggles the box, then tells the click listeners.</summary>
 		public override bool PerformClick()
@@ -127,16 +127,6 @@ namespace Android.Widget
 		internal override string ScreenText()
 		{
 			return (_checked ? "[x] " : "[ ] ") + Text;
-		}
-
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(bool isChecked)
-			{
-				IsChecked = isChecked;
-			}
-
-			public bool IsChecked { get; private set; }
 		}
 	}
 
@@ -328,8 +318,6 @@ namespace Android.Widget
 		}
 
 		public string Query { get; private set; } = "";
-
-		public string QueryHint { get; set; }
 
 		public bool IconifiedByDefault { get; private set; } = true;
 

@@ -28,7 +28,8 @@ namespace MvvmCross.Droid.Views
 		IMvxViewModel ViewModel { get; set; }
 	}
 
-	public class MvxActivity : Activity, IMvxAndroidView
+	/// <summary>A compat activity bound to its view model; the app's caching compat activities derive from it.</summary>
+	public class MvxActivity : Android.Support.V7.App.AppCompatActivity, IMvxAndroidView
 	{
 		public MvxActivity()
 		{
@@ -68,52 +69,8 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 {
 	using MvvmCross.Droid.Views;
 
-	public class MvxAppCompatActivity : Android.Support.V7.App.AppCompatActivity, IMvxAndroidView
-	{
-		public MvxAppCompatActivity()
-		{
-			BindingContext = new MvxBindingContext();
-		}
-
-		public IMvxBindingContext BindingContext { get; private set; }
-
-		public IMvxViewModel ViewModel
-		{
-			get { return (IMvxViewModel)BindingContext.DataContext; }
-			set { BindingContext.DataContext = value; }
-		}
-
-		/// <summary>Loads the view model of the request that started the activity.</summary>
-		protected override void OnCreate(Bundle savedInstanceState)
-		{
-			base.OnCreate(savedInstanceState);
-			ViewModel = MvxAndroidViewPresenter.LoadViewModel(this);
-		}
-
-		/// <summary>The layout is inflated with its bindings.</summary>
-		public override void SetContentView(int layoutResID)
-		{
-			SetContentView(this.BindingInflate(layoutResID, null));
-		}
-
-		protected override void OnDestroy()
-		{
-			BindingContext.ClearAllBindings();
-			base.OnDestroy();
-		}
-	}
-
-	public class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity where TViewModel : class, IMvxViewModel
-	{
-		public new TViewModel ViewModel
-		{
-			get { return (TViewModel)base.ViewModel; }
-			set { base.ViewModel = value; }
-		}
-	}
-
 	/// <summary>An activity that hosts the [MvxFragment] fragments the presenter places in it.</summary>
-	public class MvxCachingFragmentCompatActivity : MvxAppCompatActivity
+	public class MvxCachingFragmentCompatActivity : MvxActivity
 	{
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
