@@ -7,6 +7,7 @@
 // --storage: the device's storage folder (default: this user's home); --server: the app's Server
 // preference, as a configured device has it. Commands: show | tap ID | type ID TEXT |
 // pick LISTID ROW | button TEXT | back | gps LAT LNG | quit
+// ID#N is the N-th shown view with that id; "type DatePicker yyyy-MM-dd" sets a shown date picker.
 using System;
 using System.Globalization;
 using System.IO;
@@ -68,6 +69,7 @@ static class Program
 						return 0;
 					default:
 						Console.WriteLine("commands: show | tap ID | type ID TEXT | pick LISTID ROW | button TEXT | back | gps LAT LNG | quit");
+						Console.WriteLine("ID#N: the N-th shown view with that id; type DatePicker yyyy-MM-dd: sets a shown date picker");
 						continue;
 				}
 			}

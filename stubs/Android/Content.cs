@@ -184,10 +184,11 @@ namespace Android.Content.Res
 			return GetIdentifier(value.Substring(slash + 1), type, null);
 		}
 
+		/// <summary>The name of a view id (null for a number that no id resource has).</summary>
 		internal string Name(int id)
 		{
 			KeyValuePair<string, string> entry;
-			return _names.TryGetValue(id, out entry) ? entry.Value : null;
+			return _names.TryGetValue(id, out entry) && entry.Key == "id" ? entry.Value : null;
 		}
 
 		internal XElement Layout(int id)

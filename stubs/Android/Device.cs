@@ -426,7 +426,10 @@ namespace Android
 			Invoke(() => Find(id).Tap());
 		}
 
-		/// <summary>Replaces the text of a field (or the query of a search view) with this text.</summary>
+		/// <summary>
+		/// Replaces the text of a field (or the query of a search view) with this text; sets a date
+		/// picker to this date (yyyy-MM-dd).
+		/// </summary>
 		public static void Type(string id, string text)
 		{
 			Invoke(() => {
@@ -434,10 +437,16 @@ namespace Android
 				view.RequestFocus();
 				var search = view as SearchView;
 				var field = view as EditText;
+				var picker = view as DatePicker;
 				if (search != null)
 					search.SetQuery(text, false);
 				else if (field != null)
 					field.Text = text;
+				else if (picker != null)
+				{
+					var date = DateTime.ParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+					picker.UpdateDate(date.Year, date.Month - 1, date.Day);
+				}
 				else
 					throw new InvalidOperationException(id + " is a " + view.GetType().Name + ", not a text field");
 			});
@@ -498,7 +507,8 @@ namespace Android
 
 		/// <summary>
 		/// The shown view with this id name in the top dialog, or else the current activity (a dialog
-		/// takes all touches); failing an id, the shown view with this text.
+		/// takes all touches); failing an id, the shown view with this text or of this class (e.g.
+		/// DatePicker). "id#n" names the n-th of them (1 first) in screen order.
 		/// </summary>
 		static View Find(string id)
 		{
@@ -507,10 +517,17 @@ namespace Android
 			var root = dialog != null ? dialog.Content : top?.ContentView;
 			if (root == null)
 				throw new InvalidOperationException("No activity is showing");
-			var number = Resources.GetIdentifier(id, "id", null);
+			var nth = 1;
+			var hash = id.LastIndexOf('#');
+			var name = hash > 0 && int.TryParse(id.Substring(hash + 1), out nth) ? id.Substring(0, hash) : id;
+			if (name == id)
+				nth = 1;
+			var number = Resources.GetIdentifier(name, "id", null);
 			var shown = root.Descendants().Where(v => ShownWithin(v, root)).ToList();
-			var view = shown.FirstOrDefault(v => number != 0 && v.Id == number)
-				?? shown.FirstOrDefault(v => v is TextView && string.Equals(((TextView)v).Text, id, StringComparison.OrdinalIgnoreCase));
+			var matches = shown.Where(v => number != 0 && v.Id == number).ToList();
+			if (matches.Count == 0)
+				matches = shown.Where(v => (v is TextView && string.Equals(((TextView)v).Text, name, StringComparison.OrdinalIgnoreCase)) || v.GetType().Name == name).ToList();
+			var view = matches.ElementAtOrDefault(nth - 1);
 			if (view == null)
 				throw new InvalidOperationException("Nothing called '" + id + "' is shown on the screen\n" + Screen());
 			if (!view.Enabled)
