@@ -10,7 +10,7 @@ namespace MelbeTo.Droid
     /// Sign-in screen: fields, button and progress come from the activity_login bindings; the
     /// view model's alerts show as a dialog.
     /// </summary>
-    [Activity(Label = "Melbeto", Theme = "@style/AppTheme", LaunchMode = LaunchMode.Standard, Name = "com.melbeto.droid.activities.LoginActivity")]
+    [Activity(Label = "Melbeto", Theme = "@style/AppTheme", LaunchMode = LaunchMode.Standard, NoHistory = true, Name = "com.melbeto.droid.activities.LoginActivity")]
     public class LoginActivity : MvxCachingFragmentCompatActivity<LoginViewModel>
     {
         protected BindableAlertDialog _alert;

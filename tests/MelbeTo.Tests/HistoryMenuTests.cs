@@ -6,6 +6,7 @@ using System.Threading;
 using Android;
 using MelbeTo.Common.Entities;
 using MelbeTo.Core;
+using MelbeTo.Core.Services;
 using MelbeTo.Core.ViewModels;
 using MelbeTo.Droid;
 using MelbeTo.Droid.Activities;
@@ -85,7 +86,7 @@ namespace MelbeTo.Tests
         }
 
         [Fact]
-        public void PendingUploadsShowInTheBadgesBlockResetAndAreRetriedInTheBackground()
+        public void PendingUploadsShowInTheBadgesAndBlockResetUntilSentInTheBackground()
         {
             var survey = SurveyTests.Start(_server.Seed, Location, "Store Conditions");
             ServerDown();
@@ -118,13 +119,30 @@ namespace MelbeTo.Tests
                 ServerUp();
             }
 
-            // Opening History makes one pass of the sync service, which sends what is pending.
-            Menu("menuHistory");
+            // The timer's next pass sends what is pending; the menu reads its badges each time it opens.
+            Device.Back();
+            Mvx.Resolve<ISyncService>().OnTick(null);
             Device.WaitFor(() => File.Exists(Path.Combine(_server.DataDir, "packets", survey.Id + ".json")) && ServerFile("notes.json").Contains("Cooler light out"), 30000);
-            Device.WaitFor(() => !Queue().Any(i => i.AccountItemName == "Cooler light out") && HistoryRow("Store Conditions", "COMPLETE") >= 0);
-            Device.Tap("back");
+            Device.WaitFor(() => !Queue().Any(i => i.AccountItemName == "Cooler light out"));
             Menu(null);
             Device.WaitFor(() => !Device.Screen().Contains("historyBadge") && !Device.Screen().Contains("uploadsBadge"));
+            // History shows it sent.
+            Device.Tap("menuHistory");
+            Device.WaitFor(() => HistoryRow("Store Conditions", "COMPLETE") >= 0);
+            Device.Tap("back");
+
+            // With nothing pending, reset clears the session, also where each survey was left.
+            SurveyTests.Start(_server.Seed, Location, "Product Checks");
+            Device.Tap("next");
+            Device.WaitFor(() => Device.Text("progress") == "2 of 5");
+            Device.Tap("exitSurvey");
+            Device.PressDialogButton("SAVE");
+            Menu("menuResetSession");
+            Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("locationList").Count > 0);
+            Device.Pick("locationList", Device.Rows("locationList").ToList().FindIndex(r => r.StartsWith(Location + " |")));
+            Device.WaitFor(() => TestApp.Names("surveyList").Contains("Product Checks"));
+            Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Product Checks")));
+            Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Text("progress") == "1 of 5");
         }
 
         [Fact]

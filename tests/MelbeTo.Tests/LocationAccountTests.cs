@@ -29,10 +29,10 @@ namespace MelbeTo.Tests
         [Fact]
         public void NoteAndContactAreAddedCountedSavedAndUploaded()
         {
-            // The first location of the stored list (sorted by name), which has no notes or contacts.
-            var name = TestApp.LocationNames(_server.Seed)[0];
+            // It has a note and a contact from before; the lists show the newest first.
+            var name = "Market Street Grocery";
             AtAccount(name);
-            Assert.Equal(("(0)", "(0)"), (Device.Text("noteCount"), Device.Text("contactCount")));
+            Assert.Equal(("(1)", "(1)"), (Device.Text("noteCount"), Device.Text("contactCount")));
 
             Device.Tap("callDetails");
             Device.Tap("addNote");
@@ -43,7 +43,7 @@ namespace MelbeTo.Tests
             Device.Pick("eventTypeList", 2);
             Device.Type("noteDescription", "Seen on the visit");
             Device.Tap("done");
-            Device.WaitFor(() => Device.Rows("noteList").Single().StartsWith("Planogram reset booked | Phone Call |"));
+            Device.WaitFor(() => Device.Rows("noteList").Count == 2 && Device.Rows("noteList")[0].StartsWith("Planogram reset booked | Phone Call |"));
             Device.Tap("back");
 
             Device.Tap("contacts");
@@ -55,10 +55,16 @@ namespace MelbeTo.Tests
             Device.Type("lastName", "Lind");
             Device.Pick("contactTypeList", 1);
             Device.Tap("done");
-            Device.WaitFor(() => Device.Rows("contactList").Single() == "Rosa Lind | Store Manager");
+            Device.WaitFor(() => Device.Rows("contactList").Count == 2 && Device.Rows("contactList")[0] == "Rosa Lind | Store Manager");
             Device.Tap("back");
 
-            Device.WaitFor(() => Device.Text("noteCount") == "(1)" && Device.Text("contactCount") == "(1)");
+            Device.WaitFor(() => Device.Text("noteCount") == "(2)" && Device.Text("contactCount") == "(2)");
+            Device.Tap("callDetails");
+            Assert.StartsWith("Planogram reset booked |", Device.Rows("noteList")[0]);
+            Device.Tap("back");
+            Device.Tap("contacts");
+            Assert.Equal("Rosa Lind | Store Manager", Device.Rows("contactList")[0]);
+            Device.Tap("back");
             // Leaving with CANCEL after a change saves the stored location list.
             Device.Tap("cancel");
             Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity);
@@ -68,7 +74,7 @@ namespace MelbeTo.Tests
                 && File.ReadAllText(Path.Combine(_server.DataDir, "notes.json")).Contains("Planogram reset booked")
                 && File.ReadAllText(Path.Combine(_server.DataDir, "contacts.json")).Contains("Rosa"), 30000);
             var stored = Mvx.Resolve<IUserLocationRepository>().GetUserLocations(userId).First(l => l.Name == name);
-            Assert.Equal(("Planogram reset booked", "Rosa Lind"), (stored.NoteList.Single().Title, stored.ContactList.Single().FullName));
+            Assert.Equal(("Planogram reset booked", "Rosa Lind"), (stored.NoteList.Last().Title, stored.ContactList.Last().FullName));
         }
 
         [Fact]

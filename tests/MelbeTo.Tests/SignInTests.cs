@@ -1,5 +1,6 @@
 using System.Linq;
 using Android;
+using MelbeTo.Droid;
 using Xunit;
 
 namespace MelbeTo.Tests
@@ -25,6 +26,12 @@ namespace MelbeTo.Tests
             var names = TestApp.LocationNames(_server.Seed);
             Device.WaitFor(() => Device.Rows("locationList").Count == names.Count);
             Assert.Equal(names, TestApp.Names("locationList"));
+
+            // The sign-in screen is not kept under the app.
+            Device.Back();
+            Device.WaitIdle();
+            Assert.False(Device.CurrentActivity is LoginActivity);
+            Device.Launch(typeof(Setup).Assembly);
         }
 
         [Fact]

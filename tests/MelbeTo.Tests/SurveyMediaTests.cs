@@ -37,16 +37,20 @@ namespace MelbeTo.Tests
             Assert.Equal(new[] { "Cheddar Block" }, Device.Rows("productList"));
             Device.Pick("productList", 0);
             Device.WaitFor(() => Device.Text("productName") == "Cheddar Block");
-            // The first answer field of the follow-ups: 1103, facings.
+            // The answer fields of the follow-ups: 1103 facings, 1104 price, 1105 expiry date.
             Device.Type("editCommentText", "6");
+            Device.Type("editCommentText#2", "4.99");
+            Device.Tap("editCommentText#3");
+            Device.Type("DatePicker", "2027-01-20");
+            Device.PressDialogButton("OK");
             Device.Tap("next");
-            Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Cheddar Block | 6" }));
+            Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Cheddar Block | 6, 4.99, 01/20/2027" }));
             Device.Tap("next");
 
             Device.WaitFor(() => Device.Text("progress") == "2 of 5");
             var packet = Packets(pager, "1101").Single();
             Assert.Equal("7003", packet.Answers.Single(a => a.ProductId != null).ProductId);
-            Assert.Equal("6", packet.UserEntryAnswers.Single(a => a.QuestionId == "1103").Answer);
+            Assert.Equal(new[] { "6", "4.99", "01/20/2027" }, new[] { "1103", "1104", "1105" }.Select(q => packet.UserEntryAnswers.Single(a => a.QuestionId == q).Answer));
             Discard();
         }
 
@@ -81,6 +85,12 @@ namespace MelbeTo.Tests
             Assert.Equal("The temperature was overriden and no note was entered explaining why", TestApp.Alert());
             Device.PressDialogButton("OK");
             Device.Tap("tempOverride");
+            // Out of range, then corrected.
+            Device.Type("tempAnswer", "12");
+            Device.Tap("next");
+            Assert.StartsWith("Walk-in Cooler is above the recommended temp", TestApp.Alert());
+            Device.PressDialogButton("OK");
+            Device.Type("tempAnswer", "2");
             Device.Tap("next");
             Device.WaitFor(() => Device.Rows("followUpList")[1] == "Walk-in Cooler | 2 | IN RANGE");
             Device.Tap("next");
@@ -118,6 +128,7 @@ namespace MelbeTo.Tests
             Device.Tap("deleteImage");
             Device.WaitFor(() => Device.Text("imagesCount") == "No Images");
             Assert.False(files.Exists(photo));
+            Assert.DoesNotContain("deleteImage", Device.Screen());
 
             Device.Tap("back");
             Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);

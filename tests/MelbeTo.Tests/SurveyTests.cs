@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Android;
-using Android.App;
 using MelbeTo.Common;
 using MelbeTo.Core;
 using MelbeTo.Core.ViewModels;
@@ -59,8 +58,7 @@ namespace MelbeTo.Tests
             Jump(1, "2 of 8");
 
             Device.Tap("editCommentText");
-            Device.WaitFor(() => Device.OpenDialogs.Count > 0);
-            Device.Invoke(() => ((DatePickerDialog)Device.OpenDialogs.Last()).DatePicker.UpdateDate(2025, 2, 14));
+            Device.Type("DatePicker", "2025-03-14");
             Device.PressDialogButton("OK");
             Next("3 of 8");
 
@@ -141,10 +139,10 @@ namespace MelbeTo.Tests
         public void LeavingSavesOrDiscardsTheSurvey()
         {
             var survey = Start();
-            Device.Tap("editCommentText");
-            Device.Type("editComment", "Entrance swept");
             Device.Tap("photo");
             Device.WaitFor(() => Device.Text("uploadsBadge") == "1");
+            Device.Tap("editCommentText");
+            Device.Type("editComment", "Entrance swept");
             var folder = Constants.SurveyFolderName(survey.SurveyId, survey.Id);
             var files = Mvx.Resolve<IMvxFileStore>();
             Assert.True(files.FolderExists(folder));
@@ -152,6 +150,8 @@ namespace MelbeTo.Tests
             Device.Tap("exitSurvey");
             Device.PressDialogButton("SAVE");
             Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("surveyList").Count > 0);
+            // Stored as left, so a restart finds it too.
+            Assert.Equal("Entrance swept", Stored().GetPacket(survey.Id, "1001").UserEntryAnswers[0].Answer);
             Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Store Conditions")));
             Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Text("editCommentText") == "Entrance swept");
 
@@ -159,6 +159,7 @@ namespace MelbeTo.Tests
             Device.PressDialogButton("DISCARD");
             Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("surveyList").Count > 0);
             Assert.Null(Device.Invoke(() => AppContext.GetAppContext().UserSessionState.GetSurveyPacketList(survey.Id)));
+            Assert.Null(Stored().GetSurveyPacketList(survey.Id));
             Assert.False(files.FolderExists(folder));
         }
 
@@ -264,6 +265,12 @@ namespace MelbeTo.Tests
         {
             Device.Tap("next");
             Device.WaitFor(() => Device.Text("progress") == progress);
+        }
+
+        /// <summary>The session as stored, which the app reads when it starts again.</summary>
+        private static UserSessionState Stored()
+        {
+            return Device.Invoke(() => UserSessionStateManager.Instance.GetUserSessionState(AppContext.GetAppContext().UserSettings.UserId));
         }
 
         private static Packet Packet(BaseQuestionViewModel survey, string questionId)

@@ -1148,6 +1148,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     ((BaseChildQuestionViewModel)ViewModels[currentIndex]).SaveData();
                 }
+                AppContext.GetAppContext().SaveUserSession();
                 // Dispose runs before navigation so this instance stops reacting to note, layout
                 // and image messages once the user has left.
                 Dispose();
@@ -1161,6 +1162,7 @@ namespace MelbeTo.Core.ViewModels
                 // The index, packets and survey/questions are all removed, so reopening the survey
                 // starts from fresh session data.
                 sessionState.RemoveSurveyAndQuestions(_surveyId, LocationId);
+                AppContext.GetAppContext().SaveUserSession();
 
                 //Delete the Local pictures Images
                 IMvxFileStore fileStore = Mvx.Resolve<IMvxFileStore>();

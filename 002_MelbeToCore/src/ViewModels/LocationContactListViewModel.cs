@@ -73,7 +73,7 @@ namespace MelbeTo.Core.ViewModels
                 ContactList = new ObservableCollection<UserLocationContact>();
             }
 
-            ContactList.OrderByDescending(s => s.CreatedDateTime).ToList();
+            ContactList = new ObservableCollection<UserLocationContact>(ContactList.OrderByDescending(s => s.CreatedDateTime));
         }
 
         public ICommand EditContactCommand
@@ -108,7 +108,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         void ContactUpdated(ContactUpdatedMessage message)
         {
-            ContactList = new ObservableCollection<UserLocationContact>(UserLocation.ContactList);
+            ContactList = new ObservableCollection<UserLocationContact>(UserLocation.ContactList.OrderByDescending(s => s.CreatedDateTime));
             this.RaiseAllPropertiesChanged();
         }
 
@@ -124,9 +124,9 @@ namespace MelbeTo.Core.ViewModels
         }
 
         /// <summary>
-        /// ContactId 0 means no id yet, so the contact's position is passed instead. Positions
-        /// match UserLocation.ContactList because ContactList copies it in order. Contacts with an
-        /// id pass index -1.
+        /// ContactId 0 means no id yet, so the contact's position in UserLocation.ContactList is
+        /// passed instead (ContactList shows the contacts newest first). Contacts with an id pass
+        /// index -1.
         /// </summary>
         private void EditContact(UserLocationContact contact)
         {
@@ -134,7 +134,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 if(contact.ContactId == 0)
                 {
-                    var list = ((ObservableCollection<UserLocationContact>)ContactList);
+                    var list = UserLocation.ContactList;
                     var idx = list.IndexOf(contact);
                     ShowViewModel<LocationContactViewModel>(new { contactId = contact.ContactId, index = idx });
                 }

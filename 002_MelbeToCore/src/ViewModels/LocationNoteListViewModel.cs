@@ -73,7 +73,7 @@ namespace MelbeTo.Core.ViewModels
                 NoteList = new ObservableCollection<UserLocationNote>();
             }
 
-            NoteList.OrderByDescending(s => s.CreatedDateTime).ToList();
+            NoteList = new ObservableCollection<UserLocationNote>(NoteList.OrderByDescending(s => s.CreatedDateTime));
         }
 
         public ICommand EditNoteCommand
@@ -107,7 +107,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         void NoteUpdated(NoteUpdatedMessage message)
         {
-            NoteList = new ObservableCollection<UserLocationNote>(UserLocation.NoteList);
+            NoteList = new ObservableCollection<UserLocationNote>(UserLocation.NoteList.OrderByDescending(s => s.CreatedDateTime));
             this.RaiseAllPropertiesChanged();
         }
 
@@ -123,9 +123,9 @@ namespace MelbeTo.Core.ViewModels
         }
 
         /// <summary>
-        /// A note with NoteId 0 has no id yet, so it is found by its position. Positions match
-        /// UserLocation.NoteList because NoteList copies it in order. Notes with an id pass index
-        /// -1.
+        /// A note with NoteId 0 has no id yet, so it is found by its position in
+        /// UserLocation.NoteList (NoteList shows the notes newest first). Notes with an id pass
+        /// index -1.
         /// </summary>
         private void EditNote(UserLocationNote note)
         {
@@ -133,7 +133,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 if(note.NoteId == 0)
                 {
-                    var list = ((ObservableCollection<UserLocationNote>)NoteList);
+                    var list = UserLocation.NoteList;
                     var idx = list.IndexOf(note);
                     ShowViewModel<LocationNoteViewModel>(new { noteId = note.NoteId, index = idx });
                 }

@@ -252,6 +252,7 @@ namespace MelbeTo.Core.ViewModels
                     AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Clear();
                     AppContext.GetAppContext().UserSessionState.CurrentQuestionList.Clear();
                     AppContext.GetAppContext().UserSessionState.CurrentSurveyList.Clear();
+                    AppContext.GetAppContext().UserSessionState.LastQuestionCollection.Clear();
 
                     // Runs the same reachability check as the refresh command, so when offline the
                     // session is already cleared but no new data is loaded.

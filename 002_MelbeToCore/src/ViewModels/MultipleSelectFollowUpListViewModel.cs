@@ -898,6 +898,7 @@ namespace MelbeTo.Core.ViewModels
         private void ChooseDone()
         {
             this.AlertVisible = false;
+            this.AlertMessage = null;
 			this.Warning = false;
 
             this.CreateOrUpdatePacket();

@@ -41,7 +41,12 @@ namespace MelbeTo.Droid.Activities
             var toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
             SetSupportActionBar(toolbar);
             DrawerToggle = new MvxActionBarDrawerToggle(this, DrawerLayout, toolbar, Resource.String.drawer_open, Resource.String.drawer_close);
-            DrawerToggle.DrawerOpened += (sender, e) => HideSoftKeyboard();
+            // The menu's badges are read again each time the drawer opens.
+            DrawerToggle.DrawerOpened += (sender, e) =>
+            {
+                HideSoftKeyboard();
+                ViewModel.MenuViewModel.RaiseAllPropertiesChanged();
+            };
             DrawerLayout.AddDrawerListener(DrawerToggle);
             DrawerToggle.SyncState();
 
