@@ -437,10 +437,10 @@ namespace MelbeTo.Common
 
                     if (surveyPacketList != null)
                     {
-                        // Runs older than 14 days are removed unless their status is Error. Failed
-                        // uploads stay in the list so they can be retried.
+                        // Only uploaded runs older than 14 days are removed. Runs not uploaded
+                        // stay in the list so they can be seen and retried.
                         if ((DateTime.Now - surveyPacketList.CreateDateTime).TotalDays > 14 &&
-                            surveyPacketList.SurveyUploadStatus != UploadState.Error)
+                            surveyPacketList.SurveyUploadStatus == UploadState.Uploaded)
                         {
                             obsoleteItems.Add(kvp.Key);
                         }

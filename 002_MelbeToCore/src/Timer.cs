@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.AppCenter.Crashes;
 
 namespace MelbeTo.Core
 {
@@ -19,7 +20,7 @@ namespace MelbeTo.Core
 						var tuple = (Tuple<TimerCallback, object>)s;
 
 						// Cancellation is checked only between runs; a callback already started
-						// always finishes.
+						// always finishes. A run that throws is reported and the next one follows.
 						while (true)
 						{
 							if (IsCancellationRequested)
@@ -27,7 +28,14 @@ namespace MelbeTo.Core
 								break;
 							}
 
-							await Task.Run(() => tuple.Item1(tuple.Item2));
+							try
+							{
+								await Task.Run(() => tuple.Item1(tuple.Item2));
+							}
+							catch (Exception ex)
+							{
+								Crashes.TrackError(ex);
+							}
 
 							await Task.Delay(period);
 						}

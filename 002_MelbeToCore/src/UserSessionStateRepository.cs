@@ -156,6 +156,8 @@ namespace MelbeTo.Core
                                     Crashes.TrackError(ex1, properties1);
                                     //purge pending crash reports
                                     Xamarin.Insights.PurgePendingCrashReports().Wait();
+                                    // The caller is told the session state was not saved.
+                                    throw ex1;
                                 }
                             }
 

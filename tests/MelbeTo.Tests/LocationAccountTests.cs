@@ -114,6 +114,8 @@ namespace MelbeTo.Tests
         public void LocationWithTwoTagListsWalksDivisionTeamTerritoryToItsSurveys()
         {
             TestApp.AtLocationList(_server.Seed);
+            // No company chosen yet, as on the first pick on a new device.
+            Device.Invoke(() => AppContext.GetAppContext().HierarchySettings.CompanyId = 0);
             Device.Pick("locationList", Device.Rows("locationList").ToList().FindIndex(r => r.StartsWith("Public Square Provisions |")));
 
             Device.WaitFor(() => Device.CurrentActivity is ChooseTagsActivity);
@@ -126,6 +128,10 @@ namespace MelbeTo.Tests
             Assert.Equal(new[] { "Product Checks", "Store Conditions" }, TestApp.Names("surveyList"));
             var hierarchy = AppContext.GetAppContext().HierarchySettings;
             Assert.Equal(("Harbor Team", "New England"), (hierarchy.TeamName, hierarchy.TerritoryName));
+            // Its first tag list has no COMPANY tag: the walk takes the company from the second,
+            // and the location's own company id (first list only) is 0.
+            Assert.Equal("Bluefield Provisions", hierarchy.CompanyName);
+            Assert.Equal(0, AppContext.GetAppContext().UserLocation.GetCompanyId());
         }
 
         /// <summary>Signs in, picks the location and opens its account from the survey list.</summary>

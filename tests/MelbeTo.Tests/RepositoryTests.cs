@@ -5,6 +5,7 @@ using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 using MelbeTo.Core;
 using MvvmCross.Platform;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using AppContext = MelbeTo.Core.Helpers.AppContext;
 
@@ -120,6 +121,7 @@ namespace MelbeTo.Tests
                 Survey(5, location: new UserSurveyHasLocation { LocationId = 50, TerritoryTagId = 40, TeamTagId = 30, DivisionTagId = 21 }));
 
             Assert.Equal(new long[] { 1 }, shown);
+            Assert.False(new UserSurveyHasLocation().Equals(null));
         }
 
         [Fact]
@@ -186,6 +188,38 @@ namespace MelbeTo.Tests
             var reloaded = UserSessionStateManager.Instance.GetUserSessionState("session-1");
 
             Assert.Equal(started.Id, reloaded.GetPendingSurveyPacketList("81", "50").Id);
+        }
+
+        [Fact]
+        public void CleanupRemovesOnlyOldRunsThatWereUploaded()
+        {
+            var session = new UserSessionState { UserId = "session-2" };
+            foreach (var state in new[] { UploadState.Draft, UploadState.PendingUpload, UploadState.Uploaded, UploadState.Error })
+            {
+                var run = new SurveyPacketList { SurveyId = "82", SurveyUploadStatus = state, CreateDateTime = DateTime.Now.AddDays(-20) };
+                session.SetSurveyPacketList(run.Id, run);
+            }
+
+            session.CleanupHistory();
+
+            Assert.Equal(new[] { UploadState.Draft, UploadState.PendingUpload, UploadState.Error },
+                session.CurrentAnswerList.Values.Select(r => r.SurveyUploadStatus).OrderBy(s => s));
+        }
+    }
+
+    public class QuestionTests
+    {
+        [Fact]
+        public void ANullDefaultAnswerFlagLoadsAsFalse()
+        {
+            var json = JObject.FromObject(new Question
+            {
+                SurveyId = "", QuestionId = "", QuestionText = "", AdditionalText = "", InstructionText = "", FromDate = "", ToDate = "",
+                AnswerTypeName = "", ImageURL = "", AnswerList = new List<QuestionHasAnswer>(), ProductList = new List<QuestionHasProduct>(), ImageList = new List<QuestionHasImage>()
+            });
+            json["DefaultAnswerFlag"] = JValue.CreateNull();
+
+            Assert.False(json.ToObject<Question>().DefaultAnswerFlag);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Linq;
 using Android;
+using MelbeTo.Core;
 using MelbeTo.Droid;
+using MvvmCross.Platform;
 using Xunit;
 
 namespace MelbeTo.Tests
@@ -26,6 +28,8 @@ namespace MelbeTo.Tests
             var names = TestApp.LocationNames(_server.Seed);
             Device.WaitFor(() => Device.Rows("locationList").Count == names.Count);
             Assert.Equal(names, TestApp.Names("locationList"));
+            // The password itself is not kept on the device.
+            Assert.Null(Mvx.Resolve<ISettingsRepository>().GetSettings().Password);
 
             // The sign-in screen is not kept under the app.
             Device.Back();

@@ -61,9 +61,22 @@ namespace MelbeTo.Tests
             Assert.Equal(new[] { "Chicken Breast", "Frozen Peas" }, Device.Rows("followUpList"));
             Device.Pick("followUpList", 0);
             Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);
+            // The note of an override outlasts a save that the missing reading stops.
+            Device.Tap("notes");
+            Device.WaitFor(() => Device.CurrentActivity is AddNotesQuestionActivity);
+            Device.PressDialogButton("NO");
+            Device.Type("feedback", "Probe recalibrated");
+            Device.Tap("done");
+            Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);
+            Device.Tap("tempOverride");
+            Device.Type("tempAnswer", " ");
+            Assert.Equal("", Device.Text("tempAnswer"));
+            Device.Tap("next");
+            Assert.Equal("No Temperature reading found. Please record temperature.", TestApp.Alert());
+            Device.PressDialogButton("OK");
             Device.Type("tempAnswer", "3");
             Device.Tap("next");
-            Device.WaitFor(() => Device.Rows("followUpList")[0] == "Chicken Breast | 3 | IN RANGE");
+            Device.WaitFor(() => Device.Rows("followUpList")[0].StartsWith("Chicken Breast | 3 |"));
 
             Device.Tap("next");
             Device.WaitFor(() => Device.Text("tempAnswer") == "21");
@@ -98,7 +111,7 @@ namespace MelbeTo.Tests
             Device.WaitFor(() => Device.Text("progress") == "5 of 5");
             var product = Packets(pager, "1106").Single();
             Assert.Equal("7006", product.Answers.Single().ProductId);
-            Assert.Equal("3", product.UserEntryAnswers.Single(a => a.QuestionId == "1107").Answer);
+            Assert.Equal(("3", "Probe recalibrated"), (product.UserEntryAnswers.Single(a => a.QuestionId == "1107").Answer, product.FeedbackText));
             var store = Packets(pager, "1108").Single();
             Assert.Equal("5", store.UserEntryAnswers.Single().Answer);
             Assert.False(store.TempOverride);

@@ -68,6 +68,11 @@ namespace MelbeTo.Tests
             Device.Type("editCommentText", "4.25");
             Next("4 of 8");
 
+            // Blank reads as empty; "1.0" keeps its zero on the way to "1.05".
+            Device.Type("editCommentText", " ");
+            Assert.Equal("", Device.Text("editCommentText"));
+            Device.Type("editCommentText", "1.0");
+            Assert.Equal("1.0", Device.Text("editCommentText"));
             Device.Type("editCommentText", "12ab");
             Assert.Equal("Not a valid number", TestApp.Alert());
             Device.PressDialogButton("OK");

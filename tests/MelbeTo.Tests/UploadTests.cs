@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Android;
 using MelbeTo.Droid;
 using Xunit;
@@ -31,6 +32,15 @@ namespace MelbeTo.Tests
             OpenHistory();
             Device.WaitFor(() => Status(id) == "COMPLETE", 30000);
             Assert.Contains("Dock clear of pallets", ServerPacket(id));
+        }
+
+        [Fact]
+        public void TheUploadTimerGoesOnAfterARunThatFails()
+        {
+            var runs = 0;
+            using (new MelbeTo.Core.Timer(_ => { if (Interlocked.Increment(ref runs) == 1) throw new IOException(); }, null, 0, 10))
+                SpinWait.SpinUntil(() => Volatile.Read(ref runs) >= 2, 5000);
+            Assert.True(runs >= 2);
         }
 
         [Fact]

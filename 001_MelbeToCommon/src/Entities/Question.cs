@@ -36,10 +36,9 @@ namespace MelbeTo.Common.Entities
         public bool DisplayGroupQuestionFlag { get; set; }
 
         /// <summary>
-        /// May arrive as null, but a null cannot be stored in a plain bool, so it fails
-        /// deserialization.
+        /// May arrive as null, which is skipped and leaves the flag false.
         /// </summary>
-        [JsonProperty(PropertyName = "DefaultAnswerFlag", Required = Required.AllowNull)]
+        [JsonProperty(PropertyName = "DefaultAnswerFlag", Required = Required.AllowNull, NullValueHandling = NullValueHandling.Ignore)]
         public bool DefaultAnswerFlag { get; set; }
 
         [JsonProperty(PropertyName = "DefaultAnswerValue", Required = Required.AllowNull)]

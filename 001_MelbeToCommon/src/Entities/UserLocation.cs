@@ -49,10 +49,9 @@ namespace MelbeTo.Common.Entities
         /// </summary>
         public long GetCompanyId()
         {
-            // Throws when the first list has no COMPANY tag, because FirstOrDefault then yields
-            // null before TagId is read.
+            // A first list with no COMPANY tag, or with no tags, also gives 0.
             if (TagList != null && TagList.Count > 0)
-                return TagList.FirstOrDefault().Tags.FirstOrDefault(s => s.TagType == "COMPANY").TagId;
+                return TagList.FirstOrDefault().Tags?.FirstOrDefault(s => s.TagType == "COMPANY")?.TagId ?? 0;
 
             return 0;
         }

@@ -7,10 +7,9 @@ namespace MelbeTo.Common.Entities
     {
         public override bool Equals(object obj)
         {
-            // The cast throws when obj is not of this type, and a null obj throws on member
-            // access.
-            UserSurveyHasLocation source = (UserSurveyHasLocation)obj;
-            return (source.LocationId == this.LocationId && source.TerritoryTagId == this.TerritoryTagId && source.TeamTagId == TeamTagId && source.DivisionTagId == DivisionTagId);
+            // A null obj or one of another type is not equal.
+            UserSurveyHasLocation source = obj as UserSurveyHasLocation;
+            return source != null && (source.LocationId == this.LocationId && source.TerritoryTagId == this.TerritoryTagId && source.TeamTagId == TeamTagId && source.DivisionTagId == DivisionTagId);
         }
     }
 }

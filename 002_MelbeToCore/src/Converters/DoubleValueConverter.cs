@@ -8,9 +8,9 @@ namespace MelbeTo.Core.Converters
 	{
 
 		/// <summary>
-		/// Passes through partial input so typing is not disturbed: empty, a lone "-", or a
-		/// trailing "." like "12." are returned unchanged. Otherwise 1234567.5 becomes
-		/// "1,234,567.5" in the current culture, with at most six decimals.
+		/// Passes through partial input so typing is not disturbed: empty, a lone "-", or text
+		/// with a "." like "12." or "1.0" are returned unchanged. Otherwise 1234567 becomes
+		/// "1,234,567" in the current culture.
 		/// </summary>
 		protected override string Convert (string value, Type targetType, object parameter, CultureInfo culture)
 		{
@@ -18,7 +18,7 @@ namespace MelbeTo.Core.Converters
 			{
 				return value;
 			}
-			if (value[value.Length - 1].Equals('.'))
+			if (value.Contains("."))
 			{
 				return value;
 			}

@@ -343,7 +343,7 @@ namespace MelbeTo.Core.ViewModels
                 PacketAnswer.Media = LocalMediaList;
                 PacketAnswer.FeedbackText = Feedback;
             }
-            if (!initialViewSetupSave)
+            if (!initialViewSetupSave && PacketAnswer != null)
             {
                 PacketAnswer.HasBeenViewed = true;
             }

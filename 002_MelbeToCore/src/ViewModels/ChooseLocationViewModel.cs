@@ -356,7 +356,7 @@ namespace MelbeTo.Core.ViewModels
             else
             {
                 NearestTableHeight = 0;
-                Results = Items.Where(value => value.Name.ToLower().Contains(_searchTerm.ToLower())).ToList();
+                Results = Items?.Where(value => value.Name.ToLower().Contains(_searchTerm.ToLower())).ToList();
             }
         }
 

@@ -185,11 +185,14 @@ namespace MelbeTo.Core.ViewModels
                 //get company while iterating
                 if (CompanyId == 0)
                 {
-                    // CompanyId is filled only while it is still 0, so in practice it comes from
-                    // the first tag list.
+                    // CompanyId is filled only while it is still 0, so it comes from the first
+                    // tag list that has a COMPANY tag.
                     UserLocationHasTag com = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("COMPANY") && !newItems.Contains(s));
-                    CompanyId = com.TagId;
-                    CompanyName = com.TagName;
+                    if (com != null)
+                    {
+                        CompanyId = com.TagId;
+                        CompanyName = com.TagName;
+                    }
                 }
             }
 

@@ -144,9 +144,9 @@ namespace MelbeTo.Core.ViewModels
         {
             base.UpdatePacket();
             if (PacketAnswer.UserEntryAnswers == null
-                || PacketAnswer.UserEntryAnswers.Count == 0)
+                || !PacketAnswer.UserEntryAnswers.Any(s => s.QuestionId == Question.QuestionId))
             {
-                PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
+                PacketAnswer.UserEntryAnswers = PacketAnswer.UserEntryAnswers ?? new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
                 userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.Price;

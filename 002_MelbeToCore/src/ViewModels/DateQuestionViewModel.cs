@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using MelbeTo.Core.Services;
 using MelbeTo.Common.Entities;
 using System.Linq;
+using System.Globalization;
 
 namespace MelbeTo.Core.ViewModels
 {
@@ -76,8 +77,8 @@ namespace MelbeTo.Core.ViewModels
                 if (answer != null && !string.IsNullOrEmpty(answer.Answer))
                 {
                     // Empty text is skipped because Convert.ToDateTime throws FormatException on
-                    // it; parsing uses the current culture.
-                    DateAnswer = Convert.ToDateTime(answer.Answer);
+                    // it; parsing uses the invariant culture the text was written in.
+                    DateAnswer = Convert.ToDateTime(answer.Answer, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -92,9 +93,9 @@ namespace MelbeTo.Core.ViewModels
                     if (PacketAnswer.UserEntryAnswers != null && PacketAnswer.UserEntryAnswers.Count > 0)
                     {
                         // When the list was empty, index 0 is the entry UpdatePacket has just
-                        // added. The nullable date's ToString uses the current culture, as does
-                        // the parse in Init.
-                        PacketAnswer.UserEntryAnswers[0].Answer = Question.DefaultAnswerDate.ToString();
+                        // added. The date is written in the invariant culture, as the parse in
+                        // Init reads it.
+                        PacketAnswer.UserEntryAnswers[0].Answer = Question.DefaultAnswerDate.Value.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -108,9 +109,9 @@ namespace MelbeTo.Core.ViewModels
 
                 if (answer != null)
                 {
-                    // Answer must hold date text the current culture can parse; a null Answer
+                    // Answer must hold date text the invariant culture can parse; a null Answer
                     // yields DateTime.MinValue.
-                    DateAnswer = Convert.ToDateTime(answer.Answer);
+                    DateAnswer = Convert.ToDateTime(answer.Answer, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -139,9 +140,9 @@ namespace MelbeTo.Core.ViewModels
         {
             base.UpdatePacket();
             if (PacketAnswer.UserEntryAnswers == null
-                || PacketAnswer.UserEntryAnswers.Count == 0)
+                || !PacketAnswer.UserEntryAnswers.Any(s => s.QuestionId == Question.QuestionId))
             {
-                PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
+                PacketAnswer.UserEntryAnswers = PacketAnswer.UserEntryAnswers ?? new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
                 userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;
@@ -150,7 +151,6 @@ namespace MelbeTo.Core.ViewModels
             }
             else
             {
-                // Requires an entry with this QuestionId in the non-empty list.
                 PacketUserEntryAnswer answer = PacketAnswer.UserEntryAnswers.FirstOrDefault(s => s.QuestionId == Question.QuestionId);
                 answer.Answer = DateAnswerString;
 
@@ -160,9 +160,9 @@ namespace MelbeTo.Core.ViewModels
 
         private void Update()
         {
-            // The '/' becomes the current culture's date separator: month 3, day 5 gives 03/05/
-            // plus the year in en-US, 03.05. plus the year in de-DE.
-            DateAnswerString = String.Format("{0:MM/dd/yyyy}", DateAnswer);
+            // Written in the invariant culture, so month 3, day 5 gives 03/05/ plus the year on
+            // every device, and Init and SetAnswer read it back the same way.
+            DateAnswerString = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateAnswer);
             AnswerTextColor = Core.Helpers.Color.SelectedAnswerFont;
             AnswerViewColor = Core.Helpers.Color.SelectedAnswerView;
             CalendarImage = "res:question_calendar_icon_selected";

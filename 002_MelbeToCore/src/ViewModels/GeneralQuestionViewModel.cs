@@ -132,9 +132,9 @@ namespace MelbeTo.Core.ViewModels
             base.UpdatePacket();
             // PacketAnswer must be non-null after base.UpdatePacket, because it is used directly
             // here.
-            if (PacketAnswer.UserEntryAnswers == null || PacketAnswer.UserEntryAnswers.Count == 0)
+            if (PacketAnswer.UserEntryAnswers == null || !PacketAnswer.UserEntryAnswers.Any(s => s.QuestionId == Question.QuestionId))
             {
-                PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
+                PacketAnswer.UserEntryAnswers = PacketAnswer.UserEntryAnswers ?? new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer entry = new PacketUserEntryAnswer();
                 entry.QuestionId = Question.QuestionId;
                 entry.UserEntryAnswerType = PacketUserEntryAnswerType.FreeFormText;

@@ -212,8 +212,13 @@ namespace MelbeTo.Core.ViewModels
 			messenger.Publish(messageBackp);
 
 			// Failure is handled once; later failure messages no longer reach this instance before
-			// it closes.
+			// it closes, and the countdown stops.
 			_dataFailedToLoad.Dispose();
+			if (_timer != null)
+			{
+				_timer.Dispose();
+				_timer = null;
+			}
 
 			Close(this);
 		}

@@ -104,6 +104,7 @@ namespace MelbeTo.Core.ViewModels
             if (UserLocation == null)
             {
                 Close(this);
+                return;
             }
 
             // Same list instance as the location's, so changes made in SaveData are visible

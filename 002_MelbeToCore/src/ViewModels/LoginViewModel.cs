@@ -62,7 +62,6 @@ namespace MelbeTo.Core.ViewModels
 
                     settings.UserId = user.UserId;
                     settings.UserName = UserName;
-                    settings.Password = Password;
                     settings.UserToken = UserToken;
                     settings.AuthenticationTicket = user.AuthenticationTicket;
 

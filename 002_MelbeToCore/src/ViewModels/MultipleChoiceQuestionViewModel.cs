@@ -148,7 +148,7 @@ namespace MelbeTo.Core.ViewModels
         private void ChooseItem()
         {
             var session = Core.Helpers.AppContext.GetAppContext().UserSessionState;
-            // selectedTagMasterId is null while the placeholder is shown.
+            // selectedItem is null while the placeholder is shown.
             ShowViewModel<MultipleChoiceListViewModel>(new { stringSurveyId = SurveyId, id = Id, questionIndex = QuestionIndex, selectedItem = SelectedItem[0].AnswerId, questionId = Question.ParentQuestionId });
         }
 

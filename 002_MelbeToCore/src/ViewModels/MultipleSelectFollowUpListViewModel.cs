@@ -1096,7 +1096,7 @@ namespace MelbeTo.Core.ViewModels
             //If there is no packet setup a new one.
             if (packet == null)
             {
-                this.PacketAnswer.Answers = new List<PacketAnswer>();
+                this.PacketAnswer.Answers = this.PacketAnswer.Answers ?? new List<PacketAnswer>();
                 packet = new PacketAnswer();
             }
 
@@ -1454,10 +1454,13 @@ namespace MelbeTo.Core.ViewModels
 			// one, read the same answers.
 			AppContext.GetAppContext().MultiSelectPacket = this.PacketAnswer;
 
-            // Feedback and media are cleared after saving, so they are not carried over to the
-            // next product entry.
-            this.Feedback = null;
-            this.LocalMediaList.Clear();
+            // Feedback and media are cleared after a save that lets the screen move on, so they
+            // are not carried over to the next product entry. A save the checks stop keeps them.
+            if (this.TempValid && (!this.AlertVisible || this.Warning))
+            {
+                this.Feedback = null;
+                this.LocalMediaList.Clear();
+            }
 
             //Your packet answer has been updated and saved.
         }

@@ -174,11 +174,11 @@ namespace MelbeTo.Core.ViewModels
 
         private void ChooseItem(int index)
         {
-            if (index >= 0 && index < Items.Count)
+            if (index >= 0 && index < Results.Count)
             {
-                // The index points into Items. It matches the row only while Results is the full
-                // list, and the search is cleared below to return to that state.
-                Items[index].IsSelected = !Items[index].IsSelected;
+                // The index is the row in the shown Results, whose items are those of Items. The
+                // search is cleared below to show the full list again.
+                Results[index].IsSelected = !Results[index].IsSelected;
                 SearchTerm = "";
             }
 

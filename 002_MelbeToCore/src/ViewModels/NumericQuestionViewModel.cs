@@ -19,17 +19,21 @@ namespace MelbeTo.Core.ViewModels
         public string NumberAnswer
         {
 
-            // Empty text, a lone "-" and text ending in '.' are returned raw so partial entry
-            // survives typing; "12." would otherwise parse to 12 and lose the point.
+            // Blank text reads as empty. A lone "-", text with a '.' and text that is not yet
+            // a number are returned raw so partial entry survives typing; "12." would otherwise
+            // parse to 12 and lose the point, and "1.0" would lose the zero.
             get
             {
-                if (string.IsNullOrEmpty(_numberAnswer) || _numberAnswer.Equals("-")) {
+                if (string.IsNullOrWhiteSpace(_numberAnswer) || _numberAnswer.Equals("-")) {
+                    return _numberAnswer?.Trim();
+                }
+                if (_numberAnswer.Contains(".")) {
                     return _numberAnswer;
                 }
-                if (_numberAnswer[_numberAnswer.Length - 1].Equals('.')) {
+                Double result;
+                if (!Double.TryParse(_numberAnswer, out result)) {
                     return _numberAnswer;
                 }
-                Double result = Convert.ToDouble(_numberAnswer);
                 return result.ToString("#,##0.######");
             }
 
@@ -119,9 +123,9 @@ namespace MelbeTo.Core.ViewModels
         {
             base.UpdatePacket();
             if (PacketAnswer.UserEntryAnswers == null
-                || PacketAnswer.UserEntryAnswers.Count == 0)
+                || !PacketAnswer.UserEntryAnswers.Any(s => s.QuestionId == Question.QuestionId))
             {
-                PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
+                PacketAnswer.UserEntryAnswers = PacketAnswer.UserEntryAnswers ?? new List<PacketUserEntryAnswer>();
                 PacketUserEntryAnswer userEntryAnswer = new PacketUserEntryAnswer();
                 userEntryAnswer.QuestionId = Question.QuestionId;
                 userEntryAnswer.UserEntryAnswerType = PacketUserEntryAnswerType.Quantity;

@@ -152,14 +152,17 @@ namespace MelbeTo.Core.ViewModels
 
         private void ChooseBack()
         {
+            _nextProductSelected.Dispose();
             Close(this);
         }
 
         private void NextProductSelected(NextTempProductMessage msg)
         {
             // Moves to the product after msg.Product. If msg.Product is not in the list, IndexOf
-            // gives -1 and the first item is chosen; on the last item ElementAt throws.
-            ChooseItem(_actualPl.ElementAt(_actualPl.IndexOf(msg.Product) + 1));
+            // gives -1 and the first item is chosen; after the last item there is none to choose.
+            var next = _actualPl.ElementAtOrDefault(_actualPl.IndexOf(msg.Product) + 1);
+            if (next != null)
+                ChooseItem(next);
         }
 
         private void ChooseItem(ProductListVO plVO) {
@@ -169,6 +172,7 @@ namespace MelbeTo.Core.ViewModels
             var productSelectMessage = new ProductSelectUpdatedMessage(this, plVO);
             messenger.Publish(productSelectMessage);
             // Close view
+            _nextProductSelected.Dispose();
             Close(this);
         }
     }

@@ -27,16 +27,18 @@ namespace MelbeTo.Core.ViewModels
 		{
 			get
 			{
-				// "-" and a trailing "." are returned as typed so the user can keep entering a
-				// negative or decimal number. Anything else is reformatted, e.g. "1234.50" shows
-				// as "1,234.5".
-				if (string.IsNullOrEmpty(_tempAnswer) || _tempAnswer.Equals("-"))
+				// Blank text reads as empty. "-", text with a "." and text that is not yet a
+				// number are returned as typed so the user can keep entering a negative or
+				// decimal number. Anything else is reformatted, e.g. "1234" shows as "1,234".
+				if (string.IsNullOrWhiteSpace(_tempAnswer) || _tempAnswer.Equals("-"))
+					return _tempAnswer?.Trim();
+
+				if (_tempAnswer.Contains("."))
 					return _tempAnswer;
 
-				if (_tempAnswer[_tempAnswer.Length - 1].Equals('.'))
+				double value;
+				if (!double.TryParse(_tempAnswer, out value))
 					return _tempAnswer;
-
-				var value = Convert.ToDouble(_tempAnswer);
 				return value.ToString("#,##0.######");
 			}
 			set
@@ -340,11 +342,11 @@ namespace MelbeTo.Core.ViewModels
 		private void UpdatePacket()
 		{
 			base.UpdatePacket();
-			// With no entries, a single entry is created for this question. Otherwise the entry
-			// whose QuestionId matches is updated.
-			if (PacketAnswer.UserEntryAnswers == null || PacketAnswer.UserEntryAnswers.Count == 0)
+			// With no entry for this question, one is added. Otherwise the entry whose QuestionId
+			// matches is updated.
+			if (PacketAnswer.UserEntryAnswers == null || !PacketAnswer.UserEntryAnswers.Any(s => s.QuestionId == Question.QuestionId))
 			{
-				PacketAnswer.UserEntryAnswers = new List<PacketUserEntryAnswer>();
+				PacketAnswer.UserEntryAnswers = PacketAnswer.UserEntryAnswers ?? new List<PacketUserEntryAnswer>();
 				PacketAnswer.TempOverride = Override;
 				
 				var answer = new PacketUserEntryAnswer
