@@ -109,8 +109,9 @@ namespace MelbeTo.Core.ViewModels
 
         public override void SaveData(bool initialViewSetupSave)
         {
-            // An empty answer is not saved, so an answer stored earlier stays in the packet.
-            if (IsQuestionAnswered())
+            // An empty answer is saved only over a packet that already exists, so clearing an
+            // answer stored earlier clears it in the packet too.
+            if (IsQuestionAnswered() || PacketAnswer != null)
             {
                 UpdatePacket();
                 base.SaveData(initialViewSetupSave);
@@ -151,18 +152,16 @@ namespace MelbeTo.Core.ViewModels
 
         private void Update()
         {
-            // An empty answer leaves the colours and AnswerLabel as they were, including the
-            // placeholder.
+            // An empty answer puts back the unselected colours and the placeholder.
             if (!string.IsNullOrEmpty(Answer))
             {
                 AnswerViewColor = MelbeTo.Core.Helpers.Color.SelectedAnswerView;
                 AnswerTextColor = MelbeTo.Core.Helpers.Color.SelectedAnswerFont;
 
-                // Trims only at exactly 501 characters, so input typed one character at a time
-                // stays at 500.
-                if(Answer.Length == 501)
+                // Anything past 500 characters is cut off, whether typed, pasted or loaded.
+                if(Answer.Length > 500)
                 {
-                    Answer = Answer.Substring(0, Answer.Length - 1);
+                    Answer = Answer.Substring(0, 500);
                 }
 
                 // For example, an 80-character answer gives a 53-character label: 50 characters
@@ -175,6 +174,12 @@ namespace MelbeTo.Core.ViewModels
                 {
                     AnswerLabel = Answer;
                 }
+            }
+            else
+            {
+                AnswerViewColor = MelbeTo.Core.Helpers.Color.UnSelectedAnswerView;
+                AnswerTextColor = MelbeTo.Core.Helpers.Color.UnSelectedAnswerFont;
+                AnswerLabel = "TYPE YOUR ANSWER HERE";
             }
         }
     }
