@@ -279,8 +279,9 @@ namespace MelbeTo.Core.ViewModels
 		/// <param name="initialViewSetupSave">If set to <c>true</c> initial view setup save.</param>
 		public override void SaveData(Boolean initialViewSetupSave)
 		{
-			// An empty answer is never written to the packet.
-			if (IsQuestionAnswered() == true)
+			// An empty answer is written only over a packet that already exists, so a cleared
+			// temperature does not come back on reload.
+			if (IsQuestionAnswered() == true || PacketAnswer != null)
 			{
  				UpdatePacket();
 				base.SaveData(initialViewSetupSave);
@@ -458,13 +459,18 @@ namespace MelbeTo.Core.ViewModels
 
 		public void OnTick(Object args)
 		{
-			// Each tick removes one second; at zero or below the reading is treated as stable.
-			TimeLeft = timeLeft.Subtract(new TimeSpan(0, 0, 1));
+			// Each tick removes one second; at zero or below the reading is treated as stable. The
+			// tick runs on the UI thread, where probe readings arrive, so it cannot interleave with
+			// a countdown reset.
+			InvokeOnMainThread(() =>
+			{
+				TimeLeft = timeLeft.Subtract(new TimeSpan(0, 0, 1));
 
-			if (timeLeft.TotalSeconds <= 0)
-				ExecuteTimeOut();
-			else
-				AlertVisible = false;
+				if (timeLeft.TotalSeconds <= 0)
+					ExecuteTimeOut();
+				else
+					AlertVisible = false;
+			});
 		}
 
 		private void ExecuteTimeOut()
