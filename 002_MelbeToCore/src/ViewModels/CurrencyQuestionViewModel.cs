@@ -180,12 +180,11 @@ namespace MelbeTo.Core.ViewModels
 
         private bool Validate(string value)
         {
-            if (string.IsNullOrEmpty(value))
+            if (string.IsNullOrWhiteSpace(value))
             {
                 return false;
             }
-            // "$" and outer spaces are removed before parsing, so "$12.50" passes. Whitespace-only
-            // input trims to empty and is accepted without an alert.
+            // "$" and outer spaces are removed before parsing, so "$12.50" passes.
             string decimalVal = value.Trim().Replace("$", string.Empty);
             double decimalVal2;
             bool hasDecimalValue = double.TryParse(decimalVal, out decimalVal2);
