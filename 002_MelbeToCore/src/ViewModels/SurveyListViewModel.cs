@@ -246,6 +246,7 @@ namespace MelbeTo.Core.ViewModels
             if (LocationId == 0)
             {
                 ChooseLocationView();
+                return;
             }
 
             var surveyId = userSurvey.SurveyId ?? "".ToString();
