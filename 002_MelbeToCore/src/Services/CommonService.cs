@@ -69,7 +69,7 @@ namespace MelbeTo.Core.Services
 
 			var jsonPacketList = JsonConvert.SerializeObject(usessssion.GetSurveyPacketList(id));
 
-			string fileName = Constants.SurveyFileName(surveyId, id, dateTimeNow);
+			string fileName = filesystem.PathCombine(Constants.SurveyFolderName(surveyId, id), Constants.SurveyFileName(surveyId, id, dateTimeNow));
 			if (filesystem.Exists(fileName))
 			{
 				// Deletes the file since we are about to create one
@@ -77,7 +77,7 @@ namespace MelbeTo.Core.Services
 			}
 
 			// Create a new file (always use a new file name for transaction in process)
-			filesystem.WriteFile(filesystem.PathCombine(Constants.SurveyFolderName(surveyId, id), fileName), jsonPacketList);
+			filesystem.WriteFile(fileName, jsonPacketList);
 
 			return true;
 		}
