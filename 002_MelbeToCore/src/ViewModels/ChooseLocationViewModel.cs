@@ -49,7 +49,8 @@ namespace MelbeTo.Core.ViewModels
         }
 
         /// <summary>
-        /// The bundle's values are not read. Setup always goes through Init.
+        /// The bundle's values are not read. Setup always goes through Init, which is private so
+        /// that the loader does not run it a second time.
         /// </summary>
         protected override void InitFromBundle(IMvxBundle parameters)
         {
@@ -59,7 +60,7 @@ namespace MelbeTo.Core.ViewModels
 
         protected IMvxLocationWatcher _watcher;
 
-        public async void Init()
+        private async void Init()
         {
             var messenger = Mvx.Resolve<IMvxMessenger>();
             // An MvvmCross subscription lasts only while its token is held, so the token is kept
