@@ -1529,6 +1529,8 @@ namespace MelbeTo.Core.ViewModels
             _setLayoutToken.Dispose();
             _showReferenceImagesSelected.Dispose();
             _reloadAttachmentImagesSelected.Dispose();
+            _surveyReadyToUpload.Dispose();
+            _videoTakenMsgToken.Dispose();
 
             foreach (MvxViewModel viewModel in ViewModels)
             {
