@@ -342,6 +342,7 @@ namespace MelbeTo.Core.ViewModels
 		public void Dispose()
 		{
             this._surveyFailedToLoad.Dispose ();
+            this._surveyCompletedToLoad.Dispose ();
 		}
 
         async void StartBackgroundUploadProcess()
@@ -442,6 +443,7 @@ namespace MelbeTo.Core.ViewModels
                 // Sorted once after every row is added, newest start time first.
                 _historyViewList = new ObservableCollection<HistoryVO>(_historyViewList.OrderByDescending (s => s.SurveyStartDateTime));
             }
+            this.RaisePropertyChanged(() => HistoryViewItems);
         }
 
 
