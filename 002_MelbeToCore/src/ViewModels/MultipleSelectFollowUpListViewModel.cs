@@ -275,7 +275,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     // The selected product takes its limits from the matching question product.
                     // The list is ordered by SortOrder, then Name.
-                    if (answer.ProductId == this.SelectedProduct.ProductId)
+                    if (this.SelectedProduct != null && answer.ProductId == this.SelectedProduct.ProductId)
                     {
                         this.SelectedProduct.MaxTemp = answer.MaxTemp;
                         this.SelectedProduct.MinTemp = answer.MinTemp;
@@ -926,6 +926,8 @@ namespace MelbeTo.Core.ViewModels
             _noteAddedToken.Dispose();
             _reloadAttachmentImagesSelected.Dispose();
             _showReferenceImagesSelected.Dispose();
+            _videoTakenMsgToken.Dispose();
+            _addNoteCommandToken.Dispose();
 
             var messenger = Mvx.Resolve<IMvxMessenger>();
             var message = new MultipleSelectFollowUpUpdatedMessage(this, this.PacketAnswer, 1, true);
@@ -969,6 +971,8 @@ namespace MelbeTo.Core.ViewModels
             _noteAddedToken.Dispose();
             _reloadAttachmentImagesSelected.Dispose();
             _showReferenceImagesSelected.Dispose();
+            _videoTakenMsgToken.Dispose();
+            _addNoteCommandToken.Dispose();
 
 
             // On back the screen is closed, the updated packet is published, and then Close is
@@ -1049,6 +1053,7 @@ namespace MelbeTo.Core.ViewModels
                 this.LocalMediaList.Remove(fileName);
 
                 this.showAttachments();
+                return;
             }
 
             this.CloseImagePopup();
@@ -1507,7 +1512,7 @@ namespace MelbeTo.Core.ViewModels
         }
 
 		/// <summary>
-		/// Disposes the four subscription tokens, then each child view model, all of which are
+		/// Disposes the six subscription tokens, then each child view model, all of which are
 		/// taken to be BaseChildQuestionViewModel.
 		/// </summary>
 		public override void Dispose()
@@ -1516,6 +1521,8 @@ namespace MelbeTo.Core.ViewModels
 			_noteAddedToken.Dispose();
 			_reloadAttachmentImagesSelected.Dispose();
 			_showReferenceImagesSelected.Dispose();
+			_videoTakenMsgToken.Dispose();
+			_addNoteCommandToken.Dispose();
 
 			foreach (var vm in this.ProductViewModels) {
 				if (vm != null)
