@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using Android;
 using MelbeTo.Common;
@@ -51,6 +53,35 @@ namespace MelbeTo.Tests
             var packet = Packets(pager, "1101").Single();
             Assert.Equal("7003", packet.Answers.Single(a => a.ProductId != null).ProductId);
             Assert.Equal(new[] { "6", "4.99", "01/20/2027" }, new[] { "1103", "1104", "1105" }.Select(q => packet.UserEntryAnswers.Single(a => a.QuestionId == q).Answer));
+            Discard();
+        }
+
+        [Fact]
+        public void DatePickerOpensAtTheFieldsDateOnADayFirstDevice()
+        {
+            Open(0);
+            Device.Tap("addProduct");
+            Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);
+            var culture = Device.Invoke(() => CultureInfo.CurrentCulture);
+            var dayFirst = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            dayFirst.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
+            Device.Invoke(() => CultureInfo.CurrentCulture = dayFirst);
+            try
+            {
+                // The expiry date (1105) is empty: the picker starts at today.
+                Device.Tap("editCommentText#3");
+                Assert.Contains("DatePicker " + DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), Device.Screen());
+                Device.Type("DatePicker", "2027-01-20");
+                Device.PressDialogButton("OK");
+                Device.Tap("editCommentText#3");
+                Assert.Contains("DatePicker 2027-01-20", Device.Screen());
+                Device.PressDialogButton("CANCEL");
+            }
+            finally
+            {
+                Device.Invoke(() => CultureInfo.CurrentCulture = culture);
+            }
+            Device.Back();
             Discard();
         }
 

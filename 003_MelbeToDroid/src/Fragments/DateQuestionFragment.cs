@@ -7,6 +7,7 @@ using Android.Widget;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V4;
 using System;
+using System.Globalization;
 using MelbeTo.Core.ViewModels;
 
 namespace MelbeTo.Droid.Fragments
@@ -37,13 +38,13 @@ namespace MelbeTo.Droid.Fragments
                 string defaultText = datePickerText.Text;
                 if (String.IsNullOrEmpty(defaultText))
                 {
-                    // When empty, the picker starts at today, written as month/day/year so the
-                    // parse below accepts it.
+                    // When empty, the picker starts at today, written as month/day/year like the
+                    // view model's answer text.
                     defaultText = String.Format("{0:MM/dd/yyyy}", DateTime.Now);
                 }
-                // Convert.ToDateTime reads the text with the current culture and throws on text it
-                // cannot parse.
-                var newFragment = new DatePickerDialogFragment(Activity, Convert.ToDateTime(defaultText), this);
+                // The text is month/day/year in any culture, so it is read with that format, not
+                // the culture's own date order.
+                var newFragment = new DatePickerDialogFragment(Activity, DateTime.ParseExact(defaultText, "MM/dd/yyyy", CultureInfo.CurrentCulture), this);
                 newFragment.Show(FragmentManager, "date");
             };
 
