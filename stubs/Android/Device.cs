@@ -1,7 +1,8 @@
 // Stand-in for an Android device running the app: its UI thread (one thread with a message
 // queue and a synchronization context), the installed app (application, resources, launcher
 // activity), the activity stack and open dialogs, the system services, and what a person does:
-// look at the screen, tap, type, pick a list row, press a dialog button, go back, move the GPS.
+// look at the screen, tap, type, pick, drag or swipe a list row, press a dialog button, go back,
+// move the GPS.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -467,6 +468,24 @@ namespace Android
 					adapterView.PerformItemClick(adapterView.GetChildAt(row), row, row);
 				else
 					((RecyclerView)list).GetChildAt(row).Tap();
+			});
+		}
+
+		/// <summary>Drags a row (0 first) of the shown recycler view onto the next row up or down.</summary>
+		public static void Drag(string listId, int row, int to)
+		{
+			Invoke(() => {
+				var list = (RecyclerView)Find(listId);
+				list.TouchHelper.TouchCallback.OnMove(list, list.Holder(row), list.Holder(to));
+			});
+		}
+
+		/// <summary>Swipes a row (0 first) of the shown recycler view away to the end.</summary>
+		public static void Swipe(string listId, int row)
+		{
+			Invoke(() => {
+				var list = (RecyclerView)Find(listId);
+				list.TouchHelper.TouchCallback.OnSwiped(list.Holder(row), Android.Support.V7.Widget.Helper.ItemTouchHelper.End);
 			});
 		}
 

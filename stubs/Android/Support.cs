@@ -631,6 +631,11 @@ namespace Android.Support.V7.Widget
 			}
 		}
 
+		internal ViewHolder Holder(int position)
+		{
+			return _holders[position];
+		}
+
 		internal void Move(int fromPosition, int toPosition)
 		{
 			var holder = _holders[fromPosition];
@@ -710,7 +715,7 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.V7.Widget.Helper
 {
-	/// <summary>Drag and swipe on a recycler view's rows: keeps the callback; the stand-in device has no drag or swipe.</summary>
+	/// <summary>Drag and swipe on a recycler view's rows: keeps the callback, which Device.Drag and Device.Swipe call.</summary>
 	public class ItemTouchHelper
 	{
 		public const int Up = 1;

@@ -57,6 +57,41 @@ namespace MelbeTo.Tests
         }
 
         [Fact]
+        public void DraggedProductRowIsTheOneSwipedAway()
+        {
+            Open(0);
+            foreach (var product in new[] { "Cheddar Block", "Whole Milk" })
+            {
+                Device.Tap("addProduct");
+                Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);
+                Device.Tap("productName");
+                Device.WaitFor(() => Device.CurrentActivity is ProductListActivity);
+                Device.Type("SearchView", product);
+                Device.Pick("productList", 0);
+                Device.WaitFor(() => Device.Text("productName") == product);
+                Device.Type("editCommentText", "6");
+                Device.Tap("next");
+                Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Rows("followUpList").Contains(product + " | 6"));
+            }
+            // Saved and opened again, the rows are listed in the order added.
+            Device.Tap("exitSurvey");
+            Device.PressDialogButton("SAVE");
+            Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("surveyList").Count > 0);
+            Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Product Checks")));
+            Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Rows("followUpList").SequenceEqual(new[] { "Cheddar Block | 6", "Whole Milk | 6" }));
+            var pager = ((BaseQuestionActivity)Device.CurrentActivity).ViewModel;
+
+            Device.Drag("followUpList", 1, 0);
+            Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Whole Milk | 6", "Cheddar Block | 6" }));
+            Device.Swipe("followUpList", 1);
+            Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Whole Milk | 6" }));
+            Device.Tap("next");
+            Device.WaitFor(() => Device.Text("progress") == "2 of 5");
+            Assert.Equal("7001", Packets(pager, "1101").Single().Answers.Single(a => a.ProductId != null).ProductId);
+            Discard();
+        }
+
+        [Fact]
         public void DatePickerOpensAtTheFieldsDateOnADayFirstDevice()
         {
             Open(0);

@@ -71,9 +71,16 @@ namespace MelbeTo.Droid.Fragments
 
             public override bool OnMove(RecyclerView p0, RecyclerView.ViewHolder p1, RecyclerView.ViewHolder p2)
             {
-                // Only the adapter is told about the move; the view model's list order stays as it
-                // was.
-                _adapter.NotifyItemMoved(p1.AdapterPosition, p2.AdapterPosition);
+                // The row moves in the view model's lists, which Remove keeps in the same order, so
+                // a later swipe removes the row shown; the bound list tells the adapter. Rows of a
+                // temperature list need not have a packet each, so there only the rows move.
+                if (_vm.PacketAnswers != null && _vm.PacketAnswers.Count == _vm.SelectedProducts.Count)
+                {
+                    var packet = _vm.PacketAnswers[p1.AdapterPosition];
+                    _vm.PacketAnswers.RemoveAt(p1.AdapterPosition);
+                    _vm.PacketAnswers.Insert(p2.AdapterPosition, packet);
+                }
+                _vm.SelectedProducts.Move(p1.AdapterPosition, p2.AdapterPosition);
                 return true;
             }
 
