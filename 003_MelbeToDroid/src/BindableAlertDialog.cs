@@ -105,9 +105,9 @@ namespace MelbeTo.Droid
                 }
                 else
                 {
-                    // Hide only takes the dialog off screen; dropping the reference makes the next
-                    // show build a fresh dialog.
-                    _alertDialog.Hide();
+                    // Dismiss releases the window, as the reference is dropped; the next show
+                    // builds a fresh dialog.
+                    _alertDialog.Dismiss();
                     _alertDialog = null;
                 }
             }

@@ -44,7 +44,7 @@ namespace MelbeTo.Droid
                 }
                 else
                 {
-                    _progressDialog.Hide();
+                    _progressDialog.Dismiss();
                     _progressDialog = null;
                 }
             }
