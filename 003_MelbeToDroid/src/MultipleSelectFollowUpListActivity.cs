@@ -125,6 +125,9 @@ namespace MelbeTo.Droid
                 }
                 catch (Exception)
                 {
+                    ViewModel.AlertLevel = AlertLevel.Critical;
+                    ViewModel.AlertMessage = "The photo could not be saved. Please try again.";
+                    ViewModel.AlertVisible = true;
                 }
             };
 
@@ -237,7 +240,8 @@ namespace MelbeTo.Droid
 
         /// <summary>
         /// Resolves a capture result URI to a file system path so it can be moved with the file
-        /// store. Returns null for a URI with no scheme; unknown schemes fall back to the URI path.
+        /// store. Returns null for a URI with no scheme or a content URI the media store has no row
+        /// for; unknown schemes fall back to the URI path.
         /// </summary>
         public string GetRealPathFromURI(Android.Net.Uri contentUri)
         {
@@ -257,8 +261,11 @@ namespace MelbeTo.Droid
                     // The data column of the video store holds the absolute file path of the
                     // recorded clip.
                     var cursor = this.ManagedQuery(contentUri, columns, null, null, null);
+                    if (cursor == null)
+                        return null;
                     var columnIndex = cursor.GetColumnIndexOrThrow(columnName);
-                    cursor.MoveToFirst();
+                    if (!cursor.MoveToFirst())
+                        return null;
                     return cursor.GetString(columnIndex);
 
                 default:
@@ -304,9 +311,14 @@ namespace MelbeTo.Droid
                         // successful move. MicroKind gives a small square frame.
                         Bitmap thumbnail = ThumbnailUtils.CreateVideoThumbnail(_fileStore.NativePath(savedVideoPath), ThumbnailKind.MicroKind);
 
-                        var ms = new FileStream(_fileStore.NativePath(thumbUrl), System.IO.FileMode.Create);
-                        thumbnail.Compress(Bitmap.CompressFormat.Png, 100, ms);
-                        ms.Close();
+                        // A clip the extractor cannot decode gives no frame; the video is still
+                        // announced, without a thumbnail.
+                        if (thumbnail != null)
+                        {
+                            var ms = new FileStream(_fileStore.NativePath(thumbUrl), System.IO.FileMode.Create);
+                            thumbnail.Compress(Bitmap.CompressFormat.Png, 100, ms);
+                            ms.Close();
+                        }
 
                         //Update UI
                         var messenger = MvvmCross.Platform.Mvx.Resolve<IMvxMessenger>();
@@ -352,7 +364,8 @@ namespace MelbeTo.Droid
                 var questionFrame = new FrameLayout(this);
                 questionFrame.LayoutParameters = new FrameLayout.LayoutParams(-1, rowHeight);
                 // The fragment transaction needs this id to find its container; ids 1, 2, 3 follow
-                // the question order.
+                // the question order. Replace puts the new fragment in place of one the platform
+                // restored into the same frame when it recreated the activity.
                 questionFrame.Id = index;
 
                 // Example: the second of five questions shows "2 of 5".
@@ -367,7 +380,7 @@ namespace MelbeTo.Droid
 
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
                 else if (question.GetType().Name.Contains("NumericQuestionViewModel"))
@@ -376,7 +389,7 @@ namespace MelbeTo.Droid
 
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
                 else if (question.GetType().Name.Contains("DateQuestionViewModel"))
@@ -385,7 +398,7 @@ namespace MelbeTo.Droid
 
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
                 else if (question.GetType().Name.Contains("CurrencyQuestionViewModel"))
@@ -393,7 +406,7 @@ namespace MelbeTo.Droid
                     questionFragment = new CurrencyQuestionFragment { ViewModel = (CurrencyQuestionViewModel)question };
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
                 else if (question.GetType().Name.Contains("TempQuestionViewModel"))
@@ -401,7 +414,7 @@ namespace MelbeTo.Droid
                     questionFragment = new TempQuestionFragment { ViewModel = (TempQuestionViewModel)question };
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
                 else if (question.GetType().Name.Contains("MultipleChoiceQuestionViewModel"))
@@ -409,7 +422,7 @@ namespace MelbeTo.Droid
                     questionFragment = new MultipleChoiceQuestionFragment { ViewModel = (MultipleChoiceQuestionViewModel)question };
                     this.SupportFragmentManager
                         .BeginTransaction()
-                        .Add(questionFrame.Id, questionFragment, "Question" + index)
+                        .Replace(questionFrame.Id, questionFragment, "Question" + index)
                         .Commit();
                 }
 
