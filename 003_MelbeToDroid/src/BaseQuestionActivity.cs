@@ -151,6 +151,7 @@ namespace MelbeTo.Droid
             }
             catch (Exception)
             {
+                ShowAlert("The photo could not be saved. Please try again.");
             }
         }
 
