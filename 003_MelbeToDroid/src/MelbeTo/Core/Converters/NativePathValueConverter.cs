@@ -33,7 +33,7 @@ namespace MelbeTo.Core.Converters
                 // With no slash, LastIndexOf returns -1 and the whole value is kept.
                 string vidThumbnailFileName = value.Substring((value.LastIndexOf("/", StringComparison.InvariantCultureIgnoreCase) + 1), value.Length - value.LastIndexOf("/", StringComparison.InvariantCultureIgnoreCase) - 1);
                 //Thumbnails are saved into .png thus we just swap out the extensions
-                vidThumbnailFileName = vidThumbnailFileName.Replace(".mov", ".png");
+                vidThumbnailFileName = System.IO.Path.ChangeExtension(vidThumbnailFileName, ".png");
                 // The thumbnail folder is created here if missing, so converting a video path also
                 // writes to storage.
                 _mvxFileStore.EnsureFolderExists(Constants.ThumbnailDirectoryName);
