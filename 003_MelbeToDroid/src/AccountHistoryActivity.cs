@@ -107,6 +107,14 @@ namespace MelbeTo.Droid
             private readonly int _position;
 
             /// <summary>
+            /// The platform recreates a shown dialog fragment through this constructor after a
+            /// rotation or a restart.
+            /// </summary>
+            public HistoryDialogFragment()
+            {
+            }
+
+            /// <summary>
             /// The view model is cast to HistoryViewModel here, so any other type throws on
             /// construction.
             /// </summary>
@@ -115,6 +123,17 @@ namespace MelbeTo.Droid
                 _context = context;
                 _viewModel = (HistoryViewModel)vm;
                 _position = position;
+            }
+
+            /// <summary>A recreated fragment has no view model, so it shows no dialog and goes.</summary>
+            public override void OnCreate(Bundle savedInstanceState)
+            {
+                base.OnCreate(savedInstanceState);
+                if (_viewModel == null)
+                {
+                    ShowsDialog = false;
+                    Dismiss();
+                }
             }
 
             public override Dialog OnCreateDialog(Bundle savedInstanceState)

@@ -24,7 +24,8 @@ namespace MelbeTo.Droid
 
         /// <summary>
         /// Dialog fragment offering the history actions for a row. It keeps the view model and
-        /// position it was given in its constructor, so it carries no state through a Bundle.
+        /// position it was given in its constructor, so it carries no state through a Bundle: one
+        /// the platform recreates closes at once.
         /// </summary>
         public class HistoryDialogFragment: Android.Support.V4.App.DialogFragment
         {
@@ -32,11 +33,30 @@ namespace MelbeTo.Droid
             readonly Context _context;
             readonly int _position;
 
+            /// <summary>
+            /// The platform recreates a shown dialog fragment through this constructor after a
+            /// rotation or a restart.
+            /// </summary>
+            public HistoryDialogFragment()
+            {
+            }
+
             public HistoryDialogFragment(Context context, BaseViewModel vm, int position)
             {
                 _context = context;
                 _viewModel = (HistoryViewModel)vm;
                 _position = position;
+            }
+
+            /// <summary>A recreated fragment has no view model, so it shows no dialog and goes.</summary>
+            public override void OnCreate(Bundle savedInstanceState)
+            {
+                base.OnCreate(savedInstanceState);
+                if (_viewModel == null)
+                {
+                    ShowsDialog = false;
+                    Dismiss();
+                }
             }
 
             public override Dialog OnCreateDialog(Bundle savedInstanceState)

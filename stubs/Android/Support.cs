@@ -85,6 +85,9 @@ namespace Android.Support.V4.App
 	{
 		public Dialog Dialog { get; private set; }
 
+		/// <summary>False: the fragment makes and shows no dialog.</summary>
+		public bool ShowsDialog { get; set; } = true;
+
 		public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
 			return new Dialog(Activity);
@@ -96,6 +99,8 @@ namespace Android.Support.V4.App
 			Activity = manager.Activity;
 			FragmentManager = manager;
 			Android.Device.Post(() => {
+				if (!ShowsDialog)
+					return;
 				Dialog = OnCreateDialog(null);
 				Dialog.Show();
 			});

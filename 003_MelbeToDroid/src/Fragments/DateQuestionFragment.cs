@@ -81,11 +81,33 @@ namespace MelbeTo.Droid.Fragments
             private DateTime _date;
             private readonly Android.App.DatePickerDialog.IOnDateSetListener _listener;
 
+            /// <summary>
+            /// The platform recreates a shown dialog fragment through this constructor after a
+            /// rotation or a restart.
+            /// </summary>
+            public DatePickerDialogFragment()
+            {
+            }
+
             public DatePickerDialogFragment(Context context, DateTime date, Android.App.DatePickerDialog.IOnDateSetListener listener)
             {
                 _context = context;
                 _date = date;
                 _listener = listener;
+            }
+
+            /// <summary>
+            /// A recreated fragment has no date or listener, so it shows no picker and goes; the
+            /// field opens a new one on the next tap.
+            /// </summary>
+            public override void OnCreate(Bundle savedInstanceState)
+            {
+                base.OnCreate(savedInstanceState);
+                if (_listener == null)
+                {
+                    ShowsDialog = false;
+                    Dismiss();
+                }
             }
 
             public override Dialog OnCreateDialog(Bundle savedState)
