@@ -85,6 +85,9 @@ namespace Android.Support.V4.App
 	{
 		public Dialog Dialog { get; private set; }
 
+		/// <summary>False: the fragment makes and shows no dialog.</summary>
+		public bool ShowsDialog { get; set; } = true;
+
 		public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
 			return new Dialog(Activity);
@@ -96,6 +99,8 @@ namespace Android.Support.V4.App
 			Activity = manager.Activity;
 			FragmentManager = manager;
 			Android.Device.Post(() => {
+				if (!ShowsDialog)
+					return;
 				Dialog = OnCreateDialog(null);
 				Dialog.Show();
 			});
@@ -631,6 +636,11 @@ namespace Android.Support.V7.Widget
 			}
 		}
 
+		internal ViewHolder Holder(int position)
+		{
+			return _holders[position];
+		}
+
 		internal void Move(int fromPosition, int toPosition)
 		{
 			var holder = _holders[fromPosition];
@@ -710,7 +720,7 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.V7.Widget.Helper
 {
-	/// <summary>Drag and swipe on a recycler view's rows: keeps the callback; the stand-in device has no drag or swipe.</summary>
+	/// <summary>Drag and swipe on a recycler view's rows: keeps the callback, which Device.Drag and Device.Swipe call.</summary>
 	public class ItemTouchHelper
 	{
 		public const int Up = 1;
