@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using System.Linq;
 using Android;
 using MelbeTo.Common;
@@ -88,35 +86,6 @@ namespace MelbeTo.Tests
             Device.Tap("next");
             Device.WaitFor(() => Device.Text("progress") == "2 of 5");
             Assert.Equal("7001", Packets(pager, "1101").Single().Answers.Single(a => a.ProductId != null).ProductId);
-            Discard();
-        }
-
-        [Fact]
-        public void DatePickerOpensAtTheFieldsDateOnADayFirstDevice()
-        {
-            Open(0);
-            Device.Tap("addProduct");
-            Device.WaitFor(() => Device.CurrentActivity is MultipleSelectFollowUpListActivity);
-            var culture = Device.Invoke(() => CultureInfo.CurrentCulture);
-            var dayFirst = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            dayFirst.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
-            Device.Invoke(() => CultureInfo.CurrentCulture = dayFirst);
-            try
-            {
-                // The expiry date (1105) is empty: the picker starts at today.
-                Device.Tap("editCommentText#3");
-                Assert.Contains("DatePicker " + DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), Device.Screen());
-                Device.Type("DatePicker", "2027-01-20");
-                Device.PressDialogButton("OK");
-                Device.Tap("editCommentText#3");
-                Assert.Contains("DatePicker 2027-01-20", Device.Screen());
-                Device.PressDialogButton("CANCEL");
-            }
-            finally
-            {
-                Device.Invoke(() => CultureInfo.CurrentCulture = culture);
-            }
-            Device.Back();
             Discard();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Android;
 using MelbeTo.Common;
@@ -57,9 +58,31 @@ namespace MelbeTo.Tests
             var survey = Start();
             Jump(1, "2 of 8");
 
-            Device.Tap("editCommentText");
-            Device.Type("DatePicker", "2025-03-14");
-            Device.PressDialogButton("OK");
+            // On a day-first device the date is written, read back and picked again as month/day/year.
+            var culture = Device.Invoke(() => CultureInfo.CurrentCulture);
+            var dayFirst = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            dayFirst.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy";
+            Device.Invoke(() => CultureInfo.CurrentCulture = dayFirst);
+            try
+            {
+                Device.Tap("editCommentText");
+                Device.Type("DatePicker", "2025-03-05");
+                Device.PressDialogButton("OK");
+                Device.Tap("exitSurvey");
+                Device.PressDialogButton("SAVE");
+                Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("surveyList").Count > 0);
+                Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Store Conditions")));
+                Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity);
+                Jump(1, "2 of 8");
+                Assert.Equal("03/05/2025", Device.Text("editCommentText"));
+                Device.Tap("editCommentText");
+                Assert.Contains("DatePicker 2025-03-05", Device.Screen());
+                Device.PressDialogButton("CANCEL");
+            }
+            finally
+            {
+                Device.Invoke(() => CultureInfo.CurrentCulture = culture);
+            }
             Next("3 of 8");
 
             Device.Type("editCommentText", "abc");
@@ -81,7 +104,7 @@ namespace MelbeTo.Tests
             Device.Tap("previous");
             Device.WaitFor(() => Device.Text("progress") == "4 of 8" && Device.Text("editCommentText") == "12");
 
-            Assert.Equal(new[] { "03/14/2025", "4.25", "12" }, new[] { "1002", "1003", "1004" }.Select(q => Packet(survey, q).UserEntryAnswers[0].Answer));
+            Assert.Equal(new[] { "03/05/2025", "4.25", "12" }, new[] { "1002", "1003", "1004" }.Select(q => Packet(survey, q).UserEntryAnswers[0].Answer));
         }
 
         [Fact]

@@ -40,11 +40,11 @@ namespace MelbeTo.Droid.Fragments
                 {
                     // When empty, the picker starts at today, written as month/day/year like the
                     // view model's answer text.
-                    defaultText = String.Format("{0:MM/dd/yyyy}", DateTime.Now);
+                    defaultText = String.Format(CultureInfo.InvariantCulture, "{0:MM/dd/yyyy}", DateTime.Now);
                 }
-                // The text is month/day/year in any culture, so it is read with that format, not
-                // the culture's own date order.
-                var newFragment = new DatePickerDialogFragment(Activity, DateTime.ParseExact(defaultText, "MM/dd/yyyy", CultureInfo.CurrentCulture), this);
+                // The text is the view model's invariant month/day/year in any culture, so it is
+                // read with that format, not the culture's own date order.
+                var newFragment = new DatePickerDialogFragment(Activity, DateTime.ParseExact(defaultText, "MM/dd/yyyy", CultureInfo.InvariantCulture), this);
                 newFragment.Show(FragmentManager, "date");
             };
 
