@@ -105,7 +105,9 @@ namespace MelbeTo.Core.ViewModels
 
         public override void SaveData(bool initialViewSetupSave)
         {
-            if (IsQuestionAnswered())
+            // An empty answer is saved only over a packet that already exists, so clearing an
+            // answer stored earlier clears it in the packet too.
+            if (IsQuestionAnswered() || PacketAnswer != null)
             {
                 UpdatePacket();
                 base.SaveData(initialViewSetupSave);
