@@ -57,7 +57,7 @@ namespace MelbeTo.Tests
         [Fact]
         public void DraggedProductRowIsTheOneSwipedAway()
         {
-            Open(0);
+            var pager = Open(0);
             foreach (var product in new[] { "Cheddar Block", "Whole Milk" })
             {
                 Device.Tap("addProduct");
@@ -71,13 +71,8 @@ namespace MelbeTo.Tests
                 Device.Tap("next");
                 Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Rows("followUpList").Contains(product + " | 6"));
             }
-            // Saved and opened again, the rows are listed in the order added.
-            Device.Tap("exitSurvey");
-            Device.PressDialogButton("SAVE");
-            Device.WaitFor(() => Device.CurrentActivity is SlideoutNavigationActivity && Device.Rows("surveyList").Count > 0);
-            Device.Pick("surveyList", Device.Rows("surveyList").ToList().FindIndex(r => r.StartsWith("Product Checks")));
-            Device.WaitFor(() => Device.CurrentActivity is BaseQuestionActivity && Device.Rows("followUpList").SequenceEqual(new[] { "Cheddar Block | 6", "Whole Milk | 6" }));
-            var pager = ((BaseQuestionActivity)Device.CurrentActivity).ViewModel;
+            // The rows are listed in the order added, as their answers are kept.
+            Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Cheddar Block | 6", "Whole Milk | 6" }));
 
             Device.Drag("followUpList", 1, 0);
             Device.WaitFor(() => Device.Rows("followUpList").SequenceEqual(new[] { "Whole Milk | 6", "Cheddar Block | 6" }));

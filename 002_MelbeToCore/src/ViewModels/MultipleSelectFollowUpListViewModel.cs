@@ -930,7 +930,7 @@ namespace MelbeTo.Core.ViewModels
             _addNoteCommandToken.Dispose();
 
             var messenger = Mvx.Resolve<IMvxMessenger>();
-            var message = new MultipleSelectFollowUpUpdatedMessage(this, this.PacketAnswer, 1, true);
+            var message = new MultipleSelectFollowUpUpdatedMessage(this, this.PacketAnswer, this.Index, true);
             if (this.AlertMessage != null)
             {
                 if (this.AlertMessage.Contains("above") || this.AlertMessage.Contains("below"))
@@ -980,7 +980,7 @@ namespace MelbeTo.Core.ViewModels
             this.Close(this);
 
             var messenger = Mvx.Resolve<IMvxMessenger>();
-            var message = new MultipleSelectFollowUpUpdatedMessage(this, this.PacketAnswer, 1, true);
+            var message = new MultipleSelectFollowUpUpdatedMessage(this, this.PacketAnswer, this.Index, true);
             messenger.Publish(message);
 
             //Go back to previous screen
