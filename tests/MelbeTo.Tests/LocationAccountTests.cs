@@ -114,7 +114,7 @@ namespace MelbeTo.Tests
         public void LocationWithTwoTagListsWalksDivisionTeamTerritoryToItsSurveys()
         {
             TestApp.AtLocationList(_server.Seed);
-            // No company chosen yet, as on the first pick on a new device.
+            // No company known yet, as when the user's first location names none in its first tag list.
             Device.Invoke(() => AppContext.GetAppContext().HierarchySettings.CompanyId = 0);
             Device.Pick("locationList", Device.Rows("locationList").ToList().FindIndex(r => r.StartsWith("Public Square Provisions |")));
 
