@@ -1,7 +1,7 @@
 namespace MelbeTo.Common
 {
     /// <summary>
-    /// Feature names, compared as exact strings against Subsription.Features.
+    /// Feature names, compared as exact strings against Subscription.Features.
     /// </summary>
     public sealed class SubscriptionFeature
     {

@@ -11,12 +11,12 @@ namespace MelbeTo.Core
         /// Saves the user's subscription to the database
         /// </summary>
         /// <param name="userId"></param>
-        void SaveSubscription(string userId, Subsription subsription, Common.JsonObjectType type);
+        void SaveSubscription(string userId, Subscription subscription, Common.JsonObjectType type);
 
         /// <summary>
         /// Gets the user's subscription from the database
         /// </summary>
         /// <returns></returns>
-        Subsription GetSubscription(string userId);
+        Subscription GetSubscription(string userId);
     }
 }

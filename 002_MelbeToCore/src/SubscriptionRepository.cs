@@ -20,18 +20,18 @@ namespace MelbeTo.Core
             _connection.CreateTable<JsonEntity>();
         }
 
-        public void SaveSubscription(string userId, Subsription subsription, JsonObjectType type)
+        public void SaveSubscription(string userId, Subscription subscription, JsonObjectType type)
         {
             var entity = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.Subscription && t.Id == userId).FirstOrDefault();
             if (entity != null)
             {
-                entity.ObjectData = JsonConvert.SerializeObject(subsription);
+                entity.ObjectData = JsonConvert.SerializeObject(subscription);
                 entity.ObjectType = type;
                 _connection.Update(entity);
             }
             else
             {
-                entity = new JsonEntity { Id = userId, ObjectType = type, ObjectData = JsonConvert.SerializeObject(subsription), Created = DateTime.Now };
+                entity = new JsonEntity { Id = userId, ObjectType = type, ObjectData = JsonConvert.SerializeObject(subscription), Created = DateTime.Now };
                 _connection.Insert(entity);
             }
         }
@@ -39,10 +39,10 @@ namespace MelbeTo.Core
         /// <summary>
         /// Null when the user has no subscription stored.
         /// </summary>
-        public Subsription GetSubscription(string userId)
+        public Subscription GetSubscription(string userId)
         {
             var entity = _connection.Table<JsonEntity>().Where(t => t.ObjectType == JsonObjectType.Subscription && t.Id == userId).FirstOrDefault();
-            return entity == null ? null : JsonConvert.DeserializeObject<Subsription>(entity.ObjectData);
+            return entity == null ? null : JsonConvert.DeserializeObject<Subscription>(entity.ObjectData);
         }
     }
 }

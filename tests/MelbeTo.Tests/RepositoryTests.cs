@@ -62,7 +62,7 @@ namespace MelbeTo.Tests
         {
             TestApp.EnsureStarted();
             var repo = Mvx.Resolve<ISubscriptionRepository>();
-            repo.SaveSubscription("sub-1", new Subsription { UserId = "sub-1", Features = new List<string> { SubscriptionFeature.CRM } }, JsonObjectType.Subscription);
+            repo.SaveSubscription("sub-1", new Subscription { UserId = "sub-1", Features = new List<string> { SubscriptionFeature.CRM } }, JsonObjectType.Subscription);
 
             Assert.Equal(new[] { SubscriptionFeature.CRM }, repo.GetSubscription("sub-1").Features);
             Assert.Null(repo.GetSubscription("sub-2"));

@@ -18,10 +18,7 @@ namespace MelbeTo.Common.Entities
 
         public List<UserSurveyDetails> SurveyList { get; set; }
         
-        /// <summary>
-        /// Property name and type name differ in spelling; the JSON key follows the property name.
-        /// </summary>
-        public Subsription Subscription { get; set; }
+        public Subscription Subscription { get; set; }
 
         public List<UserProductDetails> ProductList { get; set; }
         

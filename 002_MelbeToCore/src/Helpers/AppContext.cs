@@ -15,7 +15,7 @@ namespace MelbeTo.Core.Helpers
 		private static readonly AppContext _appContext = new AppContext();
 		private UserSessionState _userSessionState;
 		private HierarchySettings _hierarchySettings;
-		private Subsription _subscriptionSettings;
+		private Subscription _subscriptionSettings;
 		private MelbeTo.Common.Entities.Settings _userSettings;
 
 		private ISubscriptionRepository _subscriptionRepo;
@@ -128,7 +128,7 @@ namespace MelbeTo.Core.Helpers
 			get { return _hierarchySettings; }
 			set { _hierarchySettings = value; }
 		}
-		public Subsription Subscription
+		public Subscription Subscription
 		{
 			get { return _subscriptionSettings; }
 			set { _subscriptionSettings = value; }

@@ -7,7 +7,7 @@ namespace MelbeTo.Common
     /// <summary>
     /// Stores the feature names a user is subscribed to, with one row per user id.
     /// </summary>
-    public class Subsription : BaseEntity
+    public class Subscription : BaseEntity
     {
         [PrimaryKey]
         [AutoIncrement]
