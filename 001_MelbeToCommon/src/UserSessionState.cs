@@ -146,9 +146,7 @@ namespace MelbeTo.Common
             {
                 return null;
             }
-            var questionList = questionCollection.QuestionList;
-
-            return questionList;
+            return questionCollection.QuestionList;
         }
 
         /// <summary>
