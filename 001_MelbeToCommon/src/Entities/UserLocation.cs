@@ -51,7 +51,7 @@ namespace MelbeTo.Common.Entities
         {
             // A first list with no COMPANY tag, or with no tags, also gives 0.
             if (TagList != null && TagList.Count > 0)
-                return TagList.FirstOrDefault().Tags?.FirstOrDefault(s => s.TagType == "COMPANY")?.TagId ?? 0;
+                return TagList.FirstOrDefault().Tags?.FirstOrDefault(s => s.TagType == TagType.COMPANY)?.TagId ?? 0;
 
             return 0;
         }
