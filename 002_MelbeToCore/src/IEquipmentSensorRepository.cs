@@ -29,7 +29,7 @@ namespace MelbeTo.Core
 		/// <summary>
 		/// Gets the sensors for one location.
 		/// </summary>
-		IList<EquipmentSensor> GetEquipmentSenosrs(long LocationId);
+		IList<EquipmentSensor> GetEquipmentSensors(long LocationId);
 
 		/// <summary>
 		/// Gets a sensor by location and sensor id.

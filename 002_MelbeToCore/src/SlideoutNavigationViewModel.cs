@@ -34,7 +34,7 @@ namespace MelbeTo.Core
         }
 
 
-        IMvxBundle _paramters;
+        IMvxBundle _parameters;
         string _typeName;
         protected override void InitFromBundle(IMvxBundle parameters)
         {
@@ -42,7 +42,7 @@ namespace MelbeTo.Core
             // Throws if the bundle has no "0" entry; the value must be a type name Type.GetType
             // can resolve.
             var typeName = parameters.Data["0"];
-            _paramters = parameters;
+            _parameters = parameters;
             _typeName = typeName;
             // On Android the top view model is built and started here by hand rather than shown
             // through navigation.

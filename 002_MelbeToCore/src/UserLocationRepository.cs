@@ -72,16 +72,16 @@ namespace MelbeTo.Core
         public long GetUserCompanyID(string userId)
         {
             // Zero is returned when there are no locations or the first one has no TagList.
-            long companyfuelingID = 0;
+            long companyId = 0;
             IList<UserLocation> userLocations = GetUserLocations(userId);
             if (userLocations != null) {
                 // Uses the alphabetically first location, since GetUserLocations sorts by Name.
                 UserLocation userLocation = userLocations.FirstOrDefault();
                 if (userLocation != null && userLocation.TagList != null) {
-                    companyfuelingID = userLocation.GetCompanyId();
+                    companyId = userLocation.GetCompanyId();
                 }
             }
-            return companyfuelingID;
+            return companyId;
         }
 
         public void SaveUserLocationListData(string userId,IList<UserLocation> response, JsonObjectType type)

@@ -35,7 +35,7 @@ namespace MelbeTo.Core.Helpers
 		private double _lng;
 		private double _lat;
 
-		private IList<PersistedAnswer> _persistedAnswerst;
+		private IList<PersistedAnswer> _persistedAnswers;
 		private IDictionary<string, UserProductDetails> _authorizedItemsForLocation;
 		private Packet _multiSelectFollowUpPacket;
 		public static AppContext GetAppContext()
@@ -167,8 +167,8 @@ namespace MelbeTo.Core.Helpers
 		}
 		public IList<PersistedAnswer> PersistedAnswers
         {
-			get { return _persistedAnswerst; }
-			set { _persistedAnswerst = value; }
+			get { return _persistedAnswers; }
+			set { _persistedAnswers = value; }
 		}
 
 		public IDictionary<string, UserProductDetails> AuthorizedItemsForLocation
@@ -269,7 +269,7 @@ namespace MelbeTo.Core.Helpers
 
 		public IList<EquipmentSensor> GetEquipments(long locationId)
 		{
-			return _equipmentRepo.GetEquipmentSenosrs(locationId);
+			return _equipmentRepo.GetEquipmentSensors(locationId);
 		}
 
 

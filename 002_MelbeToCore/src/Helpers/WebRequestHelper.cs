@@ -79,9 +79,9 @@ namespace MelbeTo.Core.Helpers
 			{
                 // Failures are reported as non-fatal with a severity property, then rethrown so
                 // callers still see the error.
-                var wds = new Dictionary<string, string>();
-                wds.Add("Sevirity", "Warning");
-                Crashes.TrackError(ex,wds);
+                var properties = new Dictionary<string, string>();
+                properties.Add("Sevirity", "Warning");
+                Crashes.TrackError(ex,properties);
                 throw ex;
 			}
 		}

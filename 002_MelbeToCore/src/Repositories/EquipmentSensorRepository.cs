@@ -41,7 +41,7 @@ namespace MelbeTo.Core.Repositories
         /// Null when nothing is cached or the JSON is null; an empty list when the location has no
         /// sensors.
         /// </summary>
-        IList<EquipmentSensor> IEquipmentSensorRepository.GetEquipmentSenosrs(long LocationId)
+        IList<EquipmentSensor> IEquipmentSensorRepository.GetEquipmentSensors(long LocationId)
         {
             var responses = _connection.Table<JsonEntity>().Where(response => response.ObjectType == JsonObjectType.EquipmentSensor);
             foreach (var response in responses)

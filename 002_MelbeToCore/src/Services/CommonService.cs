@@ -37,12 +37,12 @@ namespace MelbeTo.Core.Services
 		/// <param name="id"></param>
 		public static bool CreateUploadPacketFileForSurvey(string surveyId, Guid id, string dateTimeNow)
 		{
-			UserSessionState usessssion = AppContext.GetAppContext().UserSessionState;
+			UserSessionState userSessionState = AppContext.GetAppContext().UserSessionState;
 
-			if (!(usessssion.CurrentAnswerList.ContainsKey(id)) || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.Uploaded || usessssion.CurrentAnswerList[id].SurveyUploadStatus == UploadState.ProcessingUpload)
+			if (!(userSessionState.CurrentAnswerList.ContainsKey(id)) || userSessionState.CurrentAnswerList[id].SurveyUploadStatus == UploadState.Uploaded || userSessionState.CurrentAnswerList[id].SurveyUploadStatus == UploadState.ProcessingUpload)
 			{
-				bool surveyKnown = usessssion.CurrentAnswerList.ContainsKey(id);
-				string currentState = surveyKnown ? usessssion.CurrentAnswerList[id].SurveyUploadStatus.ToString() : "unknown";
+				bool surveyKnown = userSessionState.CurrentAnswerList.ContainsKey(id);
+				string currentState = surveyKnown ? userSessionState.CurrentAnswerList[id].SurveyUploadStatus.ToString() : "unknown";
 
 				// Let us be sure to log the error somewhere so we know something is wrong.
 				// This should never happen if the application logic is correct but record it
@@ -53,13 +53,13 @@ namespace MelbeTo.Core.Services
 				// set the status back to something we can upload later
 				if (surveyKnown)
 				{
-					usessssion.CurrentAnswerList[id].SurveyUploadStatus = UploadState.Error;
+					userSessionState.CurrentAnswerList[id].SurveyUploadStatus = UploadState.Error;
 				}
 				return false;
 			}
 
 			// Survey becomes in progress with Upload
-			usessssion.CurrentAnswerList[id].SurveyUploadStatus = UploadState.ProcessingUpload;
+			userSessionState.CurrentAnswerList[id].SurveyUploadStatus = UploadState.ProcessingUpload;
 
 			var filesystem = Mvx.Resolve<IMvxFileStore>();
 
@@ -67,7 +67,7 @@ namespace MelbeTo.Core.Services
 
 			//Note: The format of packet list should still conform to "[{"Key":"1592-1234","Value":{<<<packet object
 
-			var jsonPacketList = JsonConvert.SerializeObject(usessssion.GetSurveyPacketList(id));
+			var jsonPacketList = JsonConvert.SerializeObject(userSessionState.GetSurveyPacketList(id));
 
 			string fileName = filesystem.PathCombine(Constants.SurveyFolderName(surveyId, id), Constants.SurveyFileName(surveyId, id, dateTimeNow));
 			if (filesystem.Exists(fileName))
