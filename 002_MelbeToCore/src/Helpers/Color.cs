@@ -14,7 +14,7 @@ namespace MelbeTo.Core.Helpers
 			UnSelectedAnswerFont = new MvxColor(255, 255, 255, 255);
 			QuestionFont = new MvxColor(0, 53, 81, 255);
 			InstructionFont = new MvxColor(60, 76, 76, 255);
-			SurveListBg = new MvxColor(247, 249, 249, 255);
+			SurveyListBg = new MvxColor(247, 249, 249, 255);
 			NavQuestionAnsweredBG = new MvxColor(202, 71, 0, 255);
 			NavQuestionCurrentBG = new MvxColor(242, 252, 254, 255);
 			White = new MvxColor(255, 255, 255, 255);
@@ -31,7 +31,7 @@ namespace MelbeTo.Core.Helpers
 		public static MvxColor UnSelectedAnswerFont { get; private set; }
 		public static MvxColor QuestionFont { get; private set; }
 		public static MvxColor InstructionFont { get; private set; }
-		public static MvxColor SurveListBg { get; private set; }
+		public static MvxColor SurveyListBg { get; private set; }
 		public static MvxColor NavQuestionAnsweredBG { get; private set; }
 		public static MvxColor NavQuestionCurrentBG { get; private set; }
 		public static MvxColor White { get; private set; }

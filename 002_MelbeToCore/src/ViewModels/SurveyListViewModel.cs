@@ -141,7 +141,7 @@ namespace MelbeTo.Core.ViewModels
                             // uses.
                             if (Convert.ToDateTime(surveyInfo.LastCompletedDate).Date == DateTime.Today)
                             {
-                                surveyInfo.LeftMarginViewColor = MelbeTo.Core.Helpers.Color.SurveListBg;
+                                surveyInfo.LeftMarginViewColor = MelbeTo.Core.Helpers.Color.SurveyListBg;
                                 surveyInfo.SurveyImage = "res:surveys_done_icon";
                             }
                         }
