@@ -25,7 +25,7 @@ namespace MelbeTo.Droid
 			SetContentView (Resource.Layout.add_notes);
 
 			// A maintenance note kept for this location and question is offered as the note.
-			if (ViewModel.ShowDonloadNote ())
+			if (ViewModel.ShowDownloadNote ())
 			{
 				new AlertDialog.Builder (this)
 					.SetTitle ("Maintenance note")

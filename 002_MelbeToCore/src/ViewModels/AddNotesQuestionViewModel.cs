@@ -30,7 +30,7 @@ namespace MelbeTo.Core.ViewModels
         MvxCommand _doneCommand;
         MvxCommand _cancelCommand;
         private IMaintenanceNotesRepository _maintenanceRepository;
-        private IQuestionRepository _questionReposotory;
+        private IQuestionRepository _questionRepository;
 
         public string Feedback
         {
@@ -78,7 +78,7 @@ namespace MelbeTo.Core.ViewModels
         {
             MvxTrace.Trace("AddNotesQuestionViewModel()");
             _maintenanceRepository = Mvx.Resolve<IMaintenanceNotesRepository>();
-            _questionReposotory = Mvx.Resolve<IQuestionRepository>();
+            _questionRepository = Mvx.Resolve<IQuestionRepository>();
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace MelbeTo.Core.ViewModels
         }
         /// <summary>
         /// Copies the loaded maintenance note into Feedback. It is only filled after
-        /// ShowDonloadNote has returned true.
+        /// ShowDownloadNote has returned true.
         /// </summary>
         public string GetNote()
         {
@@ -146,13 +146,13 @@ namespace MelbeTo.Core.ViewModels
         /// Returns true and caches the note only when the app setting is on and a note with text
         /// exists for this location, question and product.
         /// </summary>
-        public bool ShowDonloadNote()
+        public bool ShowDownloadNote()
         {
 
             if (!AppContext.GetAppContext().MaintenanceNote)
                 return false;
 
-            var question = _questionReposotory.GetQuestion(_questionID);
+            var question = _questionRepository.GetQuestion(_questionID);
 
             // The lookup uses Question.QuestionId, not the _questionID passed to Init.
             var d = _maintenanceRepository.GetMaintenanceNote(LocationId, Convert.ToInt64(Question.QuestionId), _ProductId);    

@@ -376,13 +376,13 @@ namespace MelbeTo.Core.ViewModels
             QuestionIndex = questionIndex;
             QuestionId = questionId;
 
-            var isAppInOfflineMode = AppContext.GetAppContext().UserSessionState;
+            var userSessionState = AppContext.GetAppContext().UserSessionState;
             if (LocationId == 0 || AppContext.GetAppContext().HierarchySettings == null)
             {
                 ChooseLocationView();
                 return;
             }
-            Survey _currentSurvey = isAppInOfflineMode.GetSurvey(stringSurveyId, LocationId);
+            Survey _currentSurvey = userSessionState.GetSurvey(stringSurveyId, LocationId);
             if (_currentSurvey == null)
             {
                 ChooseLocationView();
@@ -390,7 +390,7 @@ namespace MelbeTo.Core.ViewModels
             }
             SurveyName = _currentSurvey.SurveyName;
 
-            QuestionAnswersInitData initData = isAppInOfflineMode.GetQuestions(SurveyId, LocationId);
+            QuestionAnswersInitData initData = userSessionState.GetQuestions(SurveyId, LocationId);
             if (initData != null)
             {
                 AllQuestionList = initData.QuestionList;
@@ -410,7 +410,7 @@ namespace MelbeTo.Core.ViewModels
                         // The session packet is looked up only when none is set yet. Any packet
                         // found is marked as viewed at once.
                         if (PacketAnswer == null)
-                            PacketAnswer = isAppInOfflineMode.GetPacket(Id, Question.QuestionId);
+                            PacketAnswer = userSessionState.GetPacket(Id, Question.QuestionId);
 
                         if (PacketAnswer != null) PacketAnswer.HasBeenViewed = true;
 
@@ -531,7 +531,7 @@ namespace MelbeTo.Core.ViewModels
                                 p.QuestionId = nextQuestion.QuestionId;
                             }
 
-                            UserSessionState appInOfflineMode = AppContext.GetAppContext().UserSessionState;
+                            UserSessionState userSessionState = AppContext.GetAppContext().UserSessionState;
 
                             // Product-level questions replace the whole answer list with every
                             // session packet. Other questions move an equal packet to the end of
@@ -539,12 +539,12 @@ namespace MelbeTo.Core.ViewModels
                             // saving.
                             if (nextQuestion.ProductLevelQuestionFlag)
                             {
-                                var packetList = appInOfflineMode.GetPackets(Id, nextQuestion.QuestionId);
+                                var packetList = userSessionState.GetPackets(Id, nextQuestion.QuestionId);
                                 p.Answer = packetList;
                             }
                             else
                             {
-                                Packet packet = appInOfflineMode.GetPacket(Id, nextQuestion.QuestionId);
+                                Packet packet = userSessionState.GetPacket(Id, nextQuestion.QuestionId);
                                 if (packet != null)
                                 {
                                     if (p.Answer.Contains(packet))

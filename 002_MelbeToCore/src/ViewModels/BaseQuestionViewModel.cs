@@ -108,7 +108,7 @@ namespace MelbeTo.Core.ViewModels
         /// of that type still returns true. The four Is*ButtonEnabled properties, SetNotesImage,
         /// SetQuestionImage and ValidatePicture all depend on this result.
         /// </summary>
-        private bool IsCurrentChildQuestionViewModelMultiSelectWithFollowUp()
+        private bool IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp()
         {
             int currentIndex = AppContext.GetAppContext().UserSessionState.GetCurrentSurveyQuestionIndex(_surveyId, LocationId);
             if (currentIndex < 0 || currentIndex >= ViewModels.Count)
@@ -126,7 +126,7 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return IsCurrentChildQuestionViewModelMultiSelectWithFollowUp();
+                return IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp();
             }
         }
 
@@ -134,7 +134,7 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return IsCurrentChildQuestionViewModelMultiSelectWithFollowUp();
+                return IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp();
             }
         }
 
@@ -142,7 +142,7 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return IsCurrentChildQuestionViewModelMultiSelectWithFollowUp();
+                return IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp();
             }
         }
 
@@ -150,7 +150,7 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return IsCurrentChildQuestionViewModelMultiSelectWithFollowUp();
+                return IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp();
             }
         }
 
@@ -266,8 +266,8 @@ namespace MelbeTo.Core.ViewModels
                 int currentIndex = AppContext.GetAppContext().UserSessionState.GetCurrentSurveyQuestionIndex(_surveyId, LocationId);
                 // The text after the last '/' is kept, so "a/b/photo1.jpg" becomes "photo1.jpg". A
                 // URI with no '/' is kept whole.
-                var segments = message.DeletedImageURI.Substring(message.DeletedImageURI.LastIndexOf("/") + 1, message.DeletedImageURI.Length - message.DeletedImageURI.LastIndexOf("/") - 1);
-                ((BaseChildQuestionViewModel)ViewModels[currentIndex]).LocalMediaList.Remove(segments);
+                var fileName = message.DeletedImageURI.Substring(message.DeletedImageURI.LastIndexOf("/") + 1, message.DeletedImageURI.Length - message.DeletedImageURI.LastIndexOf("/") - 1);
+                ((BaseChildQuestionViewModel)ViewModels[currentIndex]).LocalMediaList.Remove(fileName);
             }
             CloseImagePopup();
         }
@@ -448,9 +448,9 @@ namespace MelbeTo.Core.ViewModels
 
                     // Keeps the text after the last '/', the same way as in
                     // ReloadAttachmentImagesMessageReceived.
-                    var imageCostomName = image.ImageName.Substring(image.ImageName.LastIndexOf("/") + 1, image.ImageName.Length - image.ImageName.LastIndexOf("/") - 1);
+                    var imageName = image.ImageName.Substring(image.ImageName.LastIndexOf("/") + 1, image.ImageName.Length - image.ImageName.LastIndexOf("/") - 1);
 
-                    string fileName = Mvx.Resolve<IMvxFileStore>().PathCombine(surveyFolderName, imageCostomName);
+                    string fileName = Mvx.Resolve<IMvxFileStore>().PathCombine(surveyFolderName, imageName);
                     imagemediaList.Add(new MediaEntity { URL = fileName });
                 }
                 catch
@@ -618,20 +618,20 @@ namespace MelbeTo.Core.ViewModels
         /// The 1-based index is divided by the top-level question count. For example, index 1 with
         /// 4 questions gives 2 / 4 = 0.5.
         /// </summary>
-        private float _currentProgessIndex;
-        public float CurrentProgessIndex
+        private float _currentProgressIndex;
+        public float CurrentProgressIndex
         {
             get
             {
                 int currentIndex = AppContext.GetAppContext().UserSessionState.GetCurrentSurveyQuestionIndex(this._surveyId, this.LocationId) + 1;
                 int questionCount = QuestionList.Where(source => source.ParentQuestionId == 0L).ToList().Count;
-                _currentProgessIndex = (float)currentIndex / (float)questionCount;
-                return _currentProgessIndex;
+                _currentProgressIndex = (float)currentIndex / (float)questionCount;
+                return _currentProgressIndex;
             }
             set
             {
-                _currentProgessIndex = value;
-                RaisePropertyChanged(() => CurrentProgessIndex);
+                _currentProgressIndex = value;
+                RaisePropertyChanged(() => CurrentProgressIndex);
 
             }
         }
@@ -833,7 +833,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 stringArray = ((BaseChildQuestionViewModel)ViewModels[currentIndex]).LocalMediaList.ToArray();
             }
-            string questionId = Id.ToString();
+            string guid = Id.ToString();
 
             ShowViewModel<DetailImagesViewModel>(new
             {
@@ -841,7 +841,7 @@ namespace MelbeTo.Core.ViewModels
                 parentquestionId = Question.ParentQuestionId,
                 displayReferenceImages = ShowingReferenceImages,
                 imageURL = string.Join(",", stringArray),
-                guid = questionId,
+                guid = guid,
                 questionIndex = currentIndex,
                 selectedImageURI = selectedItem.URL
             });
@@ -1388,7 +1388,7 @@ namespace MelbeTo.Core.ViewModels
         private void SetUpQuestionLayout()
         {
             SetMedia();
-            RaisePropertyChanged(() => CurrentProgessIndex);
+            RaisePropertyChanged(() => CurrentProgressIndex);
             RaisePropertyChanged(() => ProgressLabelText);
             RaisePropertyChanged(() => AndroidProgressIndex);
             // For example, 3 top-level questions give 4 children. At index 3, 3 + 1 >= 4, so Next
@@ -1431,7 +1431,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         private void SetNotesImage(string feedback)
         {
-            if (!IsCurrentChildQuestionViewModelMultiSelectWithFollowUp())
+            if (!IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp())
             {
                 NotesImage = "res:question_notes_btn_inactive";
                 return;
@@ -1451,7 +1451,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         private void SetQuestionImage()
         {
-            if (IsCurrentChildQuestionViewModelMultiSelectWithFollowUp())
+            if (IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp())
             {
                 UploadsImage = "res:question_uploads_btn_normal";
                 PhotoImage = "res:question_camera_button_normal";
@@ -1489,7 +1489,7 @@ namespace MelbeTo.Core.ViewModels
         {
             // This check reads the session's current index, not questionIndex. Every caller passes
             // that same index.
-            if (!IsCurrentChildQuestionViewModelMultiSelectWithFollowUp())
+            if (!IsCurrentChildQuestionViewModelNotMultiSelectWithFollowUp())
             {
                 return true;
             }

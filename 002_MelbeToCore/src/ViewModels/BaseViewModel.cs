@@ -283,11 +283,11 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return _progessTitle;
+                return _progressTitle;
             }
             set
             {
-                _progessTitle = value;
+                _progressTitle = value;
                 RaisePropertyChanged(() => ProgressTitle);
             }
         }
@@ -318,7 +318,7 @@ namespace MelbeTo.Core.ViewModels
             }
         }
 
-        string _progessTitle;
+        string _progressTitle;
         string _progressMessage;
         float _progress;
         //End Progress

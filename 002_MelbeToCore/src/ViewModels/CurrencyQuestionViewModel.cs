@@ -220,10 +220,10 @@ namespace MelbeTo.Core.ViewModels
             {
                 // When more than two digits follow the last '.', the first of them moves in front
                 // of the point: "$0.056" becomes "$00.56", and "$0.567" becomes "$05.67".
-                string decimalCan = value.Substring(0, value.IndexOf("."));
-                char decimalPoint = value[value.IndexOf(".") + 1];
-                string decimalCan2 = value.Substring(value.LastIndexOf('.') + 2);
-                value = decimalCan + decimalPoint.ToString() + "." + decimalCan2;
+                string wholePart = value.Substring(0, value.IndexOf("."));
+                char firstDecimalDigit = value[value.IndexOf(".") + 1];
+                string remainingDigits = value.Substring(value.LastIndexOf('.') + 2);
+                value = wholePart + firstDecimalDigit.ToString() + "." + remainingDigits;
             }
             else
             {

@@ -104,7 +104,7 @@ namespace MelbeTo.Core.ViewModels
 			_subscriptionRepository = subscriptionRepository;
 			var messenger = Mvx.Resolve<IMvxMessenger>();
 			_userDataLoaded = messenger.Subscribe<UserDataLoadingCompleteMessage>(UserDataLoaded);
-			_dataFailedToLoad = messenger.Subscribe<DataFailedToLoadMessage>(DataFailedToLoadMessage);
+			_dataFailedToLoad = messenger.Subscribe<DataFailedToLoadMessage>(DataFailedToLoad);
 		}
 
 		public void Init(bool login, bool background, bool initialLaunch = false)
@@ -194,7 +194,7 @@ namespace MelbeTo.Core.ViewModels
 			messenger.Publish(startMessage);
 		}
 
-		private void DataFailedToLoadMessage(DataFailedToLoadMessage message)
+		private void DataFailedToLoad(DataFailedToLoadMessage message)
 		{
 			if (String.IsNullOrEmpty(message.ErrorReason))
 			{

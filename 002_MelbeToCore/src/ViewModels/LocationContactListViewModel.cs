@@ -19,7 +19,7 @@ namespace MelbeTo.Core.ViewModels
     /// </summary>
     public class LocationContactListViewModel : BaseViewModel
     {
-        private readonly MvxSubscriptionToken _noteToken;
+        private readonly MvxSubscriptionToken _contactToken;
         private ObservableCollection<UserLocationContact> _contactList;
         private MvxCommand<UserLocationContact> _editContactCommand;
         private MvxCommand _cancelCommand;
@@ -31,7 +31,7 @@ namespace MelbeTo.Core.ViewModels
             var messenger = Mvx.Resolve<IMvxMessenger>();
             // The messenger holds subscriptions weakly by default, so the token is kept for the
             // life of the view model and released in Dispose.
-            _noteToken = messenger.Subscribe<ContactUpdatedMessage>(ContactUpdated);
+            _contactToken = messenger.Subscribe<ContactUpdatedMessage>(ContactUpdated);
         }
 
         public ObservableCollection<UserLocationContact> ContactList
@@ -147,7 +147,7 @@ namespace MelbeTo.Core.ViewModels
 
         public void Dispose()
         {
-            _noteToken.Dispose();
+            _contactToken.Dispose();
         }
 
     }

@@ -27,7 +27,7 @@ namespace MelbeTo.Core.ViewModels
         private IList<ContactType> _contactTypeList;
         private IList<UserLocationContact> _contactList;
         private UserLocationContact _contact;
-        private ContactType _eventType;
+        private ContactType _contactType;
         private long _contactId;
         /// <summary>
         /// Chat starts hidden, unlike phone and email, which are hidden only when the contact lacks
@@ -82,8 +82,8 @@ namespace MelbeTo.Core.ViewModels
 
         public ContactType ContactType
         {
-            get { return _eventType; }
-            set { _eventType = value; RaisePropertyChanged(() => ContactType); }
+            get { return _contactType; }
+            set { _contactType = value; RaisePropertyChanged(() => ContactType); }
         }
 
         public long ContactId

@@ -302,12 +302,12 @@ namespace MelbeTo.Core.ViewModels
 			// ProductId to parse as an int.
 			if (this.EquipmentTempQuestion == true)
 			{
-				var tmpEqupment = AppContext.GetAppContext().GetEquipment(Convert.ToInt32(this.SelectedProduct.ProductId));
+				var tmpEquipment = AppContext.GetAppContext().GetEquipment(Convert.ToInt32(this.SelectedProduct.ProductId));
 
-				if (tmpEqupment != null)
+				if (tmpEquipment != null)
 				{
-                    this.SelectedProduct.MinTemp = Convert.ToDecimal(tmpEqupment.MinTemperature);
-                    this.SelectedProduct.MaxTemp = Convert.ToDecimal(tmpEqupment.MaxTemperature);
+                    this.SelectedProduct.MinTemp = Convert.ToDecimal(tmpEquipment.MinTemperature);
+                    this.SelectedProduct.MaxTemp = Convert.ToDecimal(tmpEquipment.MaxTemperature);
 				}
 			}
 
@@ -786,8 +786,8 @@ namespace MelbeTo.Core.ViewModels
             SetMedia();
         }
 
-        private float _currentProgessIndex;
-        public float CurrentProgessIndex
+        private float _currentProgressIndex;
+        public float CurrentProgressIndex
         {
             get
             {
@@ -797,12 +797,12 @@ namespace MelbeTo.Core.ViewModels
 
                 // For example, position 2 of 4 gives 0.5. Float division with a count of 0 gives
                 // no exception.
-                this._currentProgessIndex = (float)index / (float)count;
-                return _currentProgessIndex;
+                this._currentProgressIndex = (float)index / (float)count;
+                return _currentProgressIndex;
             }
             set
             {
-                _currentProgessIndex = value; RaisePropertyChanged(() => CurrentProgessIndex);
+                _currentProgressIndex = value; RaisePropertyChanged(() => CurrentProgressIndex);
             }
         }
 

@@ -29,7 +29,7 @@ namespace MelbeTo.Core.ViewModels
         private IList<Question> _childQuestions;
         private IList<Packet> _packetAnswers = new List<Packet>();
         private string _helpLabel = string.Empty;
-        private bool _tempQuestionFlage;
+        private bool _tempQuestionFlag;
         private bool _EquipmentTempFlag;
         public IList<Question> ChildQuestions
 		{
@@ -86,11 +86,11 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                return _tempQuestionFlage;
+                return _tempQuestionFlag;
             }
             set
             {
-                _tempQuestionFlage = value;
+                _tempQuestionFlag = value;
                 RaisePropertyChanged(() => TempQuestionFlag);
             }
         }
@@ -293,11 +293,11 @@ namespace MelbeTo.Core.ViewModels
                 //If null or temperature question type
                 if (ChildQuestions.FirstOrDefault().AnswerTypeId == 15)
                 {
-                    _tempQuestionFlage = true;
+                    _tempQuestionFlag = true;
                 }
                 else 
                 {
-                    _tempQuestionFlage = false;
+                    _tempQuestionFlag = false;
                 }
             }
             catch 
@@ -586,7 +586,7 @@ namespace MelbeTo.Core.ViewModels
                 // In the temperature modes a row is found by the ProductId of the packet's first
                 // answer. In the free multi-select mode it is found by creation time, because the
                 // same product can appear in more than one packet.
-                if(_tempQuestionFlage == true || _EquipmentTempFlag == true)
+                if(_tempQuestionFlag == true || _EquipmentTempFlag == true)
                 {
                     packet = PacketAnswers.FirstOrDefault(s => s.Answers.FirstOrDefault().ProductId == pfvo.ProductId);
 
@@ -631,7 +631,7 @@ namespace MelbeTo.Core.ViewModels
             // In the free multi-select mode the user picks the product on the next screen. In the
             // temperature mode the first product by SortOrder is preselected, with selectedCount
             // fixed at 1.
-            if (_tempQuestionFlage == false)
+            if (_tempQuestionFlag == false)
             {
                 ShowViewModel<MultipleSelectFollowUpListViewModel>(new
                 {

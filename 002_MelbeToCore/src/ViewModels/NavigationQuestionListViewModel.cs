@@ -144,13 +144,13 @@ namespace MelbeTo.Core.ViewModels
 
             var isLastQuestion = userSessionState.IsLastQuestionInSurvey(SurveyId, LocationId, selectedItem.QuestionIndex - 1);
 
-            var locId = string.Format("{0}{1}", SurveyId, LocationId);
+            var key = string.Format("{0}{1}", SurveyId, LocationId);
           
 
             var mvxMessenger = Mvx.Resolve<IMvxMessenger>();
 
-            // locId is SurveyId and LocationId joined with no separator.
-            var message = new ShowSelectedQuestionViewModelMessage(this, selectedItem.QuestionIndex - 1, isLastQuestion, locId);
+            // key is SurveyId and LocationId joined with no separator.
+            var message = new ShowSelectedQuestionViewModelMessage(this, selectedItem.QuestionIndex - 1, isLastQuestion, key);
             mvxMessenger.Publish(message);
 
             Close(this);
