@@ -371,7 +371,6 @@ namespace MelbeTo.Core.ViewModels
         private void showAttachments()
         {
             _showingReferenceImages = false;
-            IMvxFileStore fileStore = Mvx.Resolve<IMvxFileStore>();
             ImagesPopViewTitleText = "Uploads";
             SetMedia();
             IsImageViewPopupHidden = false;
@@ -496,8 +495,7 @@ namespace MelbeTo.Core.ViewModels
         {
             get
             {
-                int count = QuestionList.Where(source => source.ParentQuestionId == 0L).ToList().Count;
-                return count;
+                return QuestionList.Where(source => source.ParentQuestionId == 0).ToList().Count;
             }
         }
 
@@ -624,7 +622,7 @@ namespace MelbeTo.Core.ViewModels
             get
             {
                 int currentIndex = AppContext.GetAppContext().UserSessionState.GetCurrentSurveyQuestionIndex(this._surveyId, this.LocationId) + 1;
-                int questionCount = QuestionList.Where(source => source.ParentQuestionId == 0L).ToList().Count;
+                int questionCount = QuestionList.Where(source => source.ParentQuestionId == 0).ToList().Count;
                 _currentProgressIndex = (float)currentIndex / (float)questionCount;
                 return _currentProgressIndex;
             }
@@ -1288,7 +1286,7 @@ namespace MelbeTo.Core.ViewModels
                     try
                     {
                         // Follow-up questions get no child of their own and do not advance count.
-                        if (question.ParentQuestionId != 0L)
+                        if (question.ParentQuestionId != 0)
                             continue;
 
                         // A product-level question with at least one follow-up is matched by

@@ -66,8 +66,6 @@ namespace MelbeTo.Core.ViewModels
             // An MvvmCross subscription lasts only while its token is held, so the token is kept
             // in a field until Dispose.
             _locationLoaded = messenger.Subscribe<LocationLoadedMessage>(LocationLoaded);
-            var appContext = AppContext.GetAppContext();
-            var sessionState = appContext.UserSessionState;
 
             // Loads only when AppContext holds no list yet. The result is not used here: Items is
             // set, and IsBusy cleared, in LocationLoaded when a LocationLoadedMessage arrives.

@@ -38,7 +38,6 @@ namespace MelbeTo.Core.ViewModels
 
         public void Init(string tagType)
         {
-            var isAppInOfflineMode = AppContext.GetAppContext().UserSessionState;
             _tagType = tagType;
             BuildTagList();
         }
@@ -104,24 +103,24 @@ namespace MelbeTo.Core.ViewModels
                 switch (userTag.TagType)
                 {
                     case "COMPANY":
-                        CompanyId = (long)userTag.TagId;
-                        CompanyName = (string)userTag.TagName;
+                        CompanyId = userTag.TagId;
+                        CompanyName = userTag.TagName;
                         break;
                     case "DIVISION":
-                        DivisionId = (long)userTag.TagId;
-                        DivisionName = (string)userTag.TagName;
+                        DivisionId = userTag.TagId;
+                        DivisionName = userTag.TagName;
                         _tagType = "TEAM";
                         BuildTeamList();
                         return;
                     case "TEAM":
-                        TeamId = (long)userTag.TagId;
-                        TeamName = (string)userTag.TagName;
+                        TeamId = userTag.TagId;
+                        TeamName = userTag.TagName;
                         _tagType = "TERRITORY";
                         BuildTerritoryList();
                         return;
                     case "TERRITORY":
-                        TerritoryId = (long)userTag.TagId;
-                        TerritoryName = (string)userTag.TagName;
+                        TerritoryId = userTag.TagId;
+                        TerritoryName = userTag.TagName;
                         SetAuthorizedItems();
                         ShowSurveyList();
                         return;
@@ -274,9 +273,9 @@ namespace MelbeTo.Core.ViewModels
             {
                 // A tag list contributes only when it holds both the chosen division and the
                 // chosen team.
-                if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("DIVISION") && s.TagId == (long)DivisionId) != null)
+                if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("DIVISION") && s.TagId == DivisionId) != null)
                 {
-                    if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TEAM") && s.TagId == (long)TeamId) != null)
+                    if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TEAM") && s.TagId == TeamId) != null)
                     {
                         UserLocationHasTag territory = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TERRITORY") && !newItems.Contains(s));
                         if (territory != null)

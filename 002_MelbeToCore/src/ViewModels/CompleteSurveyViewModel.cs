@@ -138,12 +138,8 @@ namespace MelbeTo.Core.ViewModels
 
         public string GetValidatedPictures()
         {
-            string picturesValidated = string.Empty;
-
             UserSessionState us = AppContext.GetAppContext().UserSessionState;
-            picturesValidated = us.GetValidatedPicturesForSurvey(SurveyId, LocationId, Id);
-
-            return picturesValidated;
+            return us.GetValidatedPicturesForSurvey(SurveyId, LocationId, Id);
         }
     }
 }

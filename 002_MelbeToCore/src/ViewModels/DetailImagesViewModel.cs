@@ -200,7 +200,6 @@ namespace MelbeTo.Core.ViewModels
         private void loadAttachments()
         {
             var fileStore = Mvx.Resolve<IMvxFileStore>();
-            var appContext = AppContext.GetAppContext();
             //need to load the attachments vs the reference images
             List<MediaEntity> imageList = new List<MediaEntity>();
             foreach (string url in ImageURLS)
@@ -251,7 +250,6 @@ namespace MelbeTo.Core.ViewModels
             // throws.
             MediaEntity item = list[SelectedRow];
             var fileStore = Mvx.Resolve<IMvxFileStore>();
-            var appContext = AppContext.GetAppContext();
             // The file is removed from disk before the entry leaves the list, so the list never
             // shows an image whose file was deleted.
             fileStore.DeleteFile(fileStore.NativePath(item.URL));

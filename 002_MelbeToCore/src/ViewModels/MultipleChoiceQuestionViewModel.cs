@@ -147,7 +147,6 @@ namespace MelbeTo.Core.ViewModels
 
         private void ChooseItem()
         {
-            var session = Core.Helpers.AppContext.GetAppContext().UserSessionState;
             // selectedItem is null while the placeholder is shown.
             ShowViewModel<MultipleChoiceListViewModel>(new { stringSurveyId = SurveyId, id = Id, questionIndex = QuestionIndex, selectedItem = SelectedItem[0].AnswerId, questionId = Question.ParentQuestionId });
         }

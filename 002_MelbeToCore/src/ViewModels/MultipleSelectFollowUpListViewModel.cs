@@ -238,8 +238,6 @@ namespace MelbeTo.Core.ViewModels
 
             this.IsImageViewPopupHidden = true;
 
-            var currentSession = AppContext.GetAppContext().UserSessionState;
-
             this.AllSelectedProducts = selectedItems;
 
             this.SortIndex = new List<Int32>();
@@ -845,8 +843,6 @@ namespace MelbeTo.Core.ViewModels
 			// Uploads mode is set so ChooseItem uses LocalMediaList and not the reference images.
 			this._showingReferenceImages = false;
 			this._showReferenceQuestion = null;
-
-            var _fileSystem = Mvx.Resolve<IMvxFileStore>();
 
             this.ImagesPopViewTitleText = "Uploads";
 

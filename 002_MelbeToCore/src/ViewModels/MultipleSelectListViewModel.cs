@@ -91,8 +91,6 @@ namespace MelbeTo.Core.ViewModels
         {
             Init(stringSurveyId, id, questionIndex, questionId);
 
-            var userSessionState = AppContext.GetAppContext().UserSessionState;
-            
             // Previous selections arrive as one comma-joined string and are matched by product
             // name. For example, "A,B" marks the products named A and B.
             var itemSelected = selectedItems.Split(',').ToList();

@@ -87,8 +87,6 @@ namespace MelbeTo.Core.ViewModels
         {
             Init(stringSurveyId, id, questionIndex, questionId);
 
-            var appContext = AppContext.GetAppContext();
-            var session = appContext.UserSessionState;
             // selectedItems must not be null. An empty string gives one empty id, which matches no
             // product.
             List<String> selectedProductIds = selectedItems.Split(',').ToList();

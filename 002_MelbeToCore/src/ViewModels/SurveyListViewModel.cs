@@ -139,7 +139,7 @@ namespace MelbeTo.Core.ViewModels
                             // Only a completion dated today gets the done colour and icon. An
                             // older completion still sets LastCompletedDate, which the sort below
                             // uses.
-                            if (Convert.ToDateTime(surveyInfo.LastCompletedDate).Date == DateTime.Today)
+                            if (surveyInfo.LastCompletedDate.Date == DateTime.Today)
                             {
                                 surveyInfo.LeftMarginViewColor = MelbeTo.Core.Helpers.Color.SurveyListBg;
                                 surveyInfo.SurveyImage = "res:surveys_done_icon";
@@ -249,7 +249,7 @@ namespace MelbeTo.Core.ViewModels
                 return;
             }
 
-            var surveyId = userSurvey.SurveyId ?? "".ToString();
+            var surveyId = userSurvey.SurveyId ?? "";
 
             // Matches on the string form of the id, because SurveyVO holds SurveyId as text.
             UserSurveyDetails selectedSurvey = _surveyList.FirstOrDefault(s => s.SurveyId.ToString() == userSurvey.SurveyId);
