@@ -1369,7 +1369,7 @@ namespace MelbeTo.Core.ViewModels
                 if (this.ViewModels.Count > 0)
                 {
                     CompleteSurveyViewModel item = new CompleteSurveyViewModel();
-                    item.Init(stringSurveyId = this._surveyId, id = this._id);
+                    item.Init(this._surveyId, this._id);
                     this._viewModels.Add(item);
                 }
                 SetUpQuestionLayout();

@@ -141,13 +141,12 @@ namespace MelbeTo.Core.ViewModels
             _questionIndex = questionIndex;
             DisplayReferenceImages = displayReferenceImages;
             selectedImageURL = selectedImageURI;
-            string[] tempImageName = new String[1];
             // Keeps only the part after the last "/", so "a/b/c.jpg" gives "c.jpg"; without a "/"
             // the whole string is kept.
-            tempImageName[0] = selectedImageURI.Substring(selectedImageURI.LastIndexOf("/") + 1, selectedImageURI.Length - selectedImageURI.LastIndexOf("/") - 1);
+            string tempImageName = selectedImageURI.Substring(selectedImageURI.LastIndexOf("/") + 1, selectedImageURI.Length - selectedImageURI.LastIndexOf("/") - 1);
             // The starting row is the entry that ends with that file name (reference images are
             // URLs), or -1 if there is none.
-            SelectedRow = Array.FindIndex(_imageURLS, s => s.EndsWith(tempImageName[0]));
+            SelectedRow = Array.FindIndex(_imageURLS, s => s.EndsWith(tempImageName));
             if (displayReferenceImages)
             {
                 loadReferenceImages();

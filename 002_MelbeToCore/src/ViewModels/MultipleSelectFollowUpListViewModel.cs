@@ -1116,7 +1116,7 @@ namespace MelbeTo.Core.ViewModels
             }
             this.PacketAnswer.Answers.Add(packet);
 
-            // The media list is copied before LocalMediaList is cleared at 1344. LocalMediaList
+            // The media list is copied before LocalMediaList is cleared at the end of this method. LocalMediaList
             // may be the same list as PacketAnswer.Media, which Init assigns by reference, so the
             // copy must come first.
             this.PacketAnswer.Media = new List<string>(this.LocalMediaList);
@@ -1253,7 +1253,7 @@ namespace MelbeTo.Core.ViewModels
                             else if (!string.Equals(tempViewModel.TempAnswer, "-1000") && !string.Equals(tempViewModel.TempAnswer, "-1,000"))
                             {
                                 // The sentinel "-1000" (or "-1,000" with a group separator) is
-                                // excluded from the range checks. The alert at 1220 treats it as a
+                                // excluded from the range checks. The not-applicable check below treats it as a
                                 // temperature marked not applicable, so it is never compared with
                                 // MaxTemp or MinTemp.
                                 if (SelectedProduct.MaxTemp.HasValue && Convert.ToDecimal(tempViewModel.TempAnswer) > SelectedProduct.MaxTemp)

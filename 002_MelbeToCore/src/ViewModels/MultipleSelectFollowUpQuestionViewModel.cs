@@ -239,8 +239,7 @@ namespace MelbeTo.Core.ViewModels
 					else
 					{
 						//Replacing questions with resend arguments with flagged one
-						var removedresend = (from x in SelectedProducts
-											   select x).Where(x => x.ProductId == pfvo.ProductId).FirstOrDefault();
+						var removedresend = SelectedProducts.Where(x => x.ProductId == pfvo.ProductId).FirstOrDefault();
 						pfvo.BackgroundColor = Color.TempRecorded;
 						if (message.InRange == true)
 						{
