@@ -70,11 +70,9 @@ namespace MelbeTo.Core
 
         public void SaveCompletedSurvey(CompletedSurvey surveyObject)
         {
+            if (csRepository != null)
             {
-                if (csRepository != null)
-                {
-                    csRepository.SaveCompletedSurvey(surveyObject);;
-                }
+                csRepository.SaveCompletedSurvey(surveyObject);
             }
         }
 

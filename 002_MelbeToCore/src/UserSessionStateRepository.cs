@@ -116,10 +116,9 @@ namespace MelbeTo.Core
                                 // skipping any rows after it.
                                 if (count == 10)
                                 {
-                                    Exception newExp = ex;
                                     Dictionary<string, string> properties = new Dictionary<string, string>();
                                     properties.Add("Sevirity", "Critical");
-                                    Crashes.TrackError(newExp, properties);
+                                    Crashes.TrackError(ex, properties);
                                     return;
                                 }
                             }

@@ -4,7 +4,6 @@ using SQLite;
 using MvvmCross.Plugins.Sqlite;
 using MelbeTo.Common;
 using MelbeTo.Common.Entities;
-using modelEntities = MelbeTo.Common.Entities;
 using System.Linq;
 using Newtonsoft.Json;
 

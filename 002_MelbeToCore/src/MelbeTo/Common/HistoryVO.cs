@@ -39,11 +39,7 @@ namespace MelbeTo.Common
 
 		public string ErrorImage { get; set; }
 
-		/// <summary>
-		/// Hides the inherited Id with a Guid; code typed as BaseEntity reads the base member, not
-		/// this one.
-		/// </summary>
-		public new Guid Id { get; set; }
+		public Guid Id { get; set; }
 
 		public override bool Equals (object obj)
 		{
