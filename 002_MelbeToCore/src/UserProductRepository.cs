@@ -72,10 +72,10 @@ namespace MelbeTo.Core
                 // A product matching more than one level is added once per match, so the result
                 // can hold duplicates, listed in company, division, team, territory, then location
                 // order.
-                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.CompanyId, "COMPANY")).ToList());
-                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.DivisionId, "DIVISION")).ToList());
-                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.TeamId, "TEAM")).ToList());
-                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.TerritoryId, "TERRITORY")).ToList());
+                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.CompanyId, TagType.COMPANY)).ToList());
+                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.DivisionId, TagType.DIVISION)).ToList());
+                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.TeamId, TagType.TEAM)).ToList());
+                filteredUserProducts.AddRange(products.Where(s => s.IsProductInTags(hs.TerritoryId, TagType.TERRITORY)).ToList());
                 filteredUserProducts.AddRange(products.Where(s => s.IsProductInLocation(hs.LocationId.ToString(), hs.TerritoryId, hs.TeamId, hs.DivisionId)).ToList());
                 
                 

@@ -68,9 +68,9 @@ namespace MelbeTo.Core
         public bool CheckforPendingSurveys()
         {
 
-            // Pending means any answer whose status is neither Uploaded nor 0; an empty answer list
+            // Pending means any answer whose status is neither Uploaded nor Draft; an empty answer list
             // gives false. Throws if the context or its session state is null.
-            var surveyList = AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Values.Where(x => x.SurveyUploadStatus != UploadState.Uploaded && (int)x.SurveyUploadStatus != 0).ToList();
+            var surveyList = AppContext.GetAppContext().UserSessionState.CurrentAnswerList.Values.Where(x => x.SurveyUploadStatus != UploadState.Uploaded && x.SurveyUploadStatus != UploadState.Draft).ToList();
             if (surveyList.Count > 0)
             {
                 return true;

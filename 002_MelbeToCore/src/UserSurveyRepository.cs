@@ -89,13 +89,13 @@ namespace MelbeTo.Core
                 // A survey counts as active only when today falls inside FromDate..ToDate
                 // inclusive; DateTime.Now is re-read per check, so the window can shift slightly
                 // during one call.
-                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.CompanyId, "COMPANY") && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
+                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.CompanyId, TagType.COMPANY) && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
 
-                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.DivisionId, "DIVISION") && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
+                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.DivisionId, TagType.DIVISION) && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
 
-                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.TeamId, "TEAM") && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
+                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.TeamId, TagType.TEAM) && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
 
-                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.TerritoryId, "TERRITORY") && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
+                filteredSurveys.AddRange(allSurveys.Where(s => s.IsSurveyInTags(hs.TerritoryId, TagType.TERRITORY) && s.FromDate <= DateTime.Now && s.ToDate >= DateTime.Now).ToList());
 
                 // Store-level match also passes the territory, team and division so the location
                 // test can take them into account.

@@ -19,7 +19,7 @@ namespace MelbeTo.Core.Services
 			}
 
 			var authHeaderBasic = getAuthHeaderBasicWithUserName(userName, password);
-			var requestUrl = "http://SERVER_URL/mobileapi/user/".Replace("SERVER_URL", host);
+			var requestUrl = Constants.MELBETO_USER_URL.Replace("SERVER_URL", host);
 
 			var result = await WebRequestHelper.ExecuteWebRequest(requestUrl,
 					"GET",
@@ -28,7 +28,7 @@ namespace MelbeTo.Core.Services
 					authHeaderBasic,
 					null).ConfigureAwait(false);
 
-			if (result == null || string.IsNullOrEmpty(result.ToString()))
+			if (result == null || string.IsNullOrEmpty(result))
 			{
 				throw new Exception("Invalid mobile user.  Please contact Administrator." );
 			}

@@ -272,7 +272,7 @@ namespace MelbeTo.Core.ViewModels
             { 
                 if (userLocation.TagList.Count > 1)
                 {
-                    ShowViewModel<ChooseTagsViewModel>(new { tagType = "DIVISION" });
+                    ShowViewModel<ChooseTagsViewModel>(new { tagType = TagType.DIVISION });
                     return;
                 } else
                 { 
@@ -282,22 +282,22 @@ namespace MelbeTo.Core.ViewModels
                     {
                         switch (tag.TagType)
                         {
-                            case "COMPANY":
+                            case TagType.COMPANY:
                                 CompanyId = tag.TagId;
                                 CompanyName = tag.TagName;
                                 break;
 
-                            case "DIVISION":
+                            case TagType.DIVISION:
                                 DivisionId = tag.TagId;
                                 DivisionName = tag.TagName;
                                 break;
 
-                            case "TEAM":
+                            case TagType.TEAM:
                                 TeamId = tag.TagId;
                                 TeamName = tag.TagName;
                                 break;
 
-                            case "TERRITORY":
+                            case TagType.TERRITORY:
                                 TerritoryId = tag.TagId;
                                 TerritoryName = tag.TagName;
                                 break;

@@ -26,7 +26,7 @@ namespace MelbeTo.Core.ViewModels
         /// Starting level. Init overwrites it, and ChooseTag moves it forward as each level is
         /// picked.
         /// </summary>
-        private string _tagType = "DIVISION";
+        private string _tagType = TagType.DIVISION;
 
         public ChooseTagsViewModel()
         {
@@ -102,23 +102,23 @@ namespace MelbeTo.Core.ViewModels
             {
                 switch (userTag.TagType)
                 {
-                    case "COMPANY":
+                    case TagType.COMPANY:
                         CompanyId = userTag.TagId;
                         CompanyName = userTag.TagName;
                         break;
-                    case "DIVISION":
+                    case TagType.DIVISION:
                         DivisionId = userTag.TagId;
                         DivisionName = userTag.TagName;
-                        _tagType = "TEAM";
+                        _tagType = TagType.TEAM;
                         BuildTeamList();
                         return;
-                    case "TEAM":
+                    case TagType.TEAM:
                         TeamId = userTag.TagId;
                         TeamName = userTag.TagName;
-                        _tagType = "TERRITORY";
+                        _tagType = TagType.TERRITORY;
                         BuildTerritoryList();
                         return;
-                    case "TERRITORY":
+                    case TagType.TERRITORY:
                         TerritoryId = userTag.TagId;
                         TerritoryName = userTag.TagName;
                         SetAuthorizedItems();
@@ -150,7 +150,7 @@ namespace MelbeTo.Core.ViewModels
         /// </summary>
         void BuildTagList()
         {
-            if (_tagType.Equals("DIVISION"))
+            if (_tagType.Equals(TagType.DIVISION))
             {
                 DivisionId = 0;
                 DivisionName = String.Empty;
@@ -160,11 +160,11 @@ namespace MelbeTo.Core.ViewModels
                 TerritoryName = String.Empty;
             }
 
-            if (DivisionId == 0 && _tagType.Equals("DIVISION"))
+            if (DivisionId == 0 && _tagType.Equals(TagType.DIVISION))
                 BuildDivisionList();
-            else if (TeamId == 0 && _tagType.Equals("TEAM"))
+            else if (TeamId == 0 && _tagType.Equals(TagType.TEAM))
                 BuildTeamList();
-            else if (TerritoryId == 0 && _tagType.Equals("TERRITORY"))
+            else if (TerritoryId == 0 && _tagType.Equals(TagType.TERRITORY))
                 BuildTerritoryList();
 
         }
@@ -176,7 +176,7 @@ namespace MelbeTo.Core.ViewModels
             // Takes the first DIVISION tag of each tag list that has not already been collected.
             foreach (UserLocationHasTagList tagList in UserLocation.TagList)
             {
-                UserLocationHasTag div = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("DIVISION") && !newItems.Contains(s));
+                UserLocationHasTag div = tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.DIVISION) && !newItems.Contains(s));
                 if (div != null)
                 {
                     newItems.Add(div);
@@ -186,7 +186,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     // CompanyId is filled only while it is still 0, so it comes from the first
                     // tag list that has a COMPANY tag.
-                    UserLocationHasTag com = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("COMPANY") && !newItems.Contains(s));
+                    UserLocationHasTag com = tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.COMPANY) && !newItems.Contains(s));
                     if (com != null)
                     {
                         CompanyId = com.TagId;
@@ -204,7 +204,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     DivisionId = div.TagId;
                     DivisionName = div.TagName;
-                    _tagType = "TEAM";
+                    _tagType = TagType.TEAM;
                     BuildTeamList();
                 }
                 else
@@ -230,10 +230,10 @@ namespace MelbeTo.Core.ViewModels
             // uncollected TEAM tag. The same zero, one or many rule as for divisions follows.
             foreach (UserLocationHasTagList tagList in UserLocation.TagList)
             {
-                UserLocationHasTag div = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("DIVISION") && s.TagId == DivisionId);
+                UserLocationHasTag div = tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.DIVISION) && s.TagId == DivisionId);
                 if (div != null)
                 {
-                    UserLocationHasTag team = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TEAM") && !newItems.Contains(s));
+                    UserLocationHasTag team = tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.TEAM) && !newItems.Contains(s));
                     if (team != null)
                     {
                         newItems.Add(team);
@@ -247,7 +247,7 @@ namespace MelbeTo.Core.ViewModels
                 {
                     TeamId = team.TagId;
                     TeamName = team.TagName;
-                    _tagType = "TERRITORY";
+                    _tagType = TagType.TERRITORY;
                     BuildTerritoryList();
                 }
                 else
@@ -273,11 +273,11 @@ namespace MelbeTo.Core.ViewModels
             {
                 // A tag list contributes only when it holds both the chosen division and the
                 // chosen team.
-                if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("DIVISION") && s.TagId == DivisionId) != null)
+                if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.DIVISION) && s.TagId == DivisionId) != null)
                 {
-                    if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TEAM") && s.TagId == TeamId) != null)
+                    if (tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.TEAM) && s.TagId == TeamId) != null)
                     {
-                        UserLocationHasTag territory = tagList.Tags.FirstOrDefault(s => s.TagType.Equals("TERRITORY") && !newItems.Contains(s));
+                        UserLocationHasTag territory = tagList.Tags.FirstOrDefault(s => s.TagType.Equals(TagType.TERRITORY) && !newItems.Contains(s));
                         if (territory != null)
                         {
                             newItems.Add(territory);
