@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SQLite;
 using MvvmCross.Plugins.Sqlite;
+using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 
 namespace MelbeTo.Core
@@ -15,7 +16,7 @@ namespace MelbeTo.Core
 
         public AccountItemQueueRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
             _connection.CreateTable<LocationAccountQueueItem>();
         }
 

@@ -3,6 +3,7 @@ using System;
 using SQLite;
 using MvvmCross.Plugins.Sqlite;
 using Microsoft.AppCenter.Crashes;
+using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 using System.Linq;
 
@@ -13,7 +14,7 @@ namespace MelbeTo.Core
         private readonly SQLiteConnection _connection;
         public CompletedSurveyRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
 
             //create the required tables if does not exisit in the local database
             int waitCount = 0;

@@ -1,6 +1,7 @@
 using System.Linq;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Sqlite;
+using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 using SQLite;
 
@@ -14,7 +15,7 @@ namespace MelbeTo.Core
         {
             // Ticks storage keeps DateTime values as integers; every connection opened on this
             // file must use the same setting, or stored dates will be read back wrongly.
-            _connection = factory.GetConnection("melbeto.sql", storeDateTimeAsTicks: true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, storeDateTimeAsTicks: true);
             // CreateTable adds a missing table or columns and leaves existing rows, so running it
             // on each construction is harmless.
             _connection.CreateTable<HierarchySettings>();

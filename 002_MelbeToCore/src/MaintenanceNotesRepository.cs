@@ -21,7 +21,7 @@ namespace MelbeTo.Core
         {
             // Same database file as the other repositories, so JsonEntity rows of every object
             // type live in one table.
-            _connection = factory.GetConnection("melbeto.sql");
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE);
 
             // CreateTable adds the table if it is absent and leaves existing rows in place, so
             // constructing a repository does not clear the cache.

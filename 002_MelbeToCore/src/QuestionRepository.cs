@@ -18,7 +18,7 @@ namespace MelbeTo.Core
 
         public QuestionRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
             _connection.CreateTable<JsonEntity>();
         }
 

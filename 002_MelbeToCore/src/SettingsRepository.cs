@@ -13,7 +13,7 @@ namespace MelbeTo.Core
 		public SettingsRepository(IMvxSqliteConnectionFactory factory)
 		{
 			// Shares the same database file with the survey repository.
-			_connection = factory.GetConnection("melbeto.sql", true);
+			_connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
 			_connection.CreateTable<Common.Entities.Settings>();
 		}
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using SQLite;
 using MvvmCross.Plugins.Sqlite;
+using MelbeTo.Common;
 using MelbeTo.Common.Entities;
 
 namespace MelbeTo.Core
@@ -14,7 +15,7 @@ namespace MelbeTo.Core
 
         public SyncDataRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
             _connection.CreateTable<SyncData>();
         }
 

@@ -19,7 +19,7 @@ namespace MelbeTo.Core
 
         public UserLocationRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
             _connection.CreateTable<JsonEntity>();
         }
 

@@ -24,7 +24,7 @@ namespace MelbeTo.Core
         {
             // Creating the table on construction ensures every later query finds it, even on first
             // run.
-            _connection = factory.GetConnection("melbeto.sql");
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE);
             _connection.CreateTable<JsonEntity>();
         }
 

@@ -20,7 +20,7 @@ namespace MelbeTo.Core
         {
             // Both repositories open the same "melbeto.sql" file and share the JsonEntity table,
             // told apart by ObjectType and Id.
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
             _connection.CreateTable<JsonEntity>();
         }
 

@@ -24,7 +24,7 @@ namespace MelbeTo.Core
         {
             // Both repositories open the same database file, so survey lists and completed surveys
             // share one store.
-            _connection = factory.GetConnection("melbeto.sql", true);
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE, true);
 
             //create the required tables if does not exisit in the local database
             _connection.CreateTable<JsonEntity>();

@@ -19,7 +19,7 @@ namespace MelbeTo.Core.Repositories
 
         public EquipmentSensorRepository(IMvxSqliteConnectionFactory factory)
         {
-            _connection = factory.GetConnection("melbeto.sql");
+            _connection = factory.GetConnection(Constants.SQLITE_DB_FILE);
 
             // Idempotent table creation; existing cached rows survive.
             _connection.CreateTable<JsonEntity>();
