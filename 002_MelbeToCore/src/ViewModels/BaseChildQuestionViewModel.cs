@@ -414,7 +414,7 @@ namespace MelbeTo.Core.ViewModels
 
                         if (PacketAnswer != null) PacketAnswer.HasBeenViewed = true;
 
-                        if (Question.AnswerTypeId == 16)//picture as a follow up needs more room
+                        if (Question.AnswerTypeId == (long)AnswerType.EquipmetnTemp)//picture as a follow up needs more room
                         {
                             FollowUpRowHeight += 100;
                         }
@@ -456,11 +456,11 @@ namespace MelbeTo.Core.ViewModels
                             }
                             // Must come after the instruction step, because it adds back the
                             // accumulated size of AnswerConstraint.
-                            if (Question.AnswerTypeId == 1)//mobile text
+                            if (Question.AnswerTypeId == (long)AnswerType.FreeFromText)//mobile text
                             {
                                 FollowUpRowHeight += (AnswerConstraint * -1);
                             }
-                            else if (Question.AnswerTypeId == 15)//multi text
+                            else if (Question.AnswerTypeId == (long)AnswerType.Temp)//multi text
                             {
                                 FollowUpRowHeight += 100;
                             }

@@ -1299,56 +1299,56 @@ namespace MelbeTo.Core.ViewModels
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 1)
+                        else if (question.AnswerTypeId == (long)AnswerType.FreeFromText)
                         {
                             GeneralQuestionViewModel item = new GeneralQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 2)
+                        else if (question.AnswerTypeId == (long)AnswerType.Date)
                         {
                             DateQuestionViewModel item = new DateQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 4)
+                        else if (question.AnswerTypeId == (long)AnswerType.Currency)
                         {
                             CurrencyQuestionViewModel item = new CurrencyQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 6)
+                        else if (question.AnswerTypeId == (long)AnswerType.Numeric)
                         {
                             NumericQuestionViewModel item = new NumericQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 15)
+                        else if (question.AnswerTypeId == (long)AnswerType.Temp)
                         {
                             TempQuestionViewModel item = new TempQuestionViewModel();
                             item.Init(_surveyId, _id, count, 0, false);
                             item.SaveData(true);
                             _viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 8 || question.AnswerTypeId == 14)
+                        else if (question.AnswerTypeId == (long)AnswerType.MultipleChoice || question.AnswerTypeId == (long)AnswerType.Scale)
                         {
                             MultipleChoiceQuestionViewModel item = new MultipleChoiceQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 10)
+                        else if (question.AnswerTypeId == (long)AnswerType.MultipleSelect)
                         {
                             MultipleSelectQuestionViewModel item = new MultipleSelectQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0);
                             item.SaveData(true);
                             this._viewModels.Add(item);
                         }
-                        else if (question.AnswerTypeId == 16)
+                        else if (question.AnswerTypeId == (long)AnswerType.EquipmetnTemp)
                         {
                             MultipleSelectFollowUpQuestionViewModel item = new MultipleSelectFollowUpQuestionViewModel();
                             item.Init(this._surveyId, this._id, count, 0, true);

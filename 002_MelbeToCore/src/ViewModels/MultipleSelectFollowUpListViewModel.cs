@@ -364,7 +364,7 @@ namespace MelbeTo.Core.ViewModels
             {
                 try
                 {
-                    if (question.AnswerTypeId == 1)
+                    if (question.AnswerTypeId == (long)AnswerType.FreeFromText)
                     {
                         var viewModel = new GeneralQuestionViewModel();
                         viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId);
@@ -376,7 +376,7 @@ namespace MelbeTo.Core.ViewModels
 
                         this.ProductViewModels.Add(viewModel);
                     }
-                    else if (question.AnswerTypeId == 2)
+                    else if (question.AnswerTypeId == (long)AnswerType.Date)
                     {
                         var viewModel = new DateQuestionViewModel();
                         viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId);
@@ -388,7 +388,7 @@ namespace MelbeTo.Core.ViewModels
 
                         this.ProductViewModels.Add(viewModel);
                     }
-                    else if (question.AnswerTypeId == 4)
+                    else if (question.AnswerTypeId == (long)AnswerType.Currency)
                     {
                         var viewModel = new CurrencyQuestionViewModel();
                         viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId);
@@ -399,7 +399,7 @@ namespace MelbeTo.Core.ViewModels
                         }
                         this.ProductViewModels.Add(viewModel);
                     }
-					else if (question.AnswerTypeId == 6)
+					else if (question.AnswerTypeId == (long)AnswerType.Numeric)
 					{
 						var viewModel = new NumericQuestionViewModel();
 						viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId);
@@ -410,7 +410,7 @@ namespace MelbeTo.Core.ViewModels
 						}
 						this.ProductViewModels.Add(viewModel);
 					}
-					else if (question.AnswerTypeId == 15)
+					else if (question.AnswerTypeId == (long)AnswerType.Temp)
                     {
                         var viewModel = new TempQuestionViewModel();
                         viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId, false);
@@ -426,7 +426,7 @@ namespace MelbeTo.Core.ViewModels
                         // product list.
                         _tempQuestion = true;
                     }
-                    else if (question.AnswerTypeId == 8 || question.AnswerTypeId == 14)
+                    else if (question.AnswerTypeId == (long)AnswerType.MultipleChoice || question.AnswerTypeId == (long)AnswerType.Scale)
                     {
                         var viewModel = new MultipleChoiceQuestionViewModel();
                         viewModel.Init(this.SurveyId, this.Id, tmpQuestionIndex, question.ParentQuestionId);

@@ -290,7 +290,7 @@ namespace MelbeTo.Core.ViewModels
             try
             {
                 //If null or temperature question type
-                if (ChildQuestions.FirstOrDefault().AnswerTypeId == 15)
+                if (ChildQuestions.FirstOrDefault().AnswerTypeId == (long)AnswerType.Temp)
                 {
                     _tempQuestionFlag = true;
                 }

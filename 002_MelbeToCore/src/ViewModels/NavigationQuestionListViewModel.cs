@@ -77,7 +77,7 @@ namespace MelbeTo.Core.ViewModels
 
                         // Typed-entry answers are read from UserEntryAnswers, while choice answers
                         // are read from Answers. Other answer types show no answer text.
-                        if (question.AnswerTypeId == 4  || question.AnswerTypeId == 1 || question.AnswerTypeId == 2 || question.AnswerTypeId == 6)
+                        if (question.AnswerTypeId == (long)AnswerType.Currency  || question.AnswerTypeId == (long)AnswerType.FreeFromText || question.AnswerTypeId == (long)AnswerType.Date || question.AnswerTypeId == (long)AnswerType.Numeric)
                         {
                             var answer = packet.UserEntryAnswers.FirstOrDefault(s => s.QuestionId == question.QuestionId);
                             if (answer != null)
@@ -85,7 +85,7 @@ namespace MelbeTo.Core.ViewModels
                                 navQuestion.Answer = answer.Answer;
                             }
                         }
-                        else if (question.AnswerTypeId == 8 || question.AnswerTypeId == 14)
+                        else if (question.AnswerTypeId == (long)AnswerType.MultipleChoice || question.AnswerTypeId == (long)AnswerType.Scale)
                         {
                             var answer = packet.Answers.FirstOrDefault(s => s.QuestionId == question.QuestionId);
                             if (answer != null)
@@ -93,7 +93,7 @@ namespace MelbeTo.Core.ViewModels
                                 navQuestion.Answer = answer.AnswerText;
                             }
                         }
-                        else if (question.AnswerTypeId == 10)
+                        else if (question.AnswerTypeId == (long)AnswerType.MultipleSelect)
                         {
                             var answer = packet.Answers.FirstOrDefault(s => s.QuestionId == question.QuestionId);
                             if (answer != null)
