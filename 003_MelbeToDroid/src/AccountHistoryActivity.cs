@@ -142,13 +142,13 @@ namespace MelbeTo.Droid
                 // that position at that moment.
                 var status = _viewModel.GetStatus(_position);
 
-                var s = _viewModel.GetSurveyName(_position);
+                var surveyName = _viewModel.GetSurveyName(_position);
 
                 var builder = new AlertDialog.Builder(Context);
 
                 if (status == 0)
                 {
-                    builder.SetMessage(s + " - Click anywhere outside the dialog to cancel")
+                    builder.SetMessage(surveyName + " - Click anywhere outside the dialog to cancel")
                         .SetPositiveButton("RESEND", (sender, e) =>
                         {
                             _viewModel.ChooseResendCommand.Execute(_position);
@@ -164,7 +164,7 @@ namespace MelbeTo.Droid
                 }
                 else if (status == 1)
                 {
-                    builder.SetMessage(s + " - Click anywhere outside the dialog to cancel")
+                    builder.SetMessage(surveyName + " - Click anywhere outside the dialog to cancel")
                         .SetPositiveButton("RESEND", (sender, e) =>
                         {
                             _viewModel.ChooseResendCommand.Execute(_position);
@@ -180,7 +180,7 @@ namespace MelbeTo.Droid
                 }
                 else
                 {
-                    builder.SetMessage(s + " - Click anywhere outside the dialog to cancel")
+                    builder.SetMessage(surveyName + " - Click anywhere outside the dialog to cancel")
                         .SetPositiveButton("GO TO", (sender, e) =>
                         {
                             _viewModel.IncompleteCommand.Execute(_position);

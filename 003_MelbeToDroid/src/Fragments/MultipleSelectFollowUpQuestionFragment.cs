@@ -61,7 +61,7 @@ namespace MelbeTo.Droid.Fragments
                 _vm = vm;
             }
 
-            public override int GetMovementFlags(RecyclerView p0, RecyclerView.ViewHolder p1)
+            public override int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder)
             {
                 int swipeDirection = ItemTouchHelper.Start | ItemTouchHelper.End;
                 int dragDirection = ItemTouchHelper.Up | ItemTouchHelper.Down;
@@ -69,18 +69,18 @@ namespace MelbeTo.Droid.Fragments
                 return MakeMovementFlags(dragDirection, swipeDirection);
             }
 
-            public override bool OnMove(RecyclerView p0, RecyclerView.ViewHolder p1, RecyclerView.ViewHolder p2)
+            public override bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
             {
                 // The row moves in the view model's lists, which Remove keeps in the same order, so
                 // a later swipe removes the row shown; the bound list tells the adapter. Rows of a
                 // temperature list need not have a packet each, so there only the rows move.
                 if (_vm.PacketAnswers != null && _vm.PacketAnswers.Count == _vm.SelectedProducts.Count)
                 {
-                    var packet = _vm.PacketAnswers[p1.AdapterPosition];
-                    _vm.PacketAnswers.RemoveAt(p1.AdapterPosition);
-                    _vm.PacketAnswers.Insert(p2.AdapterPosition, packet);
+                    var packet = _vm.PacketAnswers[viewHolder.AdapterPosition];
+                    _vm.PacketAnswers.RemoveAt(viewHolder.AdapterPosition);
+                    _vm.PacketAnswers.Insert(target.AdapterPosition, packet);
                 }
-                _vm.SelectedProducts.Move(p1.AdapterPosition, p2.AdapterPosition);
+                _vm.SelectedProducts.Move(viewHolder.AdapterPosition, target.AdapterPosition);
                 return true;
             }
 
@@ -93,7 +93,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new MultipleSelectFollowUpQuestionViewModel ViewModel
         {
-            get { return (MultipleSelectFollowUpQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
     }
