@@ -116,7 +116,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new CompleteSurveyViewModel ViewModel
         {
-            get { return (CompleteSurveyViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
     }

@@ -43,7 +43,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new CurrencyQuestionViewModel ViewModel
         {
-            get { return (CurrencyQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
 

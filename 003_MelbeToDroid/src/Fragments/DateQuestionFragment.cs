@@ -57,7 +57,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new DateQuestionViewModel ViewModel
         {
-            get { return (DateQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
 

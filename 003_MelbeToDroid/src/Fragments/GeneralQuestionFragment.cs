@@ -32,7 +32,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new GeneralQuestionViewModel ViewModel
         {
-            get { return (GeneralQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
 

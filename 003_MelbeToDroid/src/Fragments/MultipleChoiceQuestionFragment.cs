@@ -28,7 +28,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new MultipleChoiceQuestionViewModel ViewModel
         {
-            get { return (MultipleChoiceQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
     }

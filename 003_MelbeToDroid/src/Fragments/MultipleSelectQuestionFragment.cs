@@ -28,7 +28,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new MultipleSelectQuestionViewModel ViewModel
         {
-            get { return (MultipleSelectQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
     }

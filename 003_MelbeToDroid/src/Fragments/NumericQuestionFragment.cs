@@ -45,7 +45,7 @@ namespace MelbeTo.Droid.Fragments
 
         public new NumericQuestionViewModel ViewModel
         {
-            get { return (NumericQuestionViewModel)base.ViewModel; }
+            get { return base.ViewModel; }
             set { base.ViewModel = value; }
         }
     }
