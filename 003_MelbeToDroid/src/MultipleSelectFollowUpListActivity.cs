@@ -118,8 +118,7 @@ namespace MelbeTo.Droid
                         {
                             // Only the file name is passed to the view model, not the full path;
                             // it resolves the name against the survey folder.
-                            var selectedPictureCommand = ViewModel.SelectedPicture;
-                            selectedPictureCommand.Execute(randomFileName);
+                            ViewModel.SelectedPicture.Execute(randomFileName);
                         });
                     }
                 }
@@ -156,7 +155,7 @@ namespace MelbeTo.Droid
                 }
 
                 //For API 23 and above, we need explicit permissions checks
-                if ((int)Android.OS.Build.VERSION.SdkInt < 23)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M)
                 {
                     var mediaIntent = new Intent(MediaStore.ActionVideoCapture);
                     StartActivityForResult(mediaIntent, REQUEST_VIDEO_CODE);
@@ -347,7 +346,7 @@ namespace MelbeTo.Droid
                 if (index > 0)
                 {
                     var line = new LinearLayout(this);
-                    line.LayoutParameters = new LinearLayout.LayoutParams(-1, 2);
+                    line.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, 2);
                     line.SetBackgroundColor(Android.Graphics.Color.ParseColor("#EFF2F5"));
                     container.AddView(line);
                 }
@@ -362,7 +361,7 @@ namespace MelbeTo.Droid
                     rowHeight = rowHeight * 3;
 
                 var questionFrame = new FrameLayout(this);
-                questionFrame.LayoutParameters = new FrameLayout.LayoutParams(-1, rowHeight);
+                questionFrame.LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, rowHeight);
                 // The fragment transaction needs this id to find its container; ids 1, 2, 3 follow
                 // the question order. Replace puts the new fragment in place of one the platform
                 // restored into the same frame when it recreated the activity.
